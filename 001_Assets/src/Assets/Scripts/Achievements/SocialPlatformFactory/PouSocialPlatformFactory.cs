@@ -1,0 +1,18 @@
+using UnityEngine;
+using Enums = PouSmashLibrary.Data.Helpers.Enums;
+
+namespace Assets.Scripts.Achievements.SocialPlatformFactory
+{
+    public class PouSocialPlatformFactory : MonoBehaviour
+    {
+        public static PouSocialPlatform Create()
+        {
+            return new PouGooglePlayGamesPlatform();
+        }
+
+        private static Enums.PlatformTypes GetPlatform()
+        {
+            return Enums.PlatformTypes.PlayStore;
+        }
+    }
+}

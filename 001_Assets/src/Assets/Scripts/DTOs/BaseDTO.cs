@@ -1,0 +1,7 @@
+namespace Assets.Scripts.DTOs
+{
+    public class BaseDTO
+    {
+        public int ServerReturnCode;
+    }
+}

@@ -1,0 +1,24 @@
+using Assets.Scripts.Utils;
+using Assets.Scripts.Utils.Extensions;
+using Assets.Scripts.Utils.GenericComponents;
+using UnityEngine;
+
+namespace Assets.Scripts.Game.CharacterBehaviours.Obsadex
+{
+    /// <summary>
+    /// This class handles the behaviours of the arrow thrower enemy.
+    /// </summary>
+    public class ThrowerArrowObsadexEnemyBehaviour : StandardThrowerBehaviour
+    {
+        
+        //-- UNITY EVENT FUNCTIONS --------------------------------------------------
+        //---------------------------------------------------------------------------
+        
+        
+        //-- CUSTOM FUNCTIONS -------------------------------------------------------
+        //---------------------------------------------------------------------------
+        
+        //-- CALLBACK HANDLERS ------------------------------------------------------
+        //---------------------------------------------------------------------------
+    }
+}

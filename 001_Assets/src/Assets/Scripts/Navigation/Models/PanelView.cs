@@ -1,0 +1,15 @@
+namespace Assets.Scripts.Navigation.Models
+{
+    public class PanelView : ContentBase
+    {
+        public void OpenPanel(NavParams navParams)
+        {
+            Open(navParams);
+        }
+
+        public void ClosePanel()
+        {
+            Close();
+        }
+    }
+}

@@ -1,0 +1,110 @@
+using Assets.Scripts.Game.CharacterBehaviours;
+using Assets.Scripts.Game.Collidable;
+using PouSmashLibrary.Data.Helpers.Enums;
+using UnityEngine;
+
+public class StampedeWeapon : CollidablePlayerWeapon
+{
+    StampedeBehaviour _stampedeBehaviour;
+
+    void Start()
+    {
+
+    }
+
+    // Update is called once per frame
+    void Update()
+    {
+
+    }
+
+    public void OnEnable()
+    {
+        if (_stampedeBehaviour == null)
+        {
+            _stampedeBehaviour = GetComponent<StampedeBehaviour>();
+        }
+    }
+
+    public override void OnTriggerEnter2D(Collider2D otherCollider2D)
+    {
+        if (Assets.Scripts.Game.GamePanelView.CurrentGameState != GameStates.InGame)
+            return;
+
+        ICollidable iCollidable = otherCollider2D.transform.GetComponent<ICollidable>();
+        if (iCollidable == null)
+            return;
+
+        switch (iCollidable.CollidableObjectType)
+        {
+            case CollidableObjectTypes.Enemy:
+                var enemyBehaviour = otherCollider2D.transform.GetComponent<StandardEnemyBehaviour>();
+                if (!AffectsCivilians && enemyBehaviour.IsActuallyFriend)
+                    break;
+                Assets.Scripts.PouSmash.Instance.GamePanelView.HitToEnemy((StandardEnemyBehaviour)enemyBehaviour, HitTypes.Critical);
+                break;
+            case CollidableObjectTypes.Border:
+                CollidableBorder border = otherCollider2D.transform.GetComponent<CollidableBorder>();
+
+                switch (border.BorderTypes)
+                {
+                    case BorderTypes.TopLeft:
+                    case BorderTypes.TopRight:
+                    case BorderTypes.BottomLeft:
+                        break;
+                    case BorderTypes.Middle:
+                        break;
+                    case BorderTypes.Bottom:
+                        
+                        Debug.LogWarningFormat("Player weapon has reached bottom border, perhaps something has gone wrong?");
+                        break;
+                    default:
+                        Debug.LogError("ALL BORDERS HAVE PASSED!!!!    " + gameObject.name);
+                        break;
+                }
+
+                break;
+            case CollidableObjectTypes.Throwable:
+                var throwableBehaviour = otherCollider2D.transform.GetComponent<BaseThrowableBehaviour>();
+                throwableBehaviour.DestroyWeapon(HitTypes.Critical);
+                break;
+        }
+    }
+
+    public void OnTriggerExit2D(Collider2D otherCollider2D)
+    {
+        if (Assets.Scripts.Game.GamePanelView.CurrentGameState != GameStates.InGame)
+            return;
+
+        ICollidable iCollidable = otherCollider2D.transform.GetComponent<ICollidable>();
+        if (iCollidable == null)
+            return;
+
+        switch (iCollidable.CollidableObjectType)
+        {
+            case CollidableObjectTypes.Enemy:
+                break;
+            case CollidableObjectTypes.Border:
+                CollidableBorder topBorder = otherCollider2D.transform.GetComponent<CollidableBorder>();
+
+                switch (topBorder.BorderTypes)
+                {
+                    case BorderTypes.TopLeft:
+                    case BorderTypes.TopRight:
+                    case BorderTypes.Middle:
+                    case BorderTypes.Bottom:
+                        break;
+                    case BorderTypes.BottomLeft:
+                        _stampedeBehaviour.DestroyWeapon(HitTypes.Miss);
+                        break;
+                    default:
+                        break;
+                }
+
+                break;
+            case CollidableObjectTypes.Throwable:
+                break;
+
+        }
+    }
+}

@@ -1,0 +1,8 @@
+public class UserHomeBase
+{
+    public UserHomeBase()
+    {
+    }
+
+    public int level { get; set; }
+}

@@ -1,0 +1,9 @@
+namespace PouSmashLibrary.Data
+{
+    public class GeneralInfoDto
+    {
+        public Config clientConfigData;
+
+        public int ServerReturnCode;
+    }
+}
