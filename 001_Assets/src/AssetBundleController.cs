@@ -3,6 +3,7 @@ using Assets.Scripts;
 using Assets.Scripts.Common;
 using Assets.Scripts.Navigation;
 using PouSmashLibrary.Data.Helpers;
+using Enums = PouSmashLibrary.Data.Helpers.Enums;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -110,7 +111,7 @@ public class AssetBundleController : MonoBehaviour
     }
     public IEnumerator GetTotalAssetBundleSize(List<AssetBundleVersioning.CreaAssetBundleEditorInformation> assetBundleNames)
     {
-        string uri = "https://assetbundles.example/pou_smash/Windows/episode1enemytextures/0/episode1enemytextures";
+        string uri = ClientEnvironmentController.Instance.AssetBundleBaseUrl + "/Windows/episode1enemytextures/0/episode1enemytextures";
         UnityWebRequest req = UnityWebRequest.Head(uri);
         yield return req.Send();
         FireAssetBundleDownloadProgressEnded();
@@ -176,7 +177,7 @@ public class AssetBundleController : MonoBehaviour
     }
     public static string UriCreator(string assetBundleName, int version, bool useLocal = false)
     {
-        return "https://assetbundles.example/pou_smash/Crunch2018/" + GetPlatformName() + "/" +
+        return ClientEnvironmentController.Instance.AssetBundleBaseUrl + "/Crunch2018/" + GetPlatformName() + "/" +
             assetBundleName + "/" + version.ToString() + "/" + assetBundleName;
     }
     public static AssetBundle GetAssetBundle(string assetBundleName)

@@ -6,7 +6,6 @@ using PouSmashLibrary.Account;
 using PouSmashLibrary.Account.Cloud;
 using PouSmashLibrary.Data.Helpers;
 using PouSmashLibrary.Data.Helpers.Enums;
-using UnityEngine.Advertisements;
 using UnityEngine.Analytics;
 using AssetBundles;
 using UnityEngine.Networking;

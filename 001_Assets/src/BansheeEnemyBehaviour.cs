@@ -92,7 +92,7 @@ public class BansheeEnemyBehaviour : StandardEnemyBehaviour
 
         transform.position = Vector3.MoveTowards(transform.position, _moveReferanceVector,
                                                  Time.deltaTime *
-                                                 WalkSpeedY *
+                                                 (float)WalkSpeedY *
                                                  SpeedMultiplier);
     }
 

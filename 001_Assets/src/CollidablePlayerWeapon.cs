@@ -46,7 +46,7 @@ public class CollidablePlayerWeapon : CollidableObject
                 if (!AffectsCivilians && enemyBehaviour.IsActuallyFriend)
                     return;
                 
-                PouSmash.Instance.GamePanelView.HitToEnemy(enemyBehaviour);
+                PouSmash.Instance.GamePanelView.HitToEnemy(enemyBehaviour, HitTypes.Spell);
                 _baseThrowableBehaviour.IsMoving = false;
                 break;
             case CollidableObjectTypes.Border:

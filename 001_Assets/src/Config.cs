@@ -4,6 +4,7 @@ using PouSmashLibrary.Data.Helpers.Enums;
 using Assets.Scripts.DTOs;
 using Assets.Scripts.DTOs.ConfigData;
 using Assets.Scripts.DTOs.Enemy;
+using PouSmashLibrary.Data.Enemy;
 using Assets.Scripts.DTOs.ShieldData;
 using Assets.Scripts.DTOs.AdData;
 

@@ -4,6 +4,7 @@ using Assets.Plugins.Raldadex;
 using Assets.Scripts.Navigation.Models;
 using Newtonsoft.Json.Linq;
 using PouSmashLibrary.Data.Helpers;
+using Enums = PouSmashLibrary.Data.Helpers.Enums;
 using UnityEngine;
 
 public class ContentManagerBase : MonoBehaviour

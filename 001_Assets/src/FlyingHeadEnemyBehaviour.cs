@@ -53,7 +53,7 @@ public class FlyingHeadEnemyBehaviour : StandardEnemyBehaviour
     {
         if(_myCoroutine != null)
         {
-            Assets.Plugins.Raldadex.CRSRCoroutineController.StopChildCoroutine(_myCoroutine);
+            Assets.Plugins.Raldadex.MELRETRACoroutineController.StopChildCoroutine(_myCoroutine);
             _myCoroutine = null;
         }
         base.OnDisable();
@@ -107,7 +107,7 @@ public class FlyingHeadEnemyBehaviour : StandardEnemyBehaviour
 
     public void ReverseTargetMoveVector(float epsilon)
     {
-        _myCoroutine = Assets.Plugins.Raldadex.CRSRCoroutineController.StartChildCoroutine(ReverseTargetMoveVectorCoroutine(epsilon));
+        _myCoroutine = Assets.Plugins.Raldadex.MELRETRACoroutineController.StartChildCoroutine(ReverseTargetMoveVectorCoroutine(epsilon));
     }
 
     public void OnDrawGizmosSelected()

@@ -4,6 +4,7 @@ using Assets.Scripts.Game.Collidable;
 using Assets.Scripts.Game.Views;
 using Assets.Plugins.Raldadex;
 using PouSmashLibrary.Data.Helpers;
+using PouSmashLibrary.Data.Helpers.Enums;
 using UnityEngine;
 using Assets.Scripts.Game;
 

@@ -3,7 +3,7 @@ using BestHTTP;
 
 public class RequestHelper
 {
-    public CreaRequestTypes RequestType;
+    public GalmeRa RequestType;
     public string OperationKey;
     public HTTPRequest Request;
     public OnRequestFinishedDelegate Callback;

@@ -1,7 +1,6 @@
 using System;
 using Assets.Scripts.Game.Collidable;
 using Assets.Scripts.Game.Views;
-using DarkTonic.MasterAudio;
 using PouSmashLibrary.Data.Helpers.Enums;
 using UnityEngine;
 

@@ -1,5 +1,6 @@
 using Assets.Scripts.Game.CharacterBehaviours;
 using Assets.Scripts.Game.Collidable;
+using Assets.Scripts.Game.Views;
 using PouSmashLibrary.Data.Helpers.Enums;
 using Facebook.Unity;
 using System.Collections;

@@ -1,9 +1,14 @@
 namespace PouSmashLibrary.Data
 {
-    public class GeneralInfoDto
+    // The config's type is the game's own: the game reads GeneralInfoDto<its Config>
+    public class GeneralInfoDto<TConfig>
     {
-        public Config clientConfigData;
+        public TConfig clientConfigData;
 
         public int ServerReturnCode;
+    }
+
+    public class GeneralInfoDto : GeneralInfoDto<Config>
+    {
     }
 }

@@ -4,9 +4,11 @@ namespace PouSmashLibrary.Data.Episode
 {
     public class EpisodeDTO
     {
+        public int episodeId;
+        public List<int> episodeEnemies;
+
         #region not implemented
         
-        private byte id;
         private string episodeName;
         private string episodeDescription;
 

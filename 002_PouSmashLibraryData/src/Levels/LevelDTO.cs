@@ -5,11 +5,12 @@ namespace PouSmashLibrary.Data.Levels
 {
     public class LevelDTO
     {
+        public int id;
+        public string name;
+        public string desc;
+
         #region not implemented
         
-        private byte id;
-        private string levelName;
-        private string levelDescription;
         private List<Wave.Wave> waves;
         
         #endregion

@@ -7,6 +7,7 @@ using Assets.Plugins.Raldadex;
 using Assets.Scripts.Achievements;
 using Assets.Scripts.Analytics;
 using Assets.Scripts.Common;
+using Assets.Scripts.Constants;
 using Assets.Scripts.DTOs;
 using Assets.Scripts.DTOs.ConfigData;
 using Assets.Scripts.DTOs.Enemy;
@@ -37,8 +38,9 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using PouSmashLibrary.Data;
 using PouSmashLibrary.Data.Helpers.Enums;
+using PouSmashLibrary.Data.Spell;
+using GeneralInfoDTO = PouSmashLibrary.Data.GeneralInfoDto<Config>;
 using UnityEngine;
-using UnityEngine.Purchasing.Extension;
 using JsonReader = LitJson.JsonReader;
 
 namespace Assets.Scripts
@@ -580,7 +582,7 @@ namespace Assets.Scripts
 
                 using (var client = new System.Net.WebClient())
                 {
-                    string responseString = client.DownloadString("http://cdn.example/data/serverStatus.json");
+                    string responseString = client.DownloadString(ClientEnvironmentController.Instance.ServerStatusUrl);
                     var serverStatus = JObject.Parse(responseString);
 
                     var serverStatusIsOk = serverStatus["ServerStatus"].Value<int>();
@@ -616,11 +618,11 @@ namespace Assets.Scripts
 
         void GetServerVersionInfo()
         {
-            CreaHttpRequest request = new CreaHttpRequest(new Uri(ConnectionController.GetServerVersionInfo), HTTPMethods.Post,
+            VelleLor request = new VelleLor(new Uri(ConnectionController.GetServerVersionInfo), HTTPMethods.Post,
                 OnGetServerVersionInfoFinished);
 
             request.AddField("clientVersion", ClientEnvironmentController.Instance.ClientVersion);
-            request.SendRequest(CreaRequestTypes.Critical);
+            request.SendRequest(GalmeRa.Critical);
         }
 
         void OnGetServerVersionInfoFinished(HTTPRequest originalrequest, HTTPResponse response)

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using PouSmashLibrary.Data.Helpers;
+using Enums = PouSmashLibrary.Data.Helpers.Enums;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 
@@ -68,7 +69,7 @@ namespace Assets.Scripts
             return levelId % 120 == 0;
         }
 
-        public static Enums.EpisodeTypes GetMaxReachedEpisode(int maxReachedLevelID)
+        public static Enums.EpisodeTypes GetMaxReachedEpisode(this int maxReachedLevelID)
         {
             if (maxReachedLevelID == 0)
                 return Enums.EpisodeTypes.Episode1;

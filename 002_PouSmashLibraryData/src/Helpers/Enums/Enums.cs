@@ -21,8 +21,46 @@ namespace PouSmashLibrary.Data.Helpers.Enums
         Survival,
         Store,
         Shield,
+
+        ChartboostStory,
+        ChartboostSurvival,
+        FreeShopPanel,
+        Player,
+        Rogue,
+        StartGame,
+        Unity
     }
     
+    public enum AnalyticsEvents
+    {
+        Login,
+        ConvertAccountToFacebook,
+        TutorialStepChange,
+        LevelStart,
+        LevelComplete,
+        LevelFail,
+        SurvivalStart,
+        SurvivalComplete,
+        SpellUse,
+        SpellPurchaseStart,
+        SpellPurchaseComplete,
+        SpellUpgradeStart,
+        SpellUpgradeComplete,
+        SkillUse,
+        SkillUpgradeStart,
+        SkillUpgradeComplete,
+        ChiEnergyIncrease,
+        ChiEnergyDecrease,
+        RewardedVideoWatch,
+        ChartboostAdError,
+        UnityAdError,
+        PaymentStart,
+        PaymentSuccessful,
+        PaymentFail,
+        FirstPayment,
+        OneSignalNotificationStateChanged
+    }
+
     public enum AnimationParameters
     {
         AngerLevel,
@@ -48,7 +86,23 @@ namespace PouSmashLibrary.Data.Helpers.Enums
         IsDraining,
         IsShieldWalking,
         IsBracing,
-        IsRaisingShield
+        IsRaisingShield,
+
+        AttackLaunch,
+        AttackLevel,
+        AttackType,
+        Enrage,
+        Interrupt,
+        ShortInterrupt,
+        Defeat,
+        ShortDefeat,
+        Victory,
+        IsTeleportingOut,
+        IsBurrowingToEarth,
+        IsComingUpFromEarth,
+        IsSuckingLife,
+        IsShielded,
+        IsWalkingShield
     }
     
     public enum AssetBundleTypes : byte
@@ -62,7 +116,11 @@ namespace PouSmashLibrary.Data.Helpers.Enums
         Essentials,
         BossTextures,
         ShortEnemyPrefabsAndTextures,
-        ShortBossTextures
+        ShortBossTextures,
+
+        EnemyTextures = EnemyPrefabsAndTextures,
+        Backgrounds = BackgroundTextures,
+        BonusLevelBackgrounds = BonusLevelBackgroundTextures
     }
     
     public enum BorderTypes : byte
@@ -72,9 +130,33 @@ namespace PouSmashLibrary.Data.Helpers.Enums
         Bottom,
         Top,
         AttackBorder,
-        ShieldBorder
+        ShieldBorder,
+
+        AuraHealth = ShieldBorder,
+        Shield = ShieldBorder,
+        Hero = AttackBorder,
+        Null,
+        None = Null,
+        TopLeft,
+        TopRight,
+        BottomLeft,
+        Middle
     }
     
+    public enum ButtonType : byte
+    {
+        SmashButton,
+        PlayButton
+    }
+
+    public enum CinematicInteractionType : byte
+    {
+        None,
+        CloudTransition,
+        PhoneCall,
+        Message
+    }
+
     public enum CinematicType : byte
     {
         None,
@@ -99,14 +181,23 @@ namespace PouSmashLibrary.Data.Helpers.Enums
         Episode4PrepareForBoss,
         Episode4AfterBoss,
         Episode4BeforeBonus,
-        Episode4AfterBonus
+        Episode4AfterBonus,
+
+        Intro = Opening,
+        LevelEnd = Ending
     }
     
     public enum ClientEnvironment
     {
         Development,
         Release,
-        Local
+        Local,
+
+        Test = Development,
+        Pou = Release,
+        Live = Release,
+        Production = Release,
+        Prd = Release
     }
     
     public enum CollidableObjectTypes : byte
@@ -115,13 +206,20 @@ namespace PouSmashLibrary.Data.Helpers.Enums
         Border,
         EnemyWeapon,
         PlayerWeapon,
-        Boss
+        Boss,
+
+        Player = PlayerWeapon,
+        Throwable = EnemyWeapon,
+        PlayerThrowable = EnemyWeapon
     }
     
     public enum ColliderTypes : byte
     {
         CircleCollider2D = 1,
-        BoxCollider2D
+        BoxCollider2D,
+
+        Circle = CircleCollider2D,
+        Square = BoxCollider2D
     }
     
     public enum ComboSubTypes : byte
@@ -131,6 +229,12 @@ namespace PouSmashLibrary.Data.Helpers.Enums
         Total
     }
     
+    public enum ComboTypes : byte
+    {
+        DoubleKill,
+        TripleKill
+    }
+
     public enum ConsecutiveTypes : byte
     {
         Combo = 1,
@@ -189,7 +293,90 @@ namespace PouSmashLibrary.Data.Helpers.Enums
         DownloadFailedPopup,
         NotificationPopup,
         AgreementPopup,
-        UnderConstructionPopup
+        UnderConstructionPopup,
+        ChiEnergy,
+        SettingsPopup,
+        PreferredWeaponShop,
+        RandomShop,
+        GetFreeChi,
+        SpecialOffer,
+        NeonOffer,
+        CoinOffer,
+
+        // Names the scripts open or await a screen under, pointed at the screen's value above
+        Empty = Unknown,
+        GamePanel = Game,
+        LevelSelectionPopup = Game,
+        RewardScreenPopup = Victory,
+        VictoryPopup = Victory,
+        IntroAnimView = Victory,
+        GameOverScreenPopup = GameOver,
+        GameOverPopup = GameOver,
+        GeneralInformationScreenPopup = GeneralInformation,
+        MapPanelView = Map,
+        MapPanel = Map,
+        Menu = Map,
+        MenuPanel = Map,
+        WorldMap = Map,
+        UpgradePopup = Upgrade,
+        UpgradeScreen = Upgrade,
+        SpellsPopup = SpellUpgrade,
+        SpellScreen = SpellUpgrade,
+        SpellShop = SpellUpgrade,
+        AuraSkinsPopup = BaseUpgrade,
+        Store = PurchaseItem,
+        StorePopup = PurchaseItem,
+        StoreChi = PurchaseItem,
+        ChiStore = PurchaseItem,
+        Shop = PurchaseItem,
+        InAppStore = PurchaseItem,
+        LoseParams = SpellSelection,
+        MainMenuPopup = SpellSelection,
+        UpgradeSelect = SpellSelection,
+        IslandMapFirstTimePopup = SpellSelection,
+        BuySpellCrystals = AddSpell,
+        LoadingPopup = Loading,
+        EnemyMenu = EnemiesInfo,
+        InGameMenu = Pause,
+        PausePopupView = Pause,
+        NotEnoughChiPopup = NotEnoughChi,
+        InsufficientFundsPopup = NotEnoughChi,
+        NotEnoughMoneyPopupView = NotEnoughChi,
+        ChiDeficitPopup = NotEnoughChi,
+        ShieldsPopup = Shield,
+        GameUpdatePopup = GameUpdate,
+        SpellInfoScreenPopup = SpellInfo,
+        PowerUps = ShieldPopup,
+        NoMoneyPopup = ShieldPopup,
+        ShieldInfoPopup = ShieldInfo,
+        CinematicPopup = Cinematic,
+        CinematicView = Cinematic,
+        NoInternetConnection = DownloadFailedPopup,
+        ConfirmPopup = Confirm,
+        ConfirmPopupView = Confirm,
+        AdPopup_NotEnoughGoldForUpgrade = Confirm,
+        SkillsPopup = SkillUpgrade,
+        UpgradeSkills = SkillUpgrade,
+        SkillTree = SkillUpgrade,
+        GameTypeSelection = GameTypeSelectionPopup,
+        AwardsScreenPopup = Award,
+        SurvivalGameOverParams = SurivalEndingPopup,
+        SurvivalEndingPopup = SurivalEndingPopup,
+        PopupRatePopup = RatingPopup,
+        LeaderboardScreenPopup = LeaderboardScreen,
+        LeaderboardPopup = LeaderboardScreen,
+        Leaderboard = LeaderboardScreen,
+        AssetBundleLoadingPopupView = AssetBundleLoadingPopup,
+        Error = ErrorPopup,
+        FacebookPopup = FacebookOverridePopup,
+        IslandMapInformationPopup = InformationPopup,
+        LevelStartSinglePurchasePopup = SinglePurchasePopup,
+        SingleSpellPurchasePopupView = SingleSpellPurchasePopup,
+        NotificationPopupView = NotificationPopup,
+        NotificationRequestPopup = NotificationPopup,
+        UserAgreementPopup = AgreementPopup,
+        UserAgreementPopupView = AgreementPopup,
+        ServerUnderConstructionPopup = UnderConstructionPopup
     }
 
     public enum DirectionTypes : byte
@@ -199,6 +386,11 @@ namespace PouSmashLibrary.Data.Helpers.Enums
         Right,
         Backward,
         Stationary,
+
+        Down = Forward,
+        Up = Backward,
+        None = Stationary,
+        Fireball
     }
     
     public enum DroppableTypes : byte
@@ -290,8 +482,11 @@ namespace PouSmashLibrary.Data.Helpers.Enums
         VampireGirlMiniBoss,
         AldorMiniBoss,
         BlackWizardMiniBoss,
-        CelionMiniBoss = 445
+        CelionMiniBoss = 445,
         #endregion
+
+        Enemy_030 = YaramaYaWho,
+        FirstCouatlMiniBoss = 114
     }
 
     public enum EnemyWeaponTypes : byte
@@ -310,7 +505,40 @@ namespace PouSmashLibrary.Data.Helpers.Enums
         FourthChakra,
         FifthChakra,
         SixthChakra,
-        SeventhChakra
+        SeventhChakra,
+
+        Empty = None,
+        none = None,
+        Episode_01 = FirstChakra,
+        Episode1 = FirstChakra,
+        episode1 = FirstChakra,
+        Chakra1 = FirstChakra,
+        Terra = FirstChakra,
+        Genesis = FirstChakra,
+        WindBoss = FirstChakra,
+        VeryEasy = FirstChakra,
+        Episode_02 = SecondChakra,
+        Episode2 = SecondChakra,
+        episode2 = SecondChakra,
+        Chakra2 = SecondChakra,
+        Suicide = SecondChakra,
+        TropicalBoss = SecondChakra,
+        Easy = SecondChakra,
+        Episode_03 = ThirdChakra,
+        Episode3 = ThirdChakra,
+        episode3 = ThirdChakra,
+        Chakra3 = ThirdChakra,
+        Animals = ThirdChakra,
+        StoneBoss = ThirdChakra,
+        Medium = ThirdChakra,
+        // the last episode the game has
+        Earth = ThirdChakra,
+        Episode_04 = FourthChakra,
+        Episode4 = FourthChakra,
+        Episode_05 = FifthChakra,
+        Episode_06 = SixthChakra,
+        Episode_07 = SeventhChakra,
+        Survival
     }
     
     public enum ErrorCodes
@@ -425,7 +653,18 @@ namespace PouSmashLibrary.Data.Helpers.Enums
         EmptyUsersTable = 240,
         MissingMailSubject = 250,
         MissingMailBody,
-        SendingMailError
+        SendingMailError,
+
+        None = OK,
+        CouldntSendMail = SendingMailError,
+        UserAlreadyHasShield = ShieldAlreadyOwned,
+
+        // client side only
+        LoginFailed = 300,
+        Fail,
+        GeneralProblem,
+        PurchaseFailed,
+        VideoPlayFail
     }
     
     public enum FacebookActionTypes
@@ -454,14 +693,31 @@ namespace PouSmashLibrary.Data.Helpers.Enums
     public enum FacebookShareTypes : byte
     {
         ShareOnWall,
-        ShareAction
+        ShareAction,
+
+        OnWall = ShareOnWall,
+        Share = ShareAction
     }
     
     public enum GameTypes : byte
     {
         None,
         Story,
-        Survival
+        Survival,
+
+        Normal = Story,
+        Level = Story,
+        Campaign = Story,
+        Episode = Story,
+        StandardGame = Story,
+        ChakraMode = Story,
+        Dungeon = Story,
+        Endless = Survival,
+        SurvivalMode = Survival,
+        DailySurvival = Survival,
+        StoryLevelInfinite = Survival,
+        Portal = Survival,
+        Boss = Survival
     }
     
     public enum HitTypes : byte
@@ -471,6 +727,20 @@ namespace PouSmashLibrary.Data.Helpers.Enums
         Skill,
         Spell,
         Shield,
+
+        GreenDeath = Skill,
+        IceFreeze = Spell,
+        Boomerang = Spell,
+        Magic = Spell,
+        Target,
+        Critical,
+        PlayerBaseHit,
+        AuraHit,
+        Normal,
+        NormalHit,
+        SkillOrSuperPowerHit,
+        Miss,
+        Player
     }
     
     public enum InteractionTypes : byte
@@ -505,13 +775,33 @@ namespace PouSmashLibrary.Data.Helpers.Enums
     {
         None,
         Failed,
-        Succeeded
+        Succeeded,
+
+        Empty = None,
+        Win = Succeeded,
+        Success = Succeeded,
+        Succesful = Succeeded,
+        Fail = Failed,
+        Failure = Failed,
+        Lose = Failed,
+        Lost = Failed,
+        Defeat = Failed,
+        CivilianKilled,
+        Quit
     }
     
     public enum LevelSuccessSubTypes : byte
     {
         None,
         NoDamage
+    }
+
+    public enum LoginStates : byte
+    {
+        GetServerStatusInfo = 1,
+        RequestConfigData,
+        DeserializeData,
+        RequestUserData
     }
 
     public enum PlatformTypes : byte
@@ -521,6 +811,9 @@ namespace PouSmashLibrary.Data.Helpers.Enums
         Android,
         Html5,
         Pc,
+
+        Undefined = Unknown,
+        PlayStore = Android
     }
 
     public enum PlayerSkillTypes : byte
@@ -530,6 +823,11 @@ namespace PouSmashLibrary.Data.Helpers.Enums
         Suicide,
         Animals,
         SoundOfDeath,
+
+        GreenDeath = Suicide,
+        sandEarth = Sand,
+        mangekyou = Suicide,
+        inu = Animals
     }
 
     public enum PlayerSpellTypes : byte
@@ -543,9 +841,33 @@ namespace PouSmashLibrary.Data.Helpers.Enums
         SlowTime,
         Fireball,
         CallKnights,
-        Consecration
+        Consecration,
+
+        Empty = None,
+        Heal = HealPlayer,
+        Death = Bomb,
+        Whirlwind = WhirlWind,
+        Stun = WhirlWind,
+        FreezeEnemy = IceFreeze,
+        Boomerang = BouncingDeath,
+        Slow = SlowTime,
+        SlowGame = SlowTime,
+        Hadouken = Fireball,
+        Stampede,
+        PouPou
     }
     
+    public enum ProductMainType : byte
+    {
+        None,
+        ChiPackage,
+        SpellPurchase,
+        SpellUpgrade,
+        SpecialOffers,
+        StarterPack,
+        RemoveAds
+    }
+
     public enum ProductTypes : byte
     {
         #region Coin Purchases
@@ -588,10 +910,24 @@ namespace PouSmashLibrary.Data.Helpers.Enums
         #endregion
 		
         #region Single Purchase
-        RemoveAds = 61
+        RemoveAds = 61,
         #endregion
+
+        ChiEnergy20 = Pack1,
+        ChiEnergy50 = Pack2,
+        ChiEnergy100 = Pack3,
+        WitchBlurin = SpecialOffer1,
+        WizardGirls = SpecialOffer2,
+        SummonerAmy = SpecialOffer3
     }
     
+    public enum PurchaseItemWidth : byte
+    {
+        // in width units; a row holds two
+        One = 1,
+        Two
+    }
+
     public enum ResourceTypes : byte
     {
         ChiEnergy = 1,
@@ -603,7 +939,16 @@ namespace PouSmashLibrary.Data.Helpers.Enums
     public enum RewardTypes : byte
     {
         ChiEnergy = 1,
-        Spell
+        Spell,
+
+        Chi_Energy = ChiEnergy,
+        DefaultCashType = ChiEnergy
+    }
+
+    public enum ShieldTypes : byte
+    {
+        // the golden shield, the best of the three an episode sells
+        Luxury = 3
     }
 
     public enum SocialPlatformTypes : byte
@@ -627,7 +972,44 @@ namespace PouSmashLibrary.Data.Helpers.Enums
         UnlockSurvival,
         UpgradeHomeBase,
 
-        Completed = 100
+        Completed = 100,
+
+        WelcomeTutorialFinished = FirstInformation,
+        HitColors = FirstFight,
+        FirstThrowCompleted = FirstFight,
+        TutorialStep2 = LearnSpell,
+        UpgradeButtonAnimation = UpgradeSpell,
+        SpellUpgrade = UpgradeSpell,
+        TutorialStep6 = PurchaseShield,
+        BuyGoldenChakra = PurchaseShield,
+        TutorialCompleted = Completed,
+        Finished = Completed,
+        AllStepsCompleted = Completed,
+
+        // steps no tutorial of this game reaches
+        LevelStart = 20,
+        Level5Extra,
+        PouPouStart,
+        MapSelectionAfterFirstPointLevel,
+        SurvivalTutorialWalkAround,
+        FirstTapFinished,
+        ThirdTapFinished,
+        FourthTapFinished,
+        FifthTapFinished,
+        SixthTapFinished,
+        SkillSelected,
+        SpellSelected,
+        SkillTested,
+        SpellTested,
+        GameWelcome,
+        KillACreature,
+        SelectASpell,
+        CastASpell,
+        SpellChargeUp,
+        LevelCompleted,
+        SpinTheWheel,
+        AcceptSpinTheWheelReward,
+        AbandonSpinTheWheelTutorial
     }
     
     public enum UpgradeObjectTypes : byte
@@ -637,5 +1019,11 @@ namespace PouSmashLibrary.Data.Helpers.Enums
         Skill,
         Aura,
         Shiled,
+    }
+
+    public enum UpgradeType : byte
+    {
+        Spell,
+        Skill
     }
 }

@@ -121,7 +121,7 @@ namespace Assets.Raldadex.GalriTro
 
             FireAdAdFinished(adType, isSuccessful, MediationTypes.Chartboost);
 
-            CRSRCoroutineController.DoAfterGivenTime(0.25f, () =>
+            MELRETRACoroutineController.DoAfterGivenTime(0.25f, () =>
             {
                 _pouSmash.CommonUiController.HideCommonBlockableBg();
             });
@@ -144,7 +144,7 @@ namespace Assets.Raldadex.GalriTro
         {
             FireAdAdFinished(adType, isSuccessful, MediationTypes.UnityAds);
 
-            CRSRCoroutineController.DoAfterGivenTime(0.25f, () =>
+            MELRETRACoroutineController.DoAfterGivenTime(0.25f, () =>
             {
                 _pouSmash.CommonUiController.HideCommonBlockableBg();
             });

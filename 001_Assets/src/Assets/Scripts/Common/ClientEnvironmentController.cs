@@ -39,6 +39,16 @@ namespace Assets.Scripts.Common
             }
         }
 
+        public string ServerStatusUrl
+        {
+            get { return ClientEnvironment == ClientEnvironment.Local ? _serverUrl[ClientEnvironment.Local] + "/data/serverStatus.json" : "http://cdn.example/data/serverStatus.json"; }
+        }
+
+        public string AssetBundleBaseUrl
+        {
+            get { return ClientEnvironment == ClientEnvironment.Local ? _serverUrl[ClientEnvironment.Local] + "/assetbundles" : "https://assetbundles.example/pou_smash"; }
+        }
+
         private void Awake()
         {
             Instance = this;

@@ -113,7 +113,7 @@ namespace Assets.Scripts.Common
 
         public void ArrangeGameButtons(bool isActive)
         {
-            PauseButton.gameObject.SetActive(isActive && _pouSmash.TutorialManager.CurrentTutorialStep > TutorialStep.HitColors);
+            PauseButton.gameObject.SetActive(isActive && _pouSmash.TutorialManager.CurrentTutorialStep > TutorialSteps.HitColors);
         }
 
         public void ArrangeCommonUIButtons(bool isActive)
@@ -127,14 +127,14 @@ namespace Assets.Scripts.Common
             if (PanelManager.ActivePanelView.ContentType != ContentType.MapPanel) return;
 
             BackButton.gameObject.SetActive(false);
-            _pouSmash.TransitionAnimationController.PlayAnimation(shownCallback: () =>
+            _pouSmash.TransitionAnimationController.PlayAnimation(0f, () =>
             {
                 if (_pouSmash.MapPanelView.ActiveView == _pouSmash.MapPanelView.EpisodeMap.gameObject)
                 {
                     _pouSmash.MapPanelView.HideEpisodeMap();
                     _pouSmash.MapPanelView.ShowEarthMap();
                 }
-            }, isBlocking: false);
+            }, false);
         }
 
         public void PlayButtonClick()
@@ -145,7 +145,7 @@ namespace Assets.Scripts.Common
 
         public void OnTestCinematicButtonClick()
         {
-            var cinematicPopupParams = new CinematicPopupParams(type: CinematicType.LevelEnd);
+            var cinematicPopupParams = new CinematicPopupParams(cinematicType: CinematicType.LevelEnd);
 
             Nav.Popup.OpenPopup(cinematicPopupParams);
         }
@@ -162,7 +162,7 @@ namespace Assets.Scripts.Common
 
         public void OnAchievementButtonClick()
         {
-            Nav.Popup.Open(ContentType.AchievementPopup);
+            Nav.Popup.Open(ContentType.AchievementScreen);
         }
 
         public void OnLeaderboardButtonClick()

@@ -23,7 +23,6 @@ using Assets.Scripts.Panels;
 using Assets.Scripts.Database;
 using Assets.Scripts.DTOs;
 using Assets.Scripts.DTOs.Enemy;
-using Assets.Scripts.DTOs.Level;
 using Assets.Scripts.Game.Responses;
 using Assets.Scripts.Game.LevelBg;
 using Assets.Scripts.Game.Spells;
@@ -172,7 +171,7 @@ namespace Assets.Scripts.Game
 
             if (_afterGameCoroutine != null)
             {
-                CRSRCoroutineController.StopChildCoroutine(_afterGameCoroutine);
+                MELRETRACoroutineController.StopChildCoroutine(_afterGameCoroutine);
                 _afterGameCoroutine = null;
             }
 
@@ -299,7 +298,7 @@ namespace Assets.Scripts.Game
 
             yield return new WaitForFixedUpdate();
 
-            CRSRCoroutineController.StartChildCoroutine(InGame());
+            MELRETRACoroutineController.StartChildCoroutine(InGame());
 
             yield break;
         }
@@ -338,7 +337,7 @@ namespace Assets.Scripts.Game
             }
 
             _pouSmash.CommonUiController.PauseButton.gameObject.SetActive(false);
-            _afterGameCoroutine = CRSRCoroutineController.StartChildCoroutine(AfterGame());
+            _afterGameCoroutine = MELRETRACoroutineController.StartChildCoroutine(AfterGame());
 
             yield break;
         }
@@ -411,7 +410,7 @@ namespace Assets.Scripts.Game
                     SpawnedBoss.PlayShortDefeatAnimation();
 
                     float waitTime = SpawnedBoss.GetComponent<EnemyAnimations>().GetActualAnimationWaitTime("ShortDefeated");
-                    CRSRCoroutineController.DoAfterGivenTime(waitTime, () =>
+                    MELRETRACoroutineController.DoAfterGivenTime(waitTime, () =>
                     {
                         Nav.Popup.Open(new VictoryParams("SUCCESS", "Level Completed !"), true);
                     });
@@ -715,7 +714,7 @@ namespace Assets.Scripts.Game
 
         public void OnStartGame()
         {
-            CRSRCoroutineController.StartChildCoroutine(BeforeGame());
+            MELRETRACoroutineController.StartChildCoroutine(BeforeGame());
         }
 
         public void SetPauseStatus(bool isPaused)

@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using PouSmashLibrary.Controllers.Base;
 using PouSmashLibrary.Data.Helpers.Enums;
-using PouSmashLibrary.Data.Models.LevelData;
 using UnityEngine;
-using UnityEngine.Serialization;
 
 namespace Assets.Scripts.Game
 {

@@ -4,8 +4,6 @@ using Assets.Scripts.Game.CharacterBehaviours;
 using Assets.Scripts.Game.Controllers;
 using PouSmashLibrary.Data;
 using PouSmashLibrary.Data.Helpers.Enums;
-using PouSmashLibrary.Data.Models.LevelData;
-using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,5 +1,4 @@
 using Assets.Scripts.Navigation;
-using PouSmashLibrary.Core;
 using UnityEngine;
 
 namespace Assets.Scripts.Navigation

@@ -182,7 +182,7 @@ namespace Assets.Scripts.DTOs.UserDatas
             var userSpells = new Dictionary<PlayerSpellTypes, UserSpell>();
             for (int i = 0; i < userSpellsDto.Count; i++)
             {
-                if (!this.UserSpells.ContainsKey((PlayerSpellTypes)userSpellsDto[i].spellId))
+                if (!userSpells.ContainsKey((PlayerSpellTypes)userSpellsDto[i].spellId))
                 {
                     userSpells.Add((PlayerSpellTypes)userSpellsDto[i].spellId, userSpellsDto[i]);
                 }
@@ -196,7 +196,7 @@ namespace Assets.Scripts.DTOs.UserDatas
             var userSkills = new Dictionary<PlayerSkillTypes, UserSkill>();
             for (int i = 0; i < userSkillsDto.Count; i++)
             {
-                if (!this.UserSkills.ContainsKey((PlayerSkillTypes)userSkillsDto[i].skillId))
+                if (!userSkills.ContainsKey((PlayerSkillTypes)userSkillsDto[i].skillId))
                 {
                     userSkills.Add((PlayerSkillTypes)userSkillsDto[i].skillId, userSkillsDto[i]);
                 }

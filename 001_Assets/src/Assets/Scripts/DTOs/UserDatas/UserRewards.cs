@@ -1,5 +1,4 @@
 using System;
-using Assets.Scripts.Enums;
 
 
 namespace Assets.Scripts.DTOs.UserDatas

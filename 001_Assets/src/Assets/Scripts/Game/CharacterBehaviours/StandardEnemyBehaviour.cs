@@ -6,7 +6,6 @@ using Assets.Plugins.Raldadex;
 using Assets.Scripts.Common;
 using Chronos;
 using PouSmashLibrary.Data.Helpers.Enums;
-using PouSmashLibrary.Data.Models;
 using Newtonsoft.Json.Linq;
 using PouSmashLibrary.Client.CoreController;
 using UnityEngine;

@@ -53,8 +53,8 @@ namespace Assets.Scripts.Game.Collidable
                         case BorderTypes.Bottom:
                            if (collision2D.contacts != null && collision2D.contacts.Length > 0)
                                _myStandardEnemyBehaviour.EnteredBaseArea(
-                                   collisionPoint: collision2D.contacts[0].point, 
-                                   fromDirection:  collision2D.contacts[0].normal);
+                                   hitPosition: collision2D.contacts[0].point, 
+                                   hitNormal:  collision2D.contacts[0].normal);
                             else
                             {
                                 _myStandardEnemyBehaviour.EnteredBaseArea();

@@ -6,7 +6,6 @@ using Assets.Scripts;
 using Assets.Scripts.Data.Helpers.Constants;
 using UnityEngine.SceneManagement;
 using Assets.Scripts.Game.Behaviours;
-using Assets.Scripts.Helpers.Constants;
 using Assets.Scripts.UI.Panels;
 using UnityEngine;
 using UnityEngine.UI;

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using BestHTTP;
 using Assets.Scripts.DTOs.UserDatas;
-using Assets.Scripts.Helpers.Enums;
 using Assets.Scripts.Helpers.Requests.Logic;
 using Assets.Scripts.Helpers.Utils;
 using Assets.Scripts.Navigation;

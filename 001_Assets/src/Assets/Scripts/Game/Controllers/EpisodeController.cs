@@ -1,6 +1,4 @@
 using Assets.Scripts.Game.Views;
-using DG.Tweening;
-using PouSmashLibrary.Data.Definitions;
 using PouSmashLibrary.Data.Helpers;
 using PouSmashLibrary.Data.Helpers.Enums;
 using PouSmashLibrary.Utils;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Chronos;
 using PouSmashLibrary.Data.Helpers.Enums;
-using PouSmashLibrary.Data.Resources;
 using Assets.Scripts.Game.CharacterBehaviours;
 using Assets.Scripts.Game.CharacterBehaviours.Bosses;
 using Assets.Scripts.Game.Controllers;

@@ -11,7 +11,6 @@ using BestHTTP;
 using UnityEngine;
 using UnityEngine.UI;
 using Assets.Scripts.DTOs;
-using Sirenix.OdinInspector;
 
 namespace Assets.Scripts.Game.Skills
 {

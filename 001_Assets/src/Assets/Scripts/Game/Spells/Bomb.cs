@@ -3,7 +3,6 @@ using Assets.Scripts.Game.Levels;
 using Assets.Scripts.Game.Models.DTO;
 using Assets.Scripts.Game.Spells;
 using Assets.Scripts.Game.Views;
-using Assets.Scripts.Helpers.Requests.Levels;
 using Assets.Scripts.Helpers.Requests.Logic;
 using Assets.Scripts.Helpers.Utils;
 using Assets.Scripts.Logic.Models;

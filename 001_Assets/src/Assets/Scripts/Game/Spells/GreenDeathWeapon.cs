@@ -1,4 +1,5 @@
 using PouSmashLibrary.Data.Helpers;
+using PouSmashLibrary.Data.Helpers.Enums;
 using UnityEngine;
 using Assets.Scripts.Game.CharacterBehaviours;
 using Assets.Scripts.Game.Collidable;

@@ -1,6 +1,7 @@
 using System;
 using BestHTTP;
 using PouSmashLibrary.Data.Helpers;
+using PouSmashLibrary.Data.Helpers.Enums;
 using UnityEngine;
 
 namespace Assets.Scripts.Game.Spells

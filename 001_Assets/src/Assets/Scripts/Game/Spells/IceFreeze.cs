@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using PouSmashLibrary.Data.Helpers;
+using PouSmashLibrary.Data.Helpers.Enums;
 using PouSmashLibrary.Data.Spell;
 using UnityEngine;
 

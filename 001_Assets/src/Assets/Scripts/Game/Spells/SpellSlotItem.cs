@@ -72,7 +72,7 @@ namespace Assets.Scripts.Game.Spells
             _buttonTransaction = true;
             SpellScreenView.PurchaseSpellCompleted += SpellScreenViewOnPurchaseSpellCompleted;
             SpellScreenView.UpgradeSpellCompleted += SpellScreenViewOnUpgradeSpellCompleted;
-            Nav.Popup.Open(new BuySpellInfoPopupParams(SpellType), playSound: true);
+            Nav.Popup.Open(new BuySpellInfoPopupParams(SpellType), animate: true);
         }
 
         private void PopupOnClosed(ContentType contentType)

@@ -3,7 +3,6 @@ using Assets.Scripts.Game.Skills;
 using Assets.Scripts.Game.Views;
 using Assets.Scripts.Helpers.Requests.Logic;
 using BestHTTP;
-using DarkTonic.MasterAudio;
 using PouSmashLibrary.Data.Helpers.Enums;
 using Facebook.Unity;
 using I2.Loc;

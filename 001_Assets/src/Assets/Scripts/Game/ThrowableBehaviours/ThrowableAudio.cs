@@ -19,7 +19,7 @@ namespace Assets.Scripts.Game.ThrowableBehaviours
             AudioSource audioSource,
             ulong audioDelay = 0)
         {
-            if (PouSmash.Instance.AudioController.GetEffectStatus() == AudioStatusTypes.Closed)
+            if (PouSmash.Instance.AudioController.GetEffectStatus() == Common.EffectStatus.Off)
             {
                 return;
             }

@@ -1,9 +1,7 @@
 namespace Assets.Scripts.Game.Views
 {
     using Assets.Scripts.DTOs.UserDatas;
-    using DTOs.workingdtos;
     using PouSmashLibrary.Data.Helpers.Enums;
-    using UIControllers;
     using UnityEngine;
     using UnityEngine.UI;
 

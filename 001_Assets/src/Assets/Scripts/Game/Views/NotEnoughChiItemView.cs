@@ -2,9 +2,7 @@ using System.Globalization;
 using Assets.Scripts.Common;
 using PouSmashLibrary.Data.Helpers;
 using PouSmashLibrary.Data.Helpers.Enums;
-using TMPro;
 using UnityEngine;
-using UnityEngine.Purchasing;
 using UnityEngine.UI;
 
 namespace Assets.Scripts.Game.Views

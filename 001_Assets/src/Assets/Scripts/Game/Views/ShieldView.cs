@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using Assets.Plugins.Raldadex;
-using Assets.Plugins.Raldadex.SceneManagment;
 using Assets.Scripts.DTOs.ShieldData;
 using Assets.Scripts.Game.Controllers;
 using Assets.Scripts.Game.Effects.ShieldEffects.Base;

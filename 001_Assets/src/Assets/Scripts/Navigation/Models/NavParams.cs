@@ -5,6 +5,7 @@ using Assets.Scripts.DTOs;
 using Assets.Scripts.DTOs.UserDatas;
 using Assets.Scripts.Views.Popups;
 using PouSmashLibrary.Data.Helpers;
+using Enums = PouSmashLibrary.Data.Helpers.Enums;
 
 namespace Assets.Scripts.Navigation.Models
 {

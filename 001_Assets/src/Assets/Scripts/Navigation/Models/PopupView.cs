@@ -4,6 +4,7 @@ using Assets.Scripts.Common;
 using Assets.Scripts.Navigation.Models;
 using Assets.Scripts.PopupScripts;
 using PouSmashLibrary.Data.Helpers;
+using Enums = PouSmashLibrary.Data.Helpers.Enums;
 using UnityEngine;
 using UnityEngine.UI;
 

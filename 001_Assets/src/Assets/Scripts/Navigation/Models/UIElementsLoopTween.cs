@@ -1,5 +1,4 @@
 using UnityEngine;
-using TMPro;
 using Assets.Plugins.Raldadex;
 using System.Collections;
 

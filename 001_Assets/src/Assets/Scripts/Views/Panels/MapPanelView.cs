@@ -8,7 +8,6 @@ using Assets.Scripts.Game.Map;
 using Assets.Scripts.Navigation;
 using Assets.Scripts.Navigation.Models;
 using Assets.Scripts.Rewards.rewardControllers;
-using Assets.Scripts.Utilities;
 using Assets.Scripts.Views.Popups;
 using PouSmashLibrary.Data.Helpers.Enums;
 using UnityEngine;

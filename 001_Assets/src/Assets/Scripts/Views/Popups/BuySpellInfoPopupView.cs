@@ -2,7 +2,6 @@ using Assets.Scripts.Game.Views;
 using Assets.Scripts.Navigation;
 using Assets.Scripts.Navigation.Models;
 using PouSmashLibrary.Data.Helpers.Enums;
-using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -11,7 +11,6 @@ using PouSmashLibrary.Data.Helpers.Enums;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.UI.Extensions;
-using ZestGames;
 
 namespace Assets.Scripts.Views.Popups
 {

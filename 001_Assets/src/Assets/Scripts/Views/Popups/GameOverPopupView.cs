@@ -696,7 +696,7 @@ namespace Assets.Scripts.Views.Popups
             Nav.Popup.Closed -= PopupOnClosed;
             if (contentType != ContentType.GameOverPopup)
                 return;
-            PouSmash.Instance.GamePanelView.StartGame(reloadLevelAndTimer: true);
+            PouSmash.Instance.GamePanelView.StartGame(resumedWithChiOrAd: true);
         }
     }
 }

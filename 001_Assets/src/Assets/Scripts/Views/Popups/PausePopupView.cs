@@ -312,7 +312,7 @@ namespace Assets.Scripts.Views.Popups
             _pouSmash.LevelController.IsSurvivalLevelRestarted = true;
             _pouSmash.GamePanelView.SetPauseStatus(false);
             SmashController.Instance.SetSmashStatus(false);
-            _pouSmash.CommonUiController.ArrangeGameButtons();
+            _pouSmash.CommonUiController.ArrangeGameButtons(true);
             _pouSmash.TimeKeeper.Clock("Enemy").paused = false;
             GameTypeSelectionPopupView gameTypeSelectionPopupView = Nav.Popup.Definitions[ContentType.GameTypeSelectionPopup].GetComponent<GameTypeSelectionPopupView>();
             gameTypeSelectionPopupView.LoadSurvival();
@@ -329,7 +329,7 @@ namespace Assets.Scripts.Views.Popups
 
             PouSmash.Instance.GamePanelView.SetPauseStatus(false);
             SmashController.Instance.SetSmashStatus(false);
-            PouSmash.Instance.CommonUiController.ArrangeGameButtons();
+            PouSmash.Instance.CommonUiController.ArrangeGameButtons(true);
             PouSmash.Instance.TimeKeeper.Clock("Enemy").paused = false;
             PouSmash.Instance.GamePanelView.StartGame();
         }

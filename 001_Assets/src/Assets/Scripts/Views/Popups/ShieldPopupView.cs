@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Assets.Scripts.Game.Views;
 using Assets.Scripts.Navigation;
 using Assets.Scripts.Navigation.Models;
-using Assets.Scripts.Utils;
 using I2.Loc;
 using PouSmashLibrary.Data.Helpers.Enums;
 using UnityEngine;

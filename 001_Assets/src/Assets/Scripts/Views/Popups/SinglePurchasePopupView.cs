@@ -4,7 +4,6 @@ using Assets.Scripts.DTOs;
 using Assets.Scripts.Game.Spells;
 using Assets.Scripts.Navigation;
 using Assets.Scripts.Navigation.Models;
-using Assets.Scripts.Utils;
 using I2.Loc;
 using PouSmashLibrary.Data.Helpers.Enums;
 using UnityEngine;

@@ -6,7 +6,6 @@ using Assets.Scripts.Navigation.Models;
 using BestHTTP;
 using I2.Loc;
 using LitJson;
-using PouSmashLibrary.Data.Constants;
 using PouSmashLibrary.Data.Helpers.Enums;
 using System.Collections.Generic;
 using UnityEngine;

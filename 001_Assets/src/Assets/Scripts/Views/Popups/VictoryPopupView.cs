@@ -87,7 +87,7 @@ namespace Assets.Scripts.Views.Popups
 
         void OnDisable()
         {
-            CreaButton.EnableMultiplePress();
+            CreaButton.EnableMultiplePress(true);
         }
         #endregion
 
@@ -122,7 +122,7 @@ namespace Assets.Scripts.Views.Popups
 
         protected override void Close()
         {
-            CreaButton.EnableMultiplePress();
+            CreaButton.EnableMultiplePress(true);
 
             LeanTween.scale(VictoryPanel.gameObject, Vector3.one * 0.45f, 0.25f).setEase(LeanTweenType.easeInBack).setOnComplete(
                     (() =>

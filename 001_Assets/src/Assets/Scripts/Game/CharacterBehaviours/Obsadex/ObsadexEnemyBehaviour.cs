@@ -1,6 +1,3 @@
-using Assets.Scripts.Utils;
-using Assets.Scripts.Utils.Extensions;
-using Assets.Scripts.Utils.GenericComponents;
 using UnityEngine;
 
 namespace Assets.Scripts.Game.CharacterBehaviours.Obsadex

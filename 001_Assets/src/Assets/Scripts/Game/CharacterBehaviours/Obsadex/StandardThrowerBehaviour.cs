@@ -3,9 +3,6 @@ using Assets.Plugins.Raldadex;
 using Assets.Scripts.Game.CharacterBehaviours.FirstChakra.BaykokArcher;
 using Assets.Scripts.Game.CharacterBehaviours.FirstChakra.WendigoThrower;
 using Assets.Scripts.Game.ThrowableBehaviours;
-using Assets.Scripts.Utils;
-using Assets.Scripts.Utils.Extensions;
-using Assets.Scripts.Utils.GenericComponents;
 using PouSmashLibrary.Data.Helpers.Enums;
 using Assets.Scripts.Game.Views;
 using UnityEngine;
@@ -236,7 +233,7 @@ namespace Assets.Scripts.Game.CharacterBehaviours.Obsadex
 
             if (!IsAttackCoroutineWorking)
             {
-                _myCoroutine = CRSRCoroutineController.StartChildCoroutine(AttackToHeroCoroutine(IsMiniBoss, delay));
+                _myCoroutine = MELRETRACoroutineController.StartChildCoroutine(AttackToHeroCoroutine(IsMiniBoss, delay));
             }
         }
 
@@ -314,13 +311,13 @@ namespace Assets.Scripts.Game.CharacterBehaviours.Obsadex
 
             if (_myCoroutine != null)
             {
-                CRSRCoroutineController.StopChildCoroutine(_myCoroutine);
+                MELRETRACoroutineController.StopChildCoroutine(_myCoroutine);
             }
 
             //if wendigo thrower is killed during projectile being thrown
             if (_baseThrowableBehaviour != null && !_baseThrowableBehaviour.IsMoving)
             {
-                CRSRCoroutineController.StopChildCoroutine(_myCoroutine);
+                MELRETRACoroutineController.StopChildCoroutine(_myCoroutine);
                 IsAttackCoroutineWorking = false;
                 onAttackEnded = true;
             }

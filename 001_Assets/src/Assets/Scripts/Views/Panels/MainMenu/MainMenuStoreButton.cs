@@ -1,6 +1,6 @@
 using System;
 using Assets.Scripts.Navigation.Models;
-using Assets.Scripts.Utilities;
+using PopupUIElementsTweenLoop = Assets.Scripts.Navigation.Models.UIElementsLoopTween;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,4 +1,3 @@
-using Assets.Scripts.Helpers.Server;
 using Assets.Scripts.Navigation;
 using Assets.Scripts.Navigation.Models;
 using CodeStage.AntiCheat.ObscuredTypes;

@@ -1,0 +1,8 @@
+namespace Assets.Scripts.Constants
+{
+    public enum NoInternetState : byte
+    {
+        Check,
+        TryAgain
+    }
+}

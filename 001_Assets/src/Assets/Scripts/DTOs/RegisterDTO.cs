@@ -1,0 +1,7 @@
+namespace Assets.Scripts.DTOs
+{
+    public class RegisterDTO
+    {
+        public string id { get; set; }
+    }
+}

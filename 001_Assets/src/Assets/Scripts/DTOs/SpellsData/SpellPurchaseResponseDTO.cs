@@ -1,0 +1,8 @@
+namespace Assets.Scripts.DTOs.SpellsData
+{
+    public class SpellPurchaseResponseDTO
+    {
+        public UserCurrency userCurrency { get; set; }
+        public UserSpell userSpell { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Assets.Scripts.DTOs
+{
+    public class UserCurrency
+    {
+        public int chiEnergy { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Assets.Scripts.Game.Controllers
+{
+    public enum ChiFlowTypes : byte
+    {
+        Increase,
+        Decrease,
+        Spend
+    }
+}

@@ -1,0 +1,8 @@
+namespace Assets.Scripts.Navigation.Models
+{
+    public enum GameUpdateType : byte
+    {
+        Optional,
+        Required
+    }
+}

@@ -1,0 +1,11 @@
+namespace Assets.Scripts.PopupScripts
+{
+    public enum PopupAnimationType : byte
+    {
+        None,
+        Scale,
+        Color,
+        Transition,
+        Move
+    }
+}

@@ -1,0 +1,6 @@
+public enum GameStates : byte
+{
+    BeforeGame,
+    InGame,
+    AfterGame
+}

@@ -1,0 +1,74 @@
+// Stand-in for Google Play Games (GooglePlayGames): signing in succeeds as the one local player of this machine;
+// achievement progress of the signed-in player is recorded in PlayGamesPlatform.Recorded and succeeds.
+using System;
+using System.Collections.Generic;
+using PluginSupport;
+using UnityEngine;
+using UnityEngine.SocialPlatforms;
+
+namespace GooglePlayGames
+{
+    public class PlayGamesPlatform : ISocialPlatform
+    {
+        private class LocalUser : ILocalUser
+        {
+            public bool authenticated { get; set; }
+        }
+
+        private readonly LocalUser _localUser = new LocalUser();
+
+        public static readonly List<string> Recorded = new List<string>();
+
+        public static bool DebugLogEnabled { get; set; }
+
+        public static PlayGamesPlatform Instance { get; } = new PlayGamesPlatform();
+
+        public ILocalUser localUser => _localUser;
+
+        public static PlayGamesPlatform Activate()
+        {
+            Social.Active = Instance;
+            return Instance;
+        }
+
+        public void Authenticate(Action<bool> callback, bool silent)
+        {
+            PluginLoop.Later(() =>
+            {
+                _localUser.authenticated = true;
+                if (DebugLogEnabled)
+                    Debug.Log("Play Games: signed in as " + LocalPlayer.Name + " (" + LocalPlayer.Id + ")");
+                callback?.Invoke(true);
+            });
+        }
+
+        public void SignOut() => _localUser.authenticated = false;
+
+        public void ReportProgress(string achievementID, double progress, Action<bool> callback)
+        {
+            if (_localUser.authenticated)
+                Recorded.Add($"ReportProgress {achievementID} {progress}");
+            callback?.Invoke(_localUser.authenticated);
+        }
+    }
+}
+
+namespace GooglePlayGames.BasicApi
+{
+    // The client's options; nothing here depends on them.
+    public class PlayGamesClientConfiguration
+    {
+        public class Builder
+        {
+            public Builder EnableSavedGames() => this;
+
+            public Builder RequestEmail() => this;
+
+            public Builder RequestIdToken() => this;
+
+            public Builder RequestServerAuthCode(bool forceRefresh) => this;
+
+            public PlayGamesClientConfiguration Build() => new PlayGamesClientConfiguration();
+        }
+    }
+}
