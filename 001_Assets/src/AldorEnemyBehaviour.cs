@@ -2,7 +2,6 @@ using System.Collections;
 using Assets.Plugins.Raldadex;
 using Assets.Scripts.Game;
 using Assets.Scripts.Game.CharacterBehaviours;
-using Assets.Scripts.Game.GameManagement;
 using PouSmashLibrary.Data.Helpers.Enums;
 using UnityEngine;
 

@@ -2,8 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.UI;
 using UnityEngine;
-using PouSmashLibrary.Account;
-using PouSmashLibrary.Account.Cloud;
 using PouSmashLibrary.Data.Helpers;
 using PouSmashLibrary.Data.Helpers.Enums;
 using UnityEngine.Analytics;

@@ -3,7 +3,6 @@ using Assets.Plugins.Raldadex;
 using Assets.Scripts;
 using Assets.Scripts.Game;
 using Assets.Scripts.Game.CharacterBehaviours;
-using Assets.Scripts.Game.GameManagement;
 using PouSmashLibrary.Data.Helpers.Enums;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using Assets.Scripts.Game;
-using Assets.Scripts.Game.GameManagement;
 using UnityEngine;
 using UnityEngine.UI;
 

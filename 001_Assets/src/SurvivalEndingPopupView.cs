@@ -1,7 +1,6 @@
 using System;
 using Assets.Raldadex.GalriTro;
 using Assets.Plugins.Raldadex;
-using Assets.Resources.Scripts.Methods;
 using Assets.Scripts;
 using Assets.Scripts.Common;
 using Assets.Scripts.DTOs.UserDatas;

@@ -118,9 +118,8 @@ namespace GameServer
             return Survival.Values.Sum(record => record.HighScore);
         }
 
-        // The login answer (UserDataDTO). userSpells / userSkills are objects keyed by id, in id order: LitJson maps
-        // them onto UserDataDTO's lists as nothing (not members of a list) and the client then reads them by position,
-        // entry i being spell / skill i + 1 (UserDataDTO.DeserializeUserSpellsandSkills).
+        // The login answer (UserDataDTO). userSpells / userSkills are arrays in id order from 1: the client also reads
+        // them by position, entry i being spell / skill i + 1 (UserDataDTO.DeserializeUserSpellsandSkills).
         public object Data()
         {
             return new
@@ -151,20 +150,22 @@ namespace GameServer
                     levelStarCounts = Stars.OrderBy(s => s.Key).Select(s => new { levelId = s.Key, levelStarCount = s.Value }).ToArray(),
                     survivalProgress = Survival.Select(s => new { episodeId = s.Key, maxReachedWave = s.Value.MaxReachedWave, highScore = s.Value.HighScore, lastPlayedTime = s.Value.LastPlayedTime }).ToArray()
                 },
-                userSpells = Spells.OrderBy(s => s.Key).ToDictionary(s => s.Key.ToString(), s => new
+                userSpells = Spells.OrderBy(s => s.Key).Select(s => new
                 {
+                    spellId = s.Key,
                     amount = s.Value.Amount,
                     level = s.Value.Level,
                     lastUsedTime = s.Value.LastUsedTime,
                     totalUsageAmount = s.Value.TotalUsageAmount,
                     levelUsageAmount = s.Value.LevelUsageAmount
-                }),
-                userSkills = Skills.OrderBy(s => s.Key).ToDictionary(s => s.Key.ToString(), s => new
+                }).ToArray(),
+                userSkills = Skills.OrderBy(s => s.Key).Select(s => new
                 {
+                    skillId = s.Key,
                     level = s.Value.Level,
                     lastUsedTime = s.Value.LastUsedTime,
                     usageAmount = s.Value.UsageAmount
-                }),
+                }).ToArray(),
                 userHomeBase = new { level = HomeBaseLevel },
                 userShields = ShieldTypes.Keys.OrderBy(e => e).Select(OwnedShield).ToArray()
             };

@@ -27,7 +27,7 @@ using Assets.Scripts.OneSignalPush;
 using Assets.Scripts.Tutorial;
 using Assets.Scripts.Views.Panels;
 using Assets.Scripts.Views.Popups;
-using AssetBundleVersioning;
+using static AssetBundleVersioning;
 using BestHTTP;
 using BestHTTP.Extensions;
 using Chronos;

@@ -131,16 +131,16 @@ namespace PouSmashLibrary.Data.Helpers.Enums
         Top,
         AttackBorder,
         ShieldBorder,
+        Null,
+        TopLeft,
+        TopRight,
+        BottomLeft,
+        Middle,
 
         AuraHealth = ShieldBorder,
         Shield = ShieldBorder,
         Hero = AttackBorder,
-        Null,
         None = Null,
-        TopLeft,
-        TopRight,
-        BottomLeft,
-        Middle
     }
     
     public enum ButtonType : byte
@@ -386,11 +386,11 @@ namespace PouSmashLibrary.Data.Helpers.Enums
         Right,
         Backward,
         Stationary,
+        Fireball,
 
         Down = Forward,
         Up = Backward,
         None = Stationary,
-        Fireball
     }
     
     public enum DroppableTypes : byte
@@ -506,6 +506,7 @@ namespace PouSmashLibrary.Data.Helpers.Enums
         FifthChakra,
         SixthChakra,
         SeventhChakra,
+        Survival,
 
         Empty = None,
         none = None,
@@ -538,7 +539,6 @@ namespace PouSmashLibrary.Data.Helpers.Enums
         Episode_05 = FifthChakra,
         Episode_06 = SixthChakra,
         Episode_07 = SeventhChakra,
-        Survival
     }
     
     public enum ErrorCodes
@@ -727,11 +727,6 @@ namespace PouSmashLibrary.Data.Helpers.Enums
         Skill,
         Spell,
         Shield,
-
-        GreenDeath = Skill,
-        IceFreeze = Spell,
-        Boomerang = Spell,
-        Magic = Spell,
         Target,
         Critical,
         PlayerBaseHit,
@@ -740,7 +735,12 @@ namespace PouSmashLibrary.Data.Helpers.Enums
         NormalHit,
         SkillOrSuperPowerHit,
         Miss,
-        Player
+        Player,
+
+        GreenDeath = Skill,
+        IceFreeze = Spell,
+        Boomerang = Spell,
+        Magic = Spell,
     }
     
     public enum InteractionTypes : byte
@@ -776,6 +776,8 @@ namespace PouSmashLibrary.Data.Helpers.Enums
         None,
         Failed,
         Succeeded,
+        CivilianKilled,
+        Quit,
 
         Empty = None,
         Win = Succeeded,
@@ -786,8 +788,6 @@ namespace PouSmashLibrary.Data.Helpers.Enums
         Lose = Failed,
         Lost = Failed,
         Defeat = Failed,
-        CivilianKilled,
-        Quit
     }
     
     public enum LevelSuccessSubTypes : byte
@@ -842,6 +842,8 @@ namespace PouSmashLibrary.Data.Helpers.Enums
         Fireball,
         CallKnights,
         Consecration,
+        Stampede,
+        PouPou,
 
         Empty = None,
         Heal = HealPlayer,
@@ -853,8 +855,6 @@ namespace PouSmashLibrary.Data.Helpers.Enums
         Slow = SlowTime,
         SlowGame = SlowTime,
         Hadouken = Fireball,
-        Stampede,
-        PouPou
     }
     
     public enum ProductMainType : byte

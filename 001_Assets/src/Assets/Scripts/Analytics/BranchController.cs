@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Assets.Scripts.Cache;
-using Assets.Scripts.Extensions;
 using Assets.Scripts.Game.Controllers;
 using Assets.Scripts.Helpers;
 using Assets.Scripts.Helpers.Requests.User;

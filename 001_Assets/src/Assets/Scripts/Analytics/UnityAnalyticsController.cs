@@ -1,11 +1,8 @@
 using Assets.Scripts.Common;
-using Assets.Scripts.Common.NotificationProvider.Models;
 using Assets.Scripts.Game.CharacterBehaviours;
 using Assets.Scripts.Game.Controllers;
-using Assets.Scripts.Game.Managers;
 using ChartboostSDK;
 using PouSmashLibrary.Data.Helpers.Enums;
-using PouSmashLibrary.UIHelpers.Views;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Analytics;

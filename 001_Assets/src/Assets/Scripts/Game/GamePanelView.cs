@@ -11,26 +11,20 @@ using Assets.Scripts.Game.CharacterBehaviours;
 using Assets.Scripts.Game.CharacterBehaviours.Bosses;
 using Assets.Scripts.Game.Manager;
 using Assets.Scripts.Game.Behaviours;
-using Assets.Scripts.Game.Service;
 using SRF;
 
-using Assets.Scripts.Models;
 using Assets.Scripts.Common;
 using Assets.Scripts.Game.Controllers;
 using Assets.Scripts.Navigation;
 using Assets.Scripts.Navigation.Models;
-using Assets.Scripts.Panels;
-using Assets.Scripts.Database;
 using Assets.Scripts.DTOs;
 using Assets.Scripts.DTOs.Enemy;
-using Assets.Scripts.Game.Responses;
 using Assets.Scripts.Game.LevelBg;
 using Assets.Scripts.Game.Spells;
 using Assets.Scripts.Game.Views;
 using Assets.Scripts.Game.Skills;
 
 using Assets.Plugins.Raldadex;
-using Assets.Scripts.CameraScripts;
 
 namespace Assets.Scripts.Game
 {

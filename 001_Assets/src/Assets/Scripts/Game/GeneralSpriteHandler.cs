@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using PouSmashLibrary.Controllers.Base;
 using PouSmashLibrary.Data.Helpers.Enums;
 using UnityEngine;
 

@@ -2,7 +2,6 @@ using Assets.Scripts;
 using Assets.Scripts.Navigation;
 using Assets.Scripts.Navigation.Models;
 using Assets.Plugins.Raldadex;
-using Assets.Scripts.Ads;
 using PouSmashLibrary.Data.Helpers.Enums;
 using UnityEngine;
 

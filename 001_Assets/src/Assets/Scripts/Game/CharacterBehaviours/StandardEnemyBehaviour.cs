@@ -7,7 +7,6 @@ using Assets.Scripts.Common;
 using Chronos;
 using PouSmashLibrary.Data.Helpers.Enums;
 using Newtonsoft.Json.Linq;
-using PouSmashLibrary.Client.CoreController;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

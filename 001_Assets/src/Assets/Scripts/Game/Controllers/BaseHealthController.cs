@@ -3,10 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using Assets.Plugins.Raldadex;
 using Assets.Scripts;
-using Assets.Scripts.Data.Helpers.Constants;
 using UnityEngine.SceneManagement;
 using Assets.Scripts.Game.Behaviours;
-using Assets.Scripts.UI.Panels;
 using UnityEngine;
 using UnityEngine.UI;
 

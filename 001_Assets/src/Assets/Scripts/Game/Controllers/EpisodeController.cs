@@ -1,8 +1,6 @@
 using Assets.Scripts.Game.Views;
 using PouSmashLibrary.Data.Helpers;
 using PouSmashLibrary.Data.Helpers.Enums;
-using PouSmashLibrary.Utils;
-using PouSmashLibrary.Utils.Pous;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

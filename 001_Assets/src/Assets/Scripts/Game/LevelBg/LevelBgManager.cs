@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Plugins.Raldadex;
 using Assets.Scripts.Game.Behaviours;
-using Assets.Scripts.Game.Data;
-using Assets.Scripts.Game.Extensions;
 using UnityEngine;
 using UnityEngine.UI;
 

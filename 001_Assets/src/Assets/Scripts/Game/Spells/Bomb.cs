@@ -1,11 +1,8 @@
 using Assets.Scripts.Game.CharacterBehaviours;
-using Assets.Scripts.Game.Levels;
-using Assets.Scripts.Game.Models.DTO;
 using Assets.Scripts.Game.Spells;
 using Assets.Scripts.Game.Views;
 using Assets.Scripts.Helpers.Requests.Logic;
 using Assets.Scripts.Helpers.Utils;
-using Assets.Scripts.Logic.Models;
 using Assets.Scripts.Navigation;
 using BestHTTP;
 using Assets.Plugins.Raldadex;

@@ -8,7 +8,6 @@ using Facebook.Unity;
 using I2.Loc;
 using LitJson;
 using Assets.Scripts.Helpers;
-using Assets.Scripts.Navigation.Models.Popup;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 using UnityEngine.UI;

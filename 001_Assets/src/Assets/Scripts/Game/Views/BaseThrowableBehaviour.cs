@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using Assets.Scripts.Achievements;
 using Assets.Scripts.Game.CharacterBehaviours.Obsadex;
-using Assets.Scripts.Game.Constants;
 
 using Assets.Scripts.Game.Spells;
 using Assets.Scripts.Game.ThrowableBehaviours;

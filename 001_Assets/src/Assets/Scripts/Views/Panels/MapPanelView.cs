@@ -7,7 +7,6 @@ using Assets.Scripts.Game.Controllers;
 using Assets.Scripts.Game.Map;
 using Assets.Scripts.Navigation;
 using Assets.Scripts.Navigation.Models;
-using Assets.Scripts.Rewards.rewardControllers;
 using Assets.Scripts.Views.Popups;
 using PouSmashLibrary.Data.Helpers.Enums;
 using UnityEngine;

@@ -8,7 +8,6 @@ using Assets.Scripts.Navigation.Models;
 using BestHTTP;
 using I2.Loc;
 using LitJson;
-using PouSmash.Data.Tutorial.Model;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

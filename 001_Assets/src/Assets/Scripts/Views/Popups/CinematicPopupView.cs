@@ -5,7 +5,6 @@ using Assets.Scripts.Navigation;
 using Assets.Scripts.Navigation.Models;
 using CodeStage.AntiCheat.ObscuredTypes;
 using PouSmashLibrary.Data.Helpers.Enums;
-using PouSmashLibrary.Services;
 using System;
 using System.Collections;
 using System.Collections.Generic;

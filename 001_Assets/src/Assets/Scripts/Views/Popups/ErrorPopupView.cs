@@ -2,7 +2,6 @@ using Assets.Scripts.Common;
 using Assets.Scripts.Helpers.Utils;
 using Assets.Scripts.Navigation;
 using Assets.Scripts.Navigation.Models;
-using Assets.Scripts.Services;
 using PouSmashLibrary.Data.Helpers.Enums;
 using System;
 using UnityEngine.UI;

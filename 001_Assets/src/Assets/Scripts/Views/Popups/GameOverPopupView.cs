@@ -8,7 +8,6 @@ using Assets.Scripts.DTOs.UserDatas;
 using Assets.Scripts.Game.Controllers;
 using Assets.Scripts.Helpers.Requests.Logic;
 using Assets.Scripts.Helpers.Utils;
-using Assets.Scripts.Models.GameModels;
 using Assets.Scripts.Navigation;
 using Assets.Scripts.Navigation.Models;
 using BestHTTP;

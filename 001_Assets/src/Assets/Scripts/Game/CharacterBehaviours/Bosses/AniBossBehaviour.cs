@@ -4,7 +4,6 @@ using Assets.Plugins.Raldadex;
 using UnityEngine;
 using Assets.Scripts.Common;
 using PouSmashLibrary.Data.Helpers.Enums;
-using Game.ScriptableObjects.Dto.Bosses;
 using Assets.Scripts.Game.Manager;
 using Assets.Scripts.Game.Controllers;
 

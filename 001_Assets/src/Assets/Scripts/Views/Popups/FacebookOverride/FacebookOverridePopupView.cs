@@ -1,10 +1,8 @@
 using Assets.Plugins.Raldadex;
 using Assets.Scripts.Achievements;
 using Assets.Scripts.Common;
-using Assets.Scripts.Lab;
 using Assets.Scripts.Navigation;
 using Assets.Scripts.Navigation.Models;
-using Assets.Scripts.Profile;
 using CodeStage.AntiCheat.ObscuredTypes;
 using I2.Loc;
 using PouSmashLibrary.Data.Helpers;
