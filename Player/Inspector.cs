@@ -18,6 +18,8 @@ namespace PouSmashPlayer
         private static readonly Assembly Engine = typeof(GameObject).Assembly;
         private static Dictionary<string, Type> _types;
         private static RuntimeAnimatorController _clips;
+        private static Dictionary<(Type, string), HashSet<Type>> _needs;
+        private static readonly HashSet<((Type, string), Type)> Switched = new HashSet<((Type, string), Type)>();
 
         // The clips every animator of a built object reports (the waits of the scripts read their lengths).
         public static readonly (string name, float length)[] Clips =
@@ -100,16 +102,24 @@ namespace PouSmashPlayer
         {
             var go = new GameObject(name);
             go.transform.SetParent(parent, false);
-            foreach (Type c in components)
+            foreach (Type c in components.Where(c => c != null))
                 Add(go, c);
             return go;
         }
 
         public static Component Add(GameObject go, Type type)
         {
-            Component c = type == typeof(Transform) ? go.transform : go.GetComponent(type) ?? go.AddComponent(type);
+            Component c = type == typeof(Transform) ? go.transform : go.GetComponent(type);
+            if (c != null)
+                return c;
+            if (type.Namespace == "UnityEngine.UI")
+                go.AddComponent<RectTransform>();
+            c = go.AddComponent(type);
             if (c is Animator animator && animator.runtimeAnimatorController == null)
                 animator.runtimeAnimatorController = AnimatorClips;
+            for (Type t = type; t != null && t.Assembly == Game; t = t.BaseType)
+                foreach (Type needed in Needs(t, "").Where(n => typeof(Component).IsAssignableFrom(n) && Fillable(n)).ToArray())
+                    Add(go, needed);
             return c;
         }
 
@@ -123,12 +133,38 @@ namespace PouSmashPlayer
                 Component owner = queue.Dequeue();
                 foreach (FieldInfo f in InspectorFields(owner.GetType()))
                 {
-                    if (IsNull(f.GetValue(owner)))
+                    object value = f.GetValue(owner);
+                    if (Scenes.Layout.TryGetValue(owner.GetType().Name + "." + f.Name, out Func<Component, object> layout) &&
+                        (IsNull(value) || IsDictionary(f.FieldType)))
+                        Place(owner, f, layout(owner), queue);
+                    else if (f.IsDefined(typeof(HideInInspector)))
+                    {
+                        // Unity serializes hidden fields too: a list or serializable class is there, empty.
+                        if (value == null && Collection(f.FieldType) is Type element)
+                            f.SetValue(owner, f.FieldType.IsArray ? Array.CreateInstance(element, 0) : Activator.CreateInstance(f.FieldType));
+                    }
+                    else if (IsNull(value))
                         FillEmpty(owner, f, scope, queue);
-                    else if (f.GetValue(owner) is IEnumerable dictionary && IsDictionary(f.FieldType))
-                        FillDictionary(owner, f, dictionary, scope, queue);
+                    else if (value is IEnumerable dictionary && IsDictionary(f.FieldType))
+                        FillDictionary(owner, f, dictionary, queue);
                 }
             }
+        }
+
+        private static Type Collection(Type t) =>
+            t.IsArray ? t.GetElementType() : t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) ? t.GetGenericArguments()[0] : null;
+
+        // A laid-out value (Scenes.Layout): its new objects' scripts are filled in turn.
+        private static void Place(Component owner, FieldInfo f, object value, Queue<Component> queue)
+        {
+            if (value is Array array && !f.FieldType.IsArray)
+                value = Activator.CreateInstance(f.FieldType, new object[] { array });
+            if (!IsDictionary(f.FieldType))
+                foreach (object o in value as IList ?? new[] { value })
+                    if ((o as GameObject ?? (o as Component)?.gameObject) is GameObject go)
+                        foreach (Component added in Hierarchy(go).SelectMany(Components))
+                            queue.Enqueue(added);
+            f.SetValue(owner, value);
         }
 
         public static IEnumerable<GameObject> Hierarchy(GameObject root)
@@ -142,32 +178,31 @@ namespace PouSmashPlayer
         public static IEnumerable<Component> Components(GameObject go) =>
             go.GetComponentsInChildren<Component>(true).Where(c => c.gameObject == go && !(c is Transform));
 
-        // What Unity serializes and shows: public or [SerializeField] instance fields, not [HideInInspector]/[NonSerialized].
+        // What Unity serializes: public or [SerializeField] instance fields, not [NonSerialized].
         private static IEnumerable<FieldInfo> InspectorFields(Type type)
         {
             for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(Component); t = t.BaseType)
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsInitOnly && !f.IsNotSerialized &&
-                        !f.IsDefined(typeof(HideInInspector)))
+                    if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsInitOnly && !f.IsNotSerialized)
                         yield return f;
         }
 
         private static void FillEmpty(Component owner, FieldInfo f, IList<GameObject> scope, Queue<Component> queue)
         {
             Type t = f.FieldType;
-            Type element = t.IsArray ? t.GetElementType() : t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) ? t.GetGenericArguments()[0] : null;
+            Type element = Collection(t);
             object value = null;
             if (t == typeof(GameObject))
-                value = Prefabs.IsPrefabField(f.Name) ? Prefabs.ForField(f.Name) : Child(owner.transform, f.Name);
+                value = Prefabs.IsPrefabField(f.Name) ? Prefabs.ForField(f.Name, Needs(f)) : New(owner, f, t, f.Name, queue).gameObject;
             else if (typeof(Component).IsAssignableFrom(t))
-                value = Reference(owner, t, f.Name, scope, queue);
+                value = Reference(owner, f, scope, queue);
             else if (element != null && Fillable(element))
             {
                 IList items = t.IsArray ? Array.CreateInstance(element, ListSize) : (IList)Activator.CreateInstance(t);
                 for (int i = 0; i < ListSize; i++)
                 {
-                    object item = element == typeof(GameObject) ? Child(owner.transform, f.Name + i)
-                        : typeof(Component).IsAssignableFrom(element) ? New(owner, element, f.Name + i, queue) : Asset(element, f.Name + i);
+                    object item = element == typeof(GameObject) ? New(owner, f, element, f.Name + i, queue).gameObject
+                        : typeof(Component).IsAssignableFrom(element) ? New(owner, f, element, f.Name + i, queue) : Asset(element, f.Name + i);
                     if (t.IsArray)
                         items[i] = item;
                     else
@@ -180,16 +215,21 @@ namespace PouSmashPlayer
             else if (IsDictionary(t))
             {
                 value = Activator.CreateInstance(t);
-                FillDictionary(owner, f, (IEnumerable)value, scope, queue);
+                FillDictionary(owner, f, (IEnumerable)value, queue);
             }
+            else if (element != null)
+                value = t.IsArray ? Array.CreateInstance(element, 0) : Activator.CreateInstance(t);
+            else if (t.IsClass && t.IsSerializable && t.Assembly == Game && t.GetConstructor(Type.EmptyTypes) != null)
+                value = Activator.CreateInstance(t);
             if (!IsNull(value))
                 f.SetValue(owner, value);
         }
 
         // A script's reference to one of the game's objects is the one such object in scope; if there is none, the
         // object (or widget, which always is its own) is made under the owner. Screens and characters are never made so.
-        private static Component Reference(Component owner, Type t, string name, IList<GameObject> scope, Queue<Component> queue)
+        private static Component Reference(Component owner, FieldInfo f, IList<GameObject> scope, Queue<Component> queue)
         {
+            Type t = f.FieldType;
             if (t.Assembly != Engine)
             {
                 Component[] found = scope.Where(r => r != null).SelectMany(Hierarchy).Select(go => go.GetComponent(t)).Where(c => c != null).ToArray();
@@ -198,7 +238,7 @@ namespace PouSmashPlayer
                 if (typeof(ContentBase).IsAssignableFrom(t) || Is(t, "BaseEnemyBehaviour") || Is(t, "BaseThrowableBehaviour") || Is(t, "BaseDroppableBehaviour"))
                     return null;
             }
-            return Fillable(t) ? New(owner, t, name, queue) : null;
+            return Fillable(t) ? New(owner, f, t, f.Name, queue) : null;
         }
 
         private static bool Fillable(Type t) =>
@@ -206,18 +246,109 @@ namespace PouSmashPlayer
                 ? !typeof(ContentBase).IsAssignableFrom(t) && !Is(t, "BaseEnemyBehaviour") && !Is(t, "BaseThrowableBehaviour") && !Is(t, "BaseDroppableBehaviour")
                 : t.GetConstructor(Type.EmptyTypes) != null));
 
-        private static Component New(Component owner, Type t, string name, Queue<Component> queue)
+        // A new object under the owner for its field: of the field's class, with what the scripts GetComponent on it.
+        private static Component New(Component owner, FieldInfo f, Type t, string name, Queue<Component> queue)
         {
             GameObject go = Child(owner.transform, name);
             if (t == typeof(RectTransform))
                 go.AddComponent<RectTransform>();
-            Component c = t == typeof(Transform) || t == typeof(RectTransform) ? go.transform : Add(go, t);
-            // Overlays that show themselves (NoInternetPopupView...) start hidden.
-            if (t.Name.EndsWith("PopupView"))
+            Component c = t == typeof(GameObject) || t == typeof(Transform) || t == typeof(RectTransform) ? go.transform : Add(go, t);
+            foreach (Type needed in Needs(f).Where(n => typeof(Component).IsAssignableFrom(n) && Fillable(n)))
+                if (Add(go, needed) is MonoBehaviour script && script.GetType().Assembly == Game && Switched.Contains(((f.DeclaringType, f.Name), needed)))
+                    script.enabled = false;
+            if (Components(go).Any(script => ShowsItself(script.GetType())))
                 go.SetActive(false);
             foreach (Component added in Components(go))
                 queue.Enqueue(added);
             return c;
+        }
+
+        // What the scripts GetComponent<T>() on the object a field holds (on it, its gameObject or transform, or a clone of
+        // of it); with no field, what a script GetComponent<T>()s on its own object.
+        public static IEnumerable<Type> Needs(FieldInfo f) => Needs(f.DeclaringType, f.Name);
+
+        private static IEnumerable<Type> Needs(Type owner, string field)
+        {
+            if (_needs == null)
+            {
+                _needs = new Dictionary<(Type, string), HashSet<Type>>();
+                foreach (Type t in Game.GetTypes())
+                    foreach (MethodBase m in t.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                        ScanGetComponents(m);
+            }
+            return _needs.TryGetValue((owner, field), out HashSet<Type> needs) ? needs : Enumerable.Empty<Type>();
+        }
+
+        // IL: ldfld F; [call Instantiate | get_gameObject | get_transform]; call(virt) GetComponent<T>, or ldarg.0 (this); call(virt) GetComponent<T>
+        private static void ScanGetComponents(MethodBase m)
+        {
+            byte[] il = m.GetMethodBody()?.GetILAsByteArray() ?? new byte[0];
+            for (int i = 0; i + 6 <= il.Length; i++)
+            {
+                (Type, string) key;
+                int at = i + 5;
+                if (il[i] == 0x02 && !m.IsStatic)
+                    (key, at) = ((m.DeclaringType, ""), i + 1);
+                else if (il[i] == 0x7B && Resolve(m, il, i + 1, (module, token) => module.ResolveField(token)) is FieldInfo field)
+                    key = (field.DeclaringType, field.Name);
+                else
+                    continue;
+                MethodBase call = Call(m, il, at);
+                if (call != null && key.Item2 != "" && (call.Name == "Instantiate" || call.Name == "get_gameObject" || call.Name == "get_transform"))
+                    call = Call(m, il, at += 5);
+                if (call is MethodInfo get && get.Name == "GetComponent" && get.IsGenericMethod)
+                {
+                    if (!_needs.ContainsKey(key))
+                        _needs[key] = new HashSet<Type>();
+                    _needs[key].Add(get.GetGenericArguments()[0]);
+                    // GetComponent<T>().enabled = x (x a one-byte load): the script switches it on when wanted.
+                    if (at + 11 <= il.Length && il[at + 5] >= 0x02 && il[at + 5] <= 0x17 && Call(m, il, at + 6)?.Name == "set_enabled")
+                        Switched.Add((key, get.GetGenericArguments()[0]));
+                }
+            }
+        }
+
+        private static MethodBase Call(MethodBase m, byte[] il, int at) =>
+            at + 5 <= il.Length && (il[at] == 0x28 || il[at] == 0x6F) ? Resolve(m, il, at + 1, (module, token) => module.ResolveMethod(token)) : null;
+
+        private static T Resolve<T>(MethodBase m, byte[] il, int at, Func<Module, int, T> resolve) where T : class
+        {
+            try
+            {
+                return resolve(m.Module, BitConverter.ToInt32(il, at));
+            }
+            catch (ArgumentException)
+            {
+                return null;
+            }
+        }
+
+        // A screen whose Awake subscribes to an event listens from the scene's start, so it is in the scene shown
+        // (MapPanelView waits for the user's data); the others are hidden until opened.
+        public static bool ListensOnWake(Type view)
+        {
+            MethodBase awake = view.GetMethod("Awake", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            byte[] il = awake?.GetMethodBody()?.GetILAsByteArray() ?? new byte[0];
+            return Enumerable.Range(0, il.Length).Any(i => (il[i] == 0x28 || il[i] == 0x6F) && Call(awake, il, i)?.Name.StartsWith("add_") == true);
+        }
+
+        // A script that shows its own object (gameObject.SetActive(true): overlays, the in-game HUD, the health bar) is
+        // hidden in the scene until it does.
+        private static bool ShowsItself(Type type)
+        {
+            MethodInfo getGameObject = typeof(Component).GetProperty("gameObject").GetMethod;
+            MethodInfo setActive = typeof(GameObject).GetMethod("SetActive");
+            for (Type t = type; t != null && t.Assembly == Game; t = t.BaseType)
+                foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    byte[] il = m.GetMethodBody()?.GetILAsByteArray() ?? new byte[0];
+                    // ldarg.0; call(virt) get_gameObject; ldc.i4.1; call(virt) SetActive
+                    for (int i = 0; i + 12 <= il.Length; i++)
+                        if (il[i] == 0x02 && (il[i + 1] == 0x28 || il[i + 1] == 0x6F) && il[i + 6] == 0x17 && (il[i + 7] == 0x28 || il[i + 7] == 0x6F) &&
+                            Call(m, il, i + 1) == getGameObject && Call(m, il, i + 7) == setActive)
+                            return true;
+                }
+            return false;
         }
 
         // Sprites, clips and textures are blank placeholders named after the field; an animator's controller gives the clips.
@@ -239,7 +370,7 @@ namespace PouSmashPlayer
         }
 
         // An enum-keyed map of clips, sprites or objects gets one entry per key, as the inspector lists them.
-        private static void FillDictionary(Component owner, FieldInfo f, IEnumerable dictionary, IList<GameObject> scope, Queue<Component> queue)
+        private static void FillDictionary(Component owner, FieldInfo f, IEnumerable dictionary, Queue<Component> queue)
         {
             Type b = dictionary.GetType();
             while (!b.IsGenericType || b.GetGenericTypeDefinition() != typeof(SerializableDictionary<,>))
@@ -251,8 +382,11 @@ namespace PouSmashPlayer
             foreach (object k in Enum.GetValues(key).Cast<object>().Distinct())
             {
                 string name = Enum.GetName(key, k);
-                object item = value == typeof(GameObject) ? Child(owner.transform, name)
-                    : typeof(Component).IsAssignableFrom(value) ? New(owner, value, name, queue) : Asset(value, name);
+                object item = value == typeof(GameObject) ? New(owner, f, value, name, queue).gameObject
+                    : typeof(Component).IsAssignableFrom(value) ? New(owner, f, value, name, queue) : Asset(value, name);
+                // An item's own field of the key's type holds its key (an EpisodeItemView's EpisodeType).
+                foreach (FieldInfo own in item is Component ? InspectorFields(value).Where(x => x.FieldType == key) : Enumerable.Empty<FieldInfo>())
+                    own.SetValue(item, k);
                 add.Invoke(dictionary, new[] { k, item });
             }
         }

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using PouSmashLibrary.Data.Helpers.Enums;
 using UnityEngine;
-using UnityEngine.UI;
 using static PouSmashPlayer.Inspector;
 
 namespace PouSmashPlayer
@@ -53,14 +52,14 @@ namespace PouSmashPlayer
         public static bool IsPrefabField(string name) => PrefabField.IsMatch(name);
 
         // A list item or effect: its script (from the field's name), an Image, and its own references filled.
-        public static GameObject ForField(string field)
+        public static GameObject ForField(string field, IEnumerable<Type> needs)
         {
             if (ByField.TryGetValue(field, out GameObject prefab))
                 return prefab;
             string stem = Regex.Replace(field, "(Prefab|GameObject|Object)$", "");
             string scripts = ItemScripts.TryGetValue(field, out string s) ? s
                 : new[] { stem + "View", stem, stem + "Behaviour" }.FirstOrDefault(n => T(n) != null && typeof(Component).IsAssignableFrom(T(n)));
-            return ByField[field] = Make(stem, "RectTransform Image " + scripts);
+            return ByField[field] = Make(stem, $"RectTransform Image {scripts} {string.Join(" ", needs.Select(n => n.Name))}");
         }
 
         // A prefab of the named components (names the game doesn't have are left out), its references filled within it.
@@ -111,24 +110,31 @@ namespace PouSmashPlayer
         // with the script its type calls for; throwers get their "<EnemyType>_Missile".
         public static void RegisterCharacters()
         {
-            IEnumerable<string> names = Enum.GetValues(typeof(EnemyType)).Cast<EnemyType>().Distinct().Select(t => t.ToString()).Append("Sanshee");
-            foreach (string name in names)
+            IEnumerable<(string, EnemyType)> characters = Enum.GetValues(typeof(EnemyType)).Cast<EnemyType>().Distinct()
+                .Select(t => (t.ToString(), t)).Append(("Sanshee", EnemyType.Jackuu));
+            foreach ((string name, EnemyType type) in characters)
             {
                 string stem = name.Replace("MiniBoss", "");
                 string script = Characters.TryGetValue(stem, out string known) ? known
                     : new[] { stem + "EnemyBehaviour", stem + "Behaviour", Regex.Replace(stem, "[0-9]+$", "1") + "Behaviour" }
                         .FirstOrDefault(n => T(n) != null && Is(T(n), "BaseEnemyBehaviour")) ?? "StandardEnemyBehaviour";
                 bool boss = T(script) != null && Is(T(script), "StandardBossBehaviour");
+                // A thrower's prefab holds its missile (the game also finds it by name, "<EnemyType>_Missile").
+                GameObject missile = T(script) != null && Is(T(script), "StandardThrowerBehaviour")
+                    ? Missiles[name + "_Missile"] = Make(name + "_Missile", "BaseThrowableBehaviour CollidableEnemyWeapon BoxCollider2D Animator SpriteRenderer", 0, Trigger)
+                    : null;
                 GameObject prefab = Make(name, $"{script} EnemyAnimations Animator SpriteRenderer CircleCollider2D Rigidbody2D " +
                     (boss ? "CollidableBoss" : "CollidableEnemy"), boss ? BossLayer : EnemyLayer, p =>
                     {
+                        // Scripts read their character's data at Awake, before the wave says which it is.
+                        Set(Script(p, script), "EnemyType", type);
+                        if (missile != null)
+                            Set(Script(p, script), "EnemyWeaponPrefab", missile);
                         if (name.EndsWith("MiniBoss") && T("MiniBossBar") != null)
                             Child(p.transform, "MiniBossBar", T("MiniBossBar"));
                     });
                 AssetBundle.RegisterPrefab(name, prefab);
                 AssetBundle.RegisterPrefab(name + "_ShortAnim", prefab);
-                if (T(script) != null && Is(T(script), "StandardThrowerBehaviour"))
-                    Missiles[name + "_Missile"] = Make(name + "_Missile", "BaseThrowableBehaviour CollidableEnemyWeapon CircleCollider2D Animator SpriteRenderer", 0, Trigger);
             }
         }
 
@@ -142,7 +148,7 @@ namespace PouSmashPlayer
                 var list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(resource));
                 foreach ((string name, GameObject prefab) in items)
                 {
-                    object r = Activator.CreateInstance(resource, prefab);
+                    object r = Activator.CreateInstance(resource, new object[] { prefab });
                     Set(r, "Name", name);
                     list.Add(r);
                 }

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Assets.Scripts.Navigation.Models;
 using PouSmashLibrary.Data.Helpers.Enums;
 using UnityEngine;
@@ -25,6 +26,74 @@ namespace PouSmashPlayer
             ["ShieldScreenPopupView"] = ContentType.Shield,
             ["SkillScreenView"] = ContentType.SkillUpgrade
         };
+
+        // What the Game scene lays out beyond plain references: the playfield (spawn points at the top, the base, its
+        // borders and the missiles' targets at the bottom; enemies walk about one unit a second) and the map's level pins.
+        public static readonly Dictionary<string, Func<Component, object>> Layout = new Dictionary<string, Func<Component, object>>
+        {
+            ["GamePanelView.LeftBorder"] = o => Border(o, "LeftBorder", BorderTypes.Left, new Vector3(-4, 1), new Vector2(1, 20)),
+            ["GamePanelView.RightBorder"] = o => Border(o, "RightBorder", BorderTypes.Right, new Vector3(4, 1), new Vector2(1, 20)),
+            ["GamePanelView.BottomBorder"] = o => Border(o, "BottomBorder", BorderTypes.Bottom, new Vector3(0, -5), new Vector2(10, 1)),
+            ["GamePanelView.TopBorder"] = o => Border(o, "TopBorder", BorderTypes.Top, new Vector3(0, 10), new Vector2(10, 1)),
+            ["GamePanelView.BaseTransform"] = o => Row(o.transform, "BaseTransform", -6, 1)[0],
+            ["GamePanelView.EnemyPositionDetector"] = o => Row(o.transform, "EnemyPositionDetector", -4.5f, 1)[0],
+            ["GamePanelView.ArrowTargets"] = o => Row(o.transform, "ArrowTarget", -5.5f, ListSize),
+            ["WaveManager.SpawnPoses"] = o => Row((Transform)Get(o, "SpawnPosesObject") ?? o.transform, "SpawnPos", 7, ListSize),
+            ["WaveManager.BossLevelCreatureSpawnLocations"] = o => Row(o.transform, "BossLevelCreatureSpawnLocation", 0, Episodes + 1, 0),
+            ["WaveManager.BossSpawnLocations"] = o => Row(o.transform, "BossSpawnLocation", 5, Episodes, 0),
+            ["WaveManager.BossSpawnLocationsForOrdinaryLevels"] = o => Row(o.transform, "BossSpawnLocationForOrdinaryLevels", 5, Episodes, 0),
+            // Six backgrounds on screen (the sixth the top one) and one more scrolling in.
+            ["LevelBgManager.LevelBackgroundRawImages"] = o => Enumerable.Range(0, 7)
+                .Select(i => (UnityEngine.UI.Image)Add(Child(o.transform, "LevelBackgroundRawImage" + i), typeof(UnityEngine.UI.Image))).ToArray(),
+            ["LevelBgManager.LevelBackgroundTextures"] = o => Blanks("Background", Episodes * 8),
+            ["LevelBgManager.BonusLevelBackgroundTextures"] = o => Blanks("BonusBackground", 6),
+            // The episode map (EpisodeController and its level pins) is shown by MapPanelView.ShowEpisodeMap.
+            ["MapPanelView.EpisodeMap"] = o => Hidden(Child(o.transform, "EpisodeMap", typeof(RectTransform), T("EpisodeController"))).transform,
+            ["EpisodeController.LevelPins"] = o => Enumerable.Range(1, 40).Select(i => Child(o.transform, "LevelItem_" + i, T(i == 40 ? "BossLevelItemView" : "LevelItemView") ?? typeof(Transform))).ToArray(),
+            ["EpisodeController.MapPinImagesDictionary"] = o => Sprites(o, "MapPinImagesDictionary", "BossActivePin", "BossDisabledPin",
+                "BossIndicatorActive", "BossIndicatorDisabled", "BossIndicatorSuccess", "BossSuccessPin")
+        };
+
+        // Slots for the backgrounds the bundles give (8 per episode, 6 bonus ones).
+        private static Sprite[] Blanks(string name, int count) =>
+            Enumerable.Range(1, count).Select(i => new Sprite { name = name + i }).ToArray();
+
+        private static GameObject Hidden(GameObject go)
+        {
+            go.SetActive(false);
+            return go;
+        }
+
+        private static Component Single(string className) =>
+            Roots.Where(r => r != null).SelectMany(Hierarchy).Select(go => Script(go, className)).FirstOrDefault(c => c != null);
+
+        // A name-keyed sprite map with the names the scripts read.
+        private static object Sprites(Component owner, string field, params string[] names)
+        {
+            object map = Get(owner, field) ?? Activator.CreateInstance(owner.GetType().GetField(field).FieldType);
+            foreach (string name in names)
+                map.GetType().GetMethod("Add").Invoke(map, new object[] { name, new Sprite { name = name } });
+            return map;
+        }
+
+        // Points in a row across the playfield at height y (or all at x = 0 when spacing is 0).
+        private static Transform[] Row(Transform parent, string name, float y, int count, float spacing = 1f) =>
+            Enumerable.Range(0, count).Select(i =>
+            {
+                Transform t = Child(parent, count == 1 ? name : name + i).transform;
+                t.localPosition = new Vector3((i - (count - 1) / 2f) * spacing, y);
+                return t;
+            }).ToArray();
+
+        private static Transform Border(Component owner, string name, BorderTypes type, Vector3 position, Vector2 size)
+        {
+            GameObject go = Child(owner.transform, name, typeof(RectTransform), typeof(BoxCollider2D), T("CollidableBorder"));
+            go.transform.localPosition = position;
+            ((RectTransform)go.transform).sizeDelta = size;
+            go.GetComponent<BoxCollider2D>().size = size;
+            Set(Script(go, "CollidableBorder"), "BorderTypes", type);
+            return go.transform;
+        }
 
         public static void Register()
         {
@@ -59,34 +128,26 @@ namespace PouSmashPlayer
             Set(Script(environment, "ClientEnvironmentController"), "ClientVersion", ClientVersion);
             Set(Script(versioning, "AssetBundleVersioning"), "EpisodeAssetBundles", BundleVersions(T("AssetBundleVersioning")));
             pool.GetComponent<ObjectPoolManager>().PoolList = Prefabs.PoolList();
-            Load(pouSmash, environment, versioning, analytics, internet, pool, camera, canvas);
+            // The screens first: what they hold (the maps, the playfield's managers) is made within them.
+            Load(canvas, pouSmash, environment, versioning, analytics, internet, pool, camera);
 
             // The asset manager (made for AssetBundleController.AssetManager) lists what the bundles and the game give.
-            Component assetManager = Roots.Where(r => r != null).SelectMany(Hierarchy).Select(go => Script(go, "AssetManager")).FirstOrDefault(c => c != null);
+            Component assetManager = Single("AssetManager");
             if (assetManager != null)
                 Prefabs.FillAssetManager(assetManager);
         }
 
-        private static GameObject Root(string name, params Type[] components)
-        {
-            var go = new GameObject(name);
-            go.SetActive(false);
-            foreach (Type c in components.Where(c => c != null))
-                Add(go, c);
-            return go;
-        }
+        private static GameObject Root(string name, params Type[] components) => Child(null, name, components);
 
-        // Fills the new scene's references, then wakes it, as a loaded scene does (Awake, OnEnable; Start next frame).
+        // Fills the new scene's references; the engine wakes the scene once it is built (Awake, OnEnable; Start next frame).
         private static void Load(params GameObject[] roots)
         {
             Roots.RemoveAll(r => r == null);
             Roots.AddRange(roots);
             Fill(roots, Roots);
-            foreach (GameObject root in roots)
-                root.SetActive(true);
         }
 
-        // One inactive object per screen class, in its manager's Definitions under the screen's ContentType.
+        // One object per screen class (hidden until opened, see ListensOnWake), in its manager's Definitions under its ContentType.
         private static void AddViews(GameObject canvas, Type viewBase)
         {
             if (viewBase == null)
@@ -101,7 +162,8 @@ namespace PouSmashPlayer
                     continue;
                 }
                 GameObject go = Child(canvas.transform, view.Name, typeof(RectTransform));
-                go.SetActive(false);
+                if (!ListensOnWake(view))
+                    go.SetActive(false);
                 var content = (ContentBase)Add(go, view);
                 content.ContentType = type.Value;
                 manager.Definitions.Add(type.Value, content);

@@ -1,6 +1,26 @@
-// Stand-in for the Chartboost SDK (ChartboostSDK): the ad locations and impression errors the game names; no ad is ever shown.
+// Stand-in for the Chartboost SDK (ChartboostSDK): the ad locations and impression errors the game names, and caching that never finds an ad.
+using System;
+using PluginSupport;
+
 namespace ChartboostSDK
 {
+    // No ad is ever cached: a cache request fails on the next frame with NoAdFound.
+    public static class Chartboost
+    {
+        public static event Action<CBLocation, CBImpressionError> didFailToLoadInterstitial;
+        public static event Action<CBLocation, CBImpressionError> didFailToLoadRewardedVideo;
+
+        public static bool hasInterstitial(CBLocation location) => false;
+
+        public static bool hasRewardedVideo(CBLocation location) => false;
+
+        public static void cacheInterstitial(CBLocation location) =>
+            PluginLoop.Later(() => didFailToLoadInterstitial?.Invoke(location, CBImpressionError.NoAdFound));
+
+        public static void cacheRewardedVideo(CBLocation location) =>
+            PluginLoop.Later(() => didFailToLoadRewardedVideo?.Invoke(location, CBImpressionError.NoAdFound));
+    }
+
     public class CBLocation
     {
         public static readonly CBLocation Default = new CBLocation("Default");

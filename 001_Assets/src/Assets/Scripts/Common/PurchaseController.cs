@@ -11,10 +11,6 @@ using UnityEngine.Purchasing;
 
 namespace Assets.Scripts.Common
 {
-    // The chi pile shown for a pack, by the least chi it stands for.
-    [Serializable]
-    public class ChiVisualDictionary : SerializableDictionary<int, GameObject> { }
-
     [Serializable]
     public class ProductSpriteDictionary : SerializableDictionary<ProductTypes, Sprite> { }
 
@@ -26,7 +22,8 @@ namespace Assets.Scripts.Common
         private const string SpellUseAmountKey = "SpellUseAmount_";
         private const string DestinationSpellUseAmountKey = "DestinationSpellUseAmount";
 
-        public ChiVisualDictionary ChiVisualObjects;
+        // Chi piles from small to big, one for each chi pack of the store
+        public List<GameObject> ChiVisualObjects;
         public ProductSpriteDictionary SpecialPackIcons;
 
         public event Action<ProductTypes, string, string, decimal> PurchaseItemStarted;
@@ -251,17 +248,12 @@ namespace Assets.Scripts.Common
 
         #region Visuals
 
-        // The biggest pile the amount reaches, or the smallest one.
+        // The pile of the biggest chi pack the amount reaches (the smallest pile below them all).
         public GameObject GetChiVisualObject(float chiAmount)
         {
-            var visuals = ChiVisualObjects.OrderBy(v => v.Key).ToList();
-            GameObject visualObject = visuals[0].Value;
-            foreach (var visual in visuals)
-            {
-                if (visual.Key <= chiAmount)
-                    visualObject = visual.Value;
-            }
-            return visualObject;
+            int reachedPacks = _pouSmash.StoreProducts.Count(p =>
+                p.productType.GetProductMainType() == ProductMainType.ChiPackage && p.GetChiAmount() <= chiAmount);
+            return ChiVisualObjects[Math.Clamp(reachedPacks - 1, 0, ChiVisualObjects.Count - 1)];
         }
 
         public Sprite GetSpecialPackIcon(ProductTypes productType)

@@ -1,0 +1,170 @@
+// PouSmash's start: plays the Unity player's part (the player loop and the typed commands: look, click, tap, wait)
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using Assets.Scripts.Navigation.Models;
+using UnityEngine;
+using UnityEngine.UI;
+using static PouSmashPlayer.Inspector;
+
+namespace PouSmashPlayer
+{
+    public static class Program
+    {
+        public static void Main()
+        {
+            Scenes.Register();
+            Prefabs.RegisterCharacters();
+            UnityEngine.SceneManagement.SceneManager.LoadScene("Loading");
+            Engine.Step();
+
+            string line;
+            while ((line = Console.ReadLine()) != null)
+            {
+                string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                if (words.Length == 0 || words[0].StartsWith("#"))
+                    continue;
+                Console.WriteLine("> " + line.Trim());
+                try
+                {
+                    Run(words);
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine($"Player: {line.Trim()} failed: {e}");
+                }
+            }
+            Engine.Quit();
+        }
+
+        private static void Run(string[] w)
+        {
+            switch (w[0])
+            {
+                case "look":
+                    Look();
+                    break;
+                case "click" when w.Length >= 3:
+                    Click(w[1], w[2], w.Length > 3 ? string.Join(" ", w.Skip(3)) : null);
+                    Engine.Step();
+                    break;
+                case "tap" when w.Length == 2:
+                    GameObject target = Targets(w[1]).Select(c => c.gameObject).FirstOrDefault() ?? Named(w[1]).FirstOrDefault();
+                    if (target == null)
+                        Console.WriteLine($"Player: nothing active is called {w[1]}");
+                    else
+                        Input.SetTouches(new Touch { position = target.transform.position, phase = TouchPhase.Began });
+                    Engine.Step();
+                    break;
+                case "wait" when w.Length == 2:
+                    Engine.Run(float.Parse(w[1], CultureInfo.InvariantCulture));
+                    break;
+                default:
+                    Console.WriteLine("Player: commands are look | click OBJECT METHOD [ARG] | tap OBJECT | wait SECONDS");
+                    break;
+            }
+        }
+
+        private static IEnumerable<GameObject> Named(string name) =>
+            UnityEngine.Object.FindObjectsOfType<GameObject>().Where(go => go.name == name || go.name == name + "(Clone)");
+
+        // The active scripts of the objects so named, and the active scripts of that class.
+        private static IEnumerable<Component> Targets(string name) =>
+            Named(name).SelectMany(Components).Concat(UnityEngine.Object.FindObjectsOfType<MonoBehaviour>()
+                .Where(mb => Bases(mb.GetType()).Any(t => t.Name == name)));
+
+        private static IEnumerable<Type> Bases(Type type)
+        {
+            for (Type t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+                yield return t;
+        }
+
+        // What a button wired to METHOD does: the call, with the argument converted to the parameter's type.
+        private static void Click(string name, string method, string arg)
+        {
+            foreach (Component c in Targets(name))
+            {
+                MethodInfo m = Bases(c.GetType()).SelectMany(t => t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    .FirstOrDefault(mi => mi.Name == method && mi.GetParameters().Length == (arg == null ? 0 : 1));
+                if (m == null)
+                    continue;
+                object[] args = arg == null ? null : new[] { Convert(arg, m.GetParameters()[0].ParameterType) };
+                try
+                {
+                    if (m.Invoke(c, args) is IEnumerator routine && c is MonoBehaviour mb)
+                        mb.StartCoroutine(routine);
+                }
+                catch (TargetInvocationException e)
+                {
+                    Console.WriteLine("Exception: " + e.InnerException);
+                }
+                return;
+            }
+            Console.WriteLine($"Player: no active {name} has {method}({(arg == null ? "" : "ARG")})");
+        }
+
+        private static object Convert(string arg, Type type) =>
+            type.IsEnum ? Enum.Parse(type, arg, true) : System.Convert.ChangeType(arg, type, CultureInfo.InvariantCulture);
+
+        // The open screens with their active buttons and texts, and in play the wave, enemies, base health, chi and spells.
+        private static void Look()
+        {
+            Console.WriteLine($"time {Time.time:0.00}s");
+            var shown = new HashSet<Component>();
+            foreach (ContentManagerBase manager in UnityEngine.Object.FindObjectsOfType<ContentManagerBase>())
+                foreach (var entry in manager.Definitions.Where(d => d.Value != null && d.Value.gameObject.activeInHierarchy))
+                {
+                    string kind = manager.GetType().Name.Replace("Manager", "").ToLowerInvariant();
+                    Describe($"{kind} {Canonical(entry.Key)} {entry.Value.GetType().Name}{(manager.ActiveView == entry.Value ? " (active)" : "")}", entry.Value);
+                    shown.Add(entry.Value);
+                }
+            foreach (MonoBehaviour overlay in UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().Where(mb => mb.GetType().Name.EndsWith("PopupView") && !shown.Contains(mb)))
+                Describe("overlay " + overlay.GetType().Name, overlay);
+
+            foreach (var hud in UnityEngine.Object.FindObjectsOfType<MonoBehaviour>()
+                .Where(mb => mb.GetType().Assembly == typeof(ContentBase).Assembly && !(mb is ContentBase) && mb.GetComponentInParent<ContentBase>() == null && Clicks(mb.GetType()).Any())
+                .GroupBy(mb => mb.GetType()))
+                Console.WriteLine($"hud {hud.Key.Name} click: {string.Join(", ", Clicks(hud.Key))}");
+
+            object pouSmash = T("PouSmash")?.GetProperty("Instance")?.GetValue(null);
+            if (!(Get(pouSmash, "GamePanelView") is Component game) || !game.gameObject.activeInHierarchy)
+                return;
+            Console.WriteLine($"play: state {Get(game, "CurrentGameState")}, level {Get(Get(Get(pouSmash, "LevelController"), "CurrentLevel"), "id")}, " +
+                $"wave {Get(Get(game, "WaveManager"), "CurrentWaveNumber")}, base health {Get(Get(Get(pouSmash, "CommonUiController"), "BaseHealthController"), "CurrentBaseHealth")}, " +
+                $"chi {Get(Get(pouSmash, "ChiEnergyController"), "CurrentChiEnergyAmount")}");
+            if (Get(game, "SpellAmountDict") is IDictionary spells)
+                Console.WriteLine("  spells: " + string.Join(", ", spells.Keys.Cast<object>().Select(k => $"{k}={spells[k]}")));
+            if (Get(game, "SpawnedBoss") is Component boss && boss)
+                Console.WriteLine($"  boss {boss.name} at {boss.transform.position}");
+            if (Get(game, "SpawnedEnemiesDict") is IDictionary enemies)
+                foreach (Component enemy in enemies.Values.OfType<Component>().Where(e => e && e.gameObject.activeInHierarchy))
+                    Console.WriteLine($"  enemy {enemy.name} #{Get(enemy, "EnemyId")} {Get(enemy, "EnemyType")} at {enemy.transform.position}");
+        }
+
+        // A screen's first name in the enum (the others are the names scripts also use for it).
+        private static string Canonical(Enum value) =>
+            value.GetType().GetFields(BindingFlags.Public | BindingFlags.Static).First(f => f.GetValue(null).Equals(value)).Name;
+
+        private static void Describe(string title, Component view)
+        {
+            Console.WriteLine(title);
+            Button[] buttons = view.GetComponentsInChildren<Button>();
+            if (buttons.Length > 0)
+                Console.WriteLine("  buttons: " + string.Join(", ", buttons.Select(b => b.name + (b.interactable ? "" : " (disabled)"))));
+            Text[] texts = view.GetComponentsInChildren<Text>().Where(t => !string.IsNullOrEmpty(t.text)).ToArray();
+            if (texts.Length > 0)
+                Console.WriteLine("  texts: " + string.Join("; ", texts.Select(t => $"{t.name}={t.text.Replace("\n", " ")}")));
+            if (Clicks(view.GetType()).Any())
+                Console.WriteLine("  click: " + string.Join(", ", Clicks(view.GetType())));
+        }
+
+        // The handlers a scene's buttons are wired to (On...Click...).
+        private static IEnumerable<string> Clicks(Type type) =>
+            Bases(type).TakeWhile(t => t != typeof(PopupView) && t != typeof(ContentBase))
+                .SelectMany(t => t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                .Where(m => m.Name.StartsWith("On") && m.Name.Contains("Click")).Select(m => m.Name).Distinct();
+    }
+}
