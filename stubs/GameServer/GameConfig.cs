@@ -285,11 +285,13 @@ namespace GameServer
                     {
                         type = MiniBosses[episode - 1][(seed / 10) % MiniBosses[episode - 1].Length];
                     }
-                    enemies.Add(Spawn(type, i % 3, (seed + 2 * i + wave) % 5 + 1, 1.5 * i));
+                    // WaveManager times a wave's enemies ('ca', seconds) on the wall clock, which runs far slower
+                    // than the simulated game clock: close spacing keeps them coming in game time.
+                    enemies.Add(Spawn(type, i % 3, (seed + 2 * i + wave) % 5 + 1, 0.2 * i));
                 }
                 if (wave == 2 && inEpisode >= 3)
                 {
-                    enemies.Add(Spawn(Civilians[episode - 1], 0, (seed + 3) % 5 + 1, 2.0));
+                    enemies.Add(Spawn(Civilians[episode - 1], 0, (seed + 3) % 5 + 1, 0.3));
                 }
                 waves.Add(new { wid = wave, waveEnemies = enemies });
             }

@@ -334,7 +334,7 @@ namespace Assets.Scripts.Common
 
             FireGameSceneLoaded();
 
-            MELRETRACoroutineController.StartChildCoroutine(UnloadAsyncScene("Loading", OnSceneUnloadCompleted));
+            MELRETRACoroutineController.StartChildCoroutine(UnloadAsyncScene("Loading"));
         }
 
         private void OnSceneUnloadCompleted(AsyncOperation asyncLoad)
