@@ -25,7 +25,8 @@ namespace PouSmashPlayer
         public static readonly (string name, float length)[] Clips =
         {
             ("Walk", 1f), ("Die", 0.5f), ("SkillDie", 0.5f), ("Shoot", 0.5f), ("Attack", 0.5f), ("Attack2Receive", 0.5f),
-            ("Attack3", 0.5f), ("TeleportOut", 0.5f), ("TeleportIn", 0.5f), ("PrepareToCharge", 0.5f), ("Interrupt", 0.5f),
+            ("Attack1", 0.5f), ("Attack2", 0.5f), ("Attack3", 0.5f),
+            ("Attack1Launch", 0.3f), ("Attack2Launch", 0.3f), ("TeleportOut", 0.5f), ("TeleportIn", 0.5f), ("PrepareToCharge", 0.5f), ("Interrupt", 0.5f),
             ("ShortInterrupt", 0.3f), ("ShortDefeated", 1f), ("Defeated", 1f), ("Close", 0.3f), ("Play", 0.5f)
         };
 
@@ -115,6 +116,9 @@ namespace PouSmashPlayer
             if (type.Namespace == "UnityEngine.UI")
                 go.AddComponent<RectTransform>();
             c = go.AddComponent(type);
+            // A UI button comes with the Image that is its target graphic.
+            if (c is UnityEngine.UI.Button)
+                Add(go, typeof(UnityEngine.UI.Image));
             if (c is Animator animator && animator.runtimeAnimatorController == null)
                 animator.runtimeAnimatorController = AnimatorClips;
             for (Type t = type; t != null && t.Assembly == Game; t = t.BaseType)

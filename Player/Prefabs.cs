@@ -110,6 +110,7 @@ namespace PouSmashPlayer
         // with the script its type calls for; throwers get their "<EnemyType>_Missile".
         public static void RegisterCharacters()
         {
+            ByField.Clear(); // an engine reset destroyed the prefabs made before
             IEnumerable<(string, EnemyType)> characters = Enum.GetValues(typeof(EnemyType)).Cast<EnemyType>().Distinct()
                 .Select(t => (t.ToString(), t)).Append(("Sanshee", EnemyType.Jackuu));
             foreach ((string name, EnemyType type) in characters)

@@ -3,6 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using Assets.Scripts.Navigation.Models;
@@ -14,30 +15,46 @@ namespace PouSmashPlayer
 {
     public static class Program
     {
+        // Where the commands print (the tests capture it).
+        private static TextWriter Out = Console.Out;
+
         public static void Main()
+        {
+            Start();
+            string line;
+            while ((line = Console.ReadLine()) != null)
+            {
+                if (line.Trim().Length > 0 && !line.Trim().StartsWith("#"))
+                {
+                    Console.WriteLine("> " + line.Trim());
+                    Execute(line, Console.Out);
+                }
+            }
+            Engine.Quit();
+        }
+
+        // What the Unity player does at launch: the scenes and prefabs, then "Loading".
+        public static void Start()
         {
             Scenes.Register();
             Prefabs.RegisterCharacters();
             UnityEngine.SceneManagement.SceneManager.LoadScene("Loading");
             Engine.Step();
+        }
 
-            string line;
-            while ((line = Console.ReadLine()) != null)
+        // One command line (look, click, tap, wait), printing to output.
+        public static void Execute(string line, TextWriter output)
+        {
+            Out = output;
+            string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            try
             {
-                string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-                if (words.Length == 0 || words[0].StartsWith("#"))
-                    continue;
-                Console.WriteLine("> " + line.Trim());
-                try
-                {
-                    Run(words);
-                }
-                catch (Exception e)
-                {
-                    Console.WriteLine($"Player: {line.Trim()} failed: {e}");
-                }
+                Run(words);
             }
-            Engine.Quit();
+            catch (Exception e)
+            {
+                Out.WriteLine($"Player: {line.Trim()} failed: {e}");
+            }
         }
 
         private static void Run(string[] w)
@@ -54,16 +71,22 @@ namespace PouSmashPlayer
                 case "tap" when w.Length == 2:
                     GameObject target = Targets(w[1]).Select(c => c.gameObject).FirstOrDefault() ?? Named(w[1]).FirstOrDefault();
                     if (target == null)
-                        Console.WriteLine($"Player: nothing active is called {w[1]}");
-                    else
-                        Input.SetTouches(new Touch { position = target.transform.position, phase = TouchPhase.Began });
+                    {
+                        Out.WriteLine($"Player: nothing active is called {w[1]}");
+                        Engine.Step();
+                        break;
+                    }
+                    Vector2 at = target.transform.position;
+                    Input.SetTouches(new Touch { position = at, phase = TouchPhase.Began });
+                    Engine.Step();
+                    Input.SetTouches(new Touch { position = at, phase = TouchPhase.Ended }); // the finger lifts in the next frame
                     Engine.Step();
                     break;
                 case "wait" when w.Length == 2:
                     Engine.Run(float.Parse(w[1], CultureInfo.InvariantCulture));
                     break;
                 default:
-                    Console.WriteLine("Player: commands are look | click OBJECT METHOD [ARG] | tap OBJECT | wait SECONDS");
+                    Out.WriteLine("Player: commands are look | click OBJECT METHOD [ARG] | tap OBJECT | wait SECONDS");
                     break;
             }
         }
@@ -99,11 +122,11 @@ namespace PouSmashPlayer
                 }
                 catch (TargetInvocationException e)
                 {
-                    Console.WriteLine("Exception: " + e.InnerException);
+                    Out.WriteLine("Exception: " + e.InnerException);
                 }
                 return;
             }
-            Console.WriteLine($"Player: no active {name} has {method}({(arg == null ? "" : "ARG")})");
+            Out.WriteLine($"Player: no active {name} has {method}({(arg == null ? "" : "ARG")})");
         }
 
         private static object Convert(string arg, Type type) =>
@@ -112,7 +135,7 @@ namespace PouSmashPlayer
         // The open screens with their active buttons and texts, and in play the wave, enemies, base health, chi and spells.
         private static void Look()
         {
-            Console.WriteLine($"time {Time.time:0.00}s");
+            Out.WriteLine($"time {Time.time:0.00}s");
             var shown = new HashSet<Component>();
             foreach (ContentManagerBase manager in UnityEngine.Object.FindObjectsOfType<ContentManagerBase>())
                 foreach (var entry in manager.Definitions.Where(d => d.Value != null && d.Value.gameObject.activeInHierarchy))
@@ -127,21 +150,21 @@ namespace PouSmashPlayer
             foreach (var hud in UnityEngine.Object.FindObjectsOfType<MonoBehaviour>()
                 .Where(mb => mb.GetType().Assembly == typeof(ContentBase).Assembly && !(mb is ContentBase) && mb.GetComponentInParent<ContentBase>() == null && Clicks(mb.GetType()).Any())
                 .GroupBy(mb => mb.GetType()))
-                Console.WriteLine($"hud {hud.Key.Name} click: {string.Join(", ", Clicks(hud.Key))}");
+                Out.WriteLine($"hud {hud.Key.Name} click: {string.Join(", ", Clicks(hud.Key))}");
 
             object pouSmash = T("PouSmash")?.GetProperty("Instance")?.GetValue(null);
             if (!(Get(pouSmash, "GamePanelView") is Component game) || !game.gameObject.activeInHierarchy)
                 return;
-            Console.WriteLine($"play: state {Get(game, "CurrentGameState")}, level {Get(Get(Get(pouSmash, "LevelController"), "CurrentLevel"), "id")}, " +
+            Out.WriteLine($"play: state {Get(game, "CurrentGameState")}, level {Get(Get(Get(pouSmash, "LevelController"), "CurrentLevel"), "id")}, " +
                 $"wave {Get(Get(game, "WaveManager"), "CurrentWaveNumber")}, base health {Get(Get(Get(pouSmash, "CommonUiController"), "BaseHealthController"), "CurrentBaseHealth")}, " +
                 $"chi {Get(Get(pouSmash, "ChiEnergyController"), "CurrentChiEnergyAmount")}");
             if (Get(game, "SpellAmountDict") is IDictionary spells)
-                Console.WriteLine("  spells: " + string.Join(", ", spells.Keys.Cast<object>().Select(k => $"{k}={spells[k]}")));
+                Out.WriteLine("  spells: " + string.Join(", ", spells.Keys.Cast<object>().Select(k => $"{k}={spells[k]}")));
             if (Get(game, "SpawnedBoss") is Component boss && boss)
-                Console.WriteLine($"  boss {boss.name} at {boss.transform.position}");
+                Out.WriteLine($"  boss {boss.name} at {boss.transform.position}");
             if (Get(game, "SpawnedEnemiesDict") is IDictionary enemies)
                 foreach (Component enemy in enemies.Values.OfType<Component>().Where(e => e && e.gameObject.activeInHierarchy))
-                    Console.WriteLine($"  enemy {enemy.name} #{Get(enemy, "EnemyId")} {Get(enemy, "EnemyType")} at {enemy.transform.position}");
+                    Out.WriteLine($"  enemy {enemy.name} #{Get(enemy, "EnemyId")} {Get(enemy, "EnemyType")} at {enemy.transform.position}");
         }
 
         // A screen's first name in the enum (the others are the names scripts also use for it).
@@ -150,15 +173,15 @@ namespace PouSmashPlayer
 
         private static void Describe(string title, Component view)
         {
-            Console.WriteLine(title);
+            Out.WriteLine(title);
             Button[] buttons = view.GetComponentsInChildren<Button>();
             if (buttons.Length > 0)
-                Console.WriteLine("  buttons: " + string.Join(", ", buttons.Select(b => b.name + (b.interactable ? "" : " (disabled)"))));
+                Out.WriteLine("  buttons: " + string.Join(", ", buttons.Select(b => b.name + (b.interactable ? "" : " (disabled)"))));
             Text[] texts = view.GetComponentsInChildren<Text>().Where(t => !string.IsNullOrEmpty(t.text)).ToArray();
             if (texts.Length > 0)
-                Console.WriteLine("  texts: " + string.Join("; ", texts.Select(t => $"{t.name}={t.text.Replace("\n", " ")}")));
+                Out.WriteLine("  texts: " + string.Join("; ", texts.Select(t => $"{t.name}={t.text.Replace("\n", " ")}")));
             if (Clicks(view.GetType()).Any())
-                Console.WriteLine("  click: " + string.Join(", ", Clicks(view.GetType())));
+                Out.WriteLine("  click: " + string.Join(", ", Clicks(view.GetType())));
         }
 
         // The handlers a scene's buttons are wired to (On...Click...).

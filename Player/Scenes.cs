@@ -51,8 +51,22 @@ namespace PouSmashPlayer
             ["MapPanelView.EpisodeMap"] = o => Hidden(Child(o.transform, "EpisodeMap", typeof(RectTransform), T("EpisodeController"))).transform,
             ["EpisodeController.LevelPins"] = o => Enumerable.Range(1, 40).Select(i => Child(o.transform, "LevelItem_" + i, T(i == 40 ? "BossLevelItemView" : "LevelItemView") ?? typeof(Transform))).ToArray(),
             ["EpisodeController.MapPinImagesDictionary"] = o => Sprites(o, "MapPinImagesDictionary", "BossActivePin", "BossDisabledPin",
-                "BossIndicatorActive", "BossIndicatorDisabled", "BossIndicatorSuccess", "BossSuccessPin")
+                "BossIndicatorActive", "BossIndicatorDisabled", "BossIndicatorSuccess", "BossSuccessPin"),
+            // The skill screen's upgrade buttons, one per level above the first (TempConstants.MAX_SKILL_LEVEL).
+            ["SkillScreenView.SkillUpgradeItems"] = o => Levels(o, "SkillUpgradeItem", "SkillLevel", 2, TempConstants.MAX_SKILL_LEVEL)
         };
+
+        private static Array Levels(Component owner, string script, string field, int from, int to)
+        {
+            Array items = Array.CreateInstance(T(script), to - from + 1);
+            for (int level = from; level <= to; level++)
+            {
+                Component item = Script(Child(owner.transform, script + level, T(script)), script);
+                Set(item, field, level);
+                items.SetValue(item, level - from);
+            }
+            return items;
+        }
 
         // Slots for the backgrounds the bundles give (8 per episode, 6 bonus ones).
         private static Sprite[] Blanks(string name, int count) =>

@@ -14,8 +14,9 @@ namespace GameServer
         public const int LevelsPerEpisode = 40;
         public const int LevelCount = EpisodeCount * LevelsPerEpisode;
         public const int MaxSpellLevel = 5;
-        public const int MaxSkillLevel = 5;
-        public const int MaxHomeBaseLevel = 5;
+        // The client's top levels (TempConstants.MAX_SKILL_LEVEL, MAX_AURA_LEVEL).
+        public const int MaxSkillLevel = 3;
+        public const int MaxHomeBaseLevel = 7;
         public const int StarChiEnergyReward = 10;
         public const int SurvivalPointsPerChi = 10;
         public const double WatchVideoRewardMultiplier = 2;
@@ -89,8 +90,8 @@ namespace GameServer
                 achievementType = (int)type,
                 achievementId = id,
                 requiredAchievementId = "",
-                achievementName = id,
-                achievementDesc = id.Replace('_', ' '),
+                achievementName = "Game_Achievement_Name_" + id,
+                achievementDesc = "Game_Achievement_Desc_" + id,
                 achievementIconIndex = (int)type,
                 belongEpisode = 1,
                 stableProgress = target,

@@ -17,6 +17,7 @@ using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Text;
+using System.Threading;
 using Newtonsoft.Json;
 using PouSmashLibrary.Data.Helpers.Enums;
 
@@ -124,6 +125,12 @@ namespace GameServer
 
         public static void Main(string[] args)
         {
+            Start(args).Loop.Join();
+        }
+
+        // Listens on a background thread until the listener is closed (the tests stop it so).
+        public static (Server Server, HttpListener Listener, Thread Loop) Start(string[] args)
+        {
             var settings = Settings.Parse(args);
             var server = new Server(settings);
             var listener = new HttpListener();
@@ -132,18 +139,31 @@ namespace GameServer
             Console.WriteLine("PouSmash game server stand-in on http://localhost:" + settings.Port + "/");
             Console.WriteLine(settings);
 
-            while (listener.IsListening)
+            var loop = new Thread(() =>
             {
-                var context = listener.GetContext();
-                try
+                while (listener.IsListening)
                 {
-                    Serve(server, context);
+                    HttpListenerContext context;
+                    try
+                    {
+                        context = listener.GetContext();
+                    }
+                    catch (Exception e) when (e is HttpListenerException || e is ObjectDisposedException)
+                    {
+                        return; // closed
+                    }
+                    try
+                    {
+                        Serve(server, context);
+                    }
+                    catch (Exception exception)
+                    {
+                        Console.WriteLine("{0} {1} failed: {2}", context.Request.HttpMethod, context.Request.Url.AbsolutePath, exception.Message);
+                    }
                 }
-                catch (Exception exception)
-                {
-                    Console.WriteLine("{0} {1} failed: {2}", context.Request.HttpMethod, context.Request.Url.AbsolutePath, exception.Message);
-                }
-            }
+            }) { IsBackground = true };
+            loop.Start();
+            return (server, listener, loop);
         }
 
         static void Serve(Server server, HttpListenerContext context)

@@ -86,7 +86,8 @@ namespace UnityEngine
         public Coroutine StartCoroutine(string methodName) =>
             Coroutines.Start(this, Engine.Call(this, methodName) as IEnumerator, methodName);
 
-        public void StopCoroutine(Coroutine routine) => Coroutines.Stop(this, c => c == routine);
+        // Stops the coroutine whichever behaviour runs it (bosses stop the ones a static runner started for them).
+        public void StopCoroutine(Coroutine routine) => Coroutines.Stop(routine?.owner, c => c == routine);
 
         public void StopCoroutine(string methodName) => Coroutines.Stop(this, c => c.methodName == methodName);
 

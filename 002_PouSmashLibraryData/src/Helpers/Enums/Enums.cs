@@ -696,7 +696,7 @@ namespace PouSmashLibrary.Data.Helpers.Enums
         ShareAction,
 
         OnWall = ShareOnWall,
-        Share = ShareAction
+        Share = ShareOnWall
     }
     
     public enum GameTypes : byte
