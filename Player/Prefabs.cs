@@ -30,6 +30,7 @@ namespace PouSmashPlayer
             ["StarterPackItemPrefab"] = "PurchaseItem",
             ["SpecialOfferItemPrefab"] = "PurchaseItem",
             ["SkillItemGameObject"] = "SkillItemView",
+            ["SpellBasePrefab"] = "Text", // a store pack's spell: its icon and amount
             ["Explosion"] = "SpellEffectBehaviour",
             ["FireballPrefab"] = "BaseThrowableBehaviour CollidablePlayerWeapon CircleCollider2D",
             ["WindPrefab"] = "Animator"
@@ -59,7 +60,9 @@ namespace PouSmashPlayer
             string stem = Regex.Replace(field, "(Prefab|GameObject|Object)$", "");
             string scripts = ItemScripts.TryGetValue(field, out string s) ? s
                 : new[] { stem + "View", stem, stem + "Behaviour" }.FirstOrDefault(n => T(n) != null && typeof(Component).IsAssignableFrom(T(n)));
-            return ByField[field] = Make(stem, $"RectTransform Image {scripts} {string.Join(" ", needs.Select(n => n.Name))}");
+            // A player's weapon (the fireball) hits by trigger, as the skills' effects do.
+            return ByField[field] = Make(stem, $"RectTransform Image {scripts} {string.Join(" ", needs.Select(n => n.Name))}", 0,
+                p => { if (p.GetComponent(T("CollidablePlayerWeapon")) != null) Trigger(p); });
         }
 
         // A prefab of the named components (names the game doesn't have are left out), its references filled within it.
@@ -87,9 +90,19 @@ namespace PouSmashPlayer
         {
             var pool = Enumerable.Range(0, 16).Select(_ => new ObjectPoolManager.PoolItem()).ToList();
             pool[9].ItemPrefab = Make("Stampede", "StampedeBehaviour StampedeWeapon BoxCollider2D Animator SpriteRenderer", 0, Trigger);
-            pool[12].ItemPrefab = Make("TerraStrike", "SkillEffectBehaviour TerraStrikeWeapon BoxCollider2D Animator", 0, Trigger);
+            // Terra Strike strikes the playfield around the middle of the screen.
+            pool[12].ItemPrefab = Make("TerraStrike", "SkillEffectBehaviour TerraStrikeWeapon BoxCollider2D Animator", 0, p =>
+            {
+                Trigger(p);
+                p.GetComponent<BoxCollider2D>().size = new Vector2(8, 12);
+            });
             pool[13].ItemPrefab = Make("GreenDeath", "BoomerangBehaviour GreenDeathWeapon CircleCollider2D Animator SpriteRenderer", 0, Trigger);
-            pool[15].ItemPrefab = Make("IceFreeze", "IceFreezeBehaviour IceFreezeWeapon BoxCollider2D Animator", 0, Trigger);
+            // The ice wave is a band across the playfield (IceFreezeWeapon sweeps its collider's offset up the screen).
+            pool[15].ItemPrefab = Make("IceFreeze", "IceFreezeBehaviour BoxCollider2D IceFreezeWeapon Animator", 0, p =>
+            {
+                Trigger(p);
+                p.GetComponent<BoxCollider2D>().size = new Vector2(10, 4);
+            });
             return pool;
         }
 
@@ -129,10 +142,35 @@ namespace PouSmashPlayer
                     {
                         // Scripts read their character's data at Awake, before the wave says which it is.
                         Set(Script(p, script), "EnemyType", type);
-                        if (missile != null)
+                        if (name.StartsWith("Civilian")) // the civilians' prefabs are ticked as friends
+                            Set(Script(p, script), "IsActuallyFriend", true);
+                        else if (!boss) // one smashed enemy in ten leaves loot
+                            Set(Script(p, script), "DropChance", 10f);
+                        if (missile != null) // a thrower stops at range to throw; its missile does the server's throwablePower
+                        {
                             Set(Script(p, script), "EnemyWeaponPrefab", missile);
+                            Set(Script(p, script), "StopWhenShooting", true);
+                            Set(Script(p, script), "MissilePower", 20f);
+                        }
+                        if (boss) // a boss's attack: damage per anger level (attack types 1..3)
+                        {
+                            Set(Script(p, script), "DamageToPlayer", 50f);
+                            Set(Script(p, script), "MaxAngerLevel", 3);
+                            Set(Script(p, script), "AngerLevelDamages", new[] { 50f, 75f, 100f });
+                        }
                         if (name.EndsWith("MiniBoss") && T("MiniBossBar") != null)
+                        {
                             Child(p.transform, "MiniBossBar", T("MiniBossBar"));
+                            Set(Script(p, script), "IsMiniBoss", true);
+                        }
+                        // The special enemies' own settings: Whintosser sprints near the base, Cadejo may leave smoke.
+                        if (T(script)?.Name == "WhintosserEnemyBehaviour")
+                            Set(Script(p, script), "SprintingDistance", 5f);
+                        if (T(script)?.Name == "CadejoEnemyBehaviour")
+                        {
+                            Set(Script(p, script), "SpawnSmoke", true);
+                            Set(Script(p, script), "SmokeChance", 50);
+                        }
                     });
                 AssetBundle.RegisterPrefab(name, prefab);
                 AssetBundle.RegisterPrefab(name + "_ShortAnim", prefab);

@@ -76,17 +76,43 @@ namespace PouSmashPlayer
                         Engine.Step();
                         break;
                     }
+                    // A tap on a UI element clicks it (a button presses only while enabled and interactable).
+                    var clicked = Components(target).OfType<UnityEngine.EventSystems.IPointerClickHandler>().ToArray();
+                    foreach (var handler in clicked)
+                        handler.OnPointerClick(new UnityEngine.EventSystems.PointerEventData());
+                    if (clicked.Length > 0)
+                    {
+                        Engine.Step();
+                        break;
+                    }
                     Vector2 at = target.transform.position;
                     Input.SetTouches(new Touch { position = at, phase = TouchPhase.Began });
                     Engine.Step();
                     Input.SetTouches(new Touch { position = at, phase = TouchPhase.Ended }); // the finger lifts in the next frame
                     Engine.Step();
                     break;
+                case "drag" when w.Length == 3:
+                    // A drag from one object dropped on another: the drop handlers of the second get the first.
+                    GameObject dragged = Targets(w[1]).Select(c => c.gameObject).FirstOrDefault() ?? Named(w[1]).FirstOrDefault();
+                    var drop = new UnityEngine.EventSystems.PointerEventData { pointerDrag = dragged };
+                    foreach (var handler in Named(w[2]).SelectMany(Components).OfType<UnityEngine.EventSystems.IDropHandler>())
+                        handler.OnDrop(drop);
+                    Engine.Step();
+                    break;
+                case "type" when w.Length >= 2:
+                    // What the user types into an input field (no text: the field is emptied).
+                    InputField field = Named(w[1]).Select(go => go.GetComponent<InputField>()).FirstOrDefault(f => f != null);
+                    if (field == null)
+                        Out.WriteLine($"Player: no active input field is called {w[1]}");
+                    else
+                        field.text = string.Join(" ", w.Skip(2));
+                    Engine.Step();
+                    break;
                 case "wait" when w.Length == 2:
                     Engine.Run(float.Parse(w[1], CultureInfo.InvariantCulture));
                     break;
                 default:
-                    Out.WriteLine("Player: commands are look | click OBJECT METHOD [ARG] | tap OBJECT | wait SECONDS");
+                    Out.WriteLine("Player: commands are look | click OBJECT METHOD [ARG] | tap OBJECT | drag OBJECT ONTO | type FIELD [TEXT] | wait SECONDS");
                     break;
             }
         }
@@ -154,12 +180,24 @@ namespace PouSmashPlayer
 
             object pouSmash = T("PouSmash")?.GetProperty("Instance")?.GetValue(null);
             if (!(Get(pouSmash, "GamePanelView") is Component game) || !game.gameObject.activeInHierarchy)
+            {
+                if (Get(pouSmash, "ChiEnergyController") is Component chi && chi.gameObject.activeInHierarchy)
+                    Out.WriteLine($"chi {Get(Get(chi, "ChiEnergyAmountText"), "text")}");
                 return;
+            }
             Out.WriteLine($"play: state {Get(game, "CurrentGameState")}, level {Get(Get(Get(pouSmash, "LevelController"), "CurrentLevel"), "id")}, " +
                 $"wave {Get(Get(game, "WaveManager"), "CurrentWaveNumber")}, base health {Get(Get(Get(pouSmash, "CommonUiController"), "BaseHealthController"), "CurrentBaseHealth")}, " +
                 $"chi {Get(Get(pouSmash, "ChiEnergyController"), "CurrentChiEnergyAmount")}");
             if (Get(game, "SpellAmountDict") is IDictionary spells)
                 Out.WriteLine("  spells: " + string.Join(", ", spells.Keys.Cast<object>().Select(k => $"{k}={spells[k]}")));
+            if (Get(Get(pouSmash, "CommonUiController"), "SpellSlots") is IList slots)
+                Out.WriteLine("  slots: " + string.Join(", ", slots.OfType<Component>().Select(s => $"{s.name}={Get(s, "PlayerSpellType")} ({Get(Get(s, "SpellAmountText"), "text")})")));
+            if (Get(game, "SpawnedThrowables") is IList throwables)
+                foreach (Component missile in throwables.OfType<Component>().Where(m => m && m.gameObject.activeInHierarchy))
+                    Out.WriteLine($"  missile {missile.name} at {missile.transform.position}");
+            if (Get(game, "SpawnedDroppables") is IList drops)
+                foreach (Component drop in drops.OfType<Component>().Where(d => d && d.gameObject.activeInHierarchy))
+                    Out.WriteLine($"  drop {drop.name} at {drop.transform.position}");
             if (Get(game, "SpawnedBoss") is Component boss && boss)
                 Out.WriteLine($"  boss {boss.name} at {boss.transform.position}");
             if (Get(game, "SpawnedEnemiesDict") is IDictionary enemies)
@@ -180,6 +218,12 @@ namespace PouSmashPlayer
             Text[] texts = view.GetComponentsInChildren<Text>().Where(t => !string.IsNullOrEmpty(t.text)).ToArray();
             if (texts.Length > 0)
                 Out.WriteLine("  texts: " + string.Join("; ", texts.Select(t => $"{t.name}={t.text.Replace("\n", " ")}")));
+            InputField[] fields = view.GetComponentsInChildren<InputField>();
+            if (fields.Length > 0)
+                Out.WriteLine("  fields: " + string.Join("; ", fields.Select(f => $"{f.name}={f.text}")));
+            Slider[] sliders = view.GetComponentsInChildren<Slider>();
+            if (sliders.Length > 0)
+                Out.WriteLine("  sliders: " + string.Join("; ", sliders.Select(sl => $"{sl.name}={sl.value:0.00}")));
             if (Clicks(view.GetType()).Any())
                 Out.WriteLine("  click: " + string.Join(", ", Clicks(view.GetType())));
         }

@@ -35,8 +35,14 @@ namespace PouSmashPlayer
             ["GamePanelView.RightBorder"] = o => Border(o, "RightBorder", BorderTypes.Right, new Vector3(4, 1), new Vector2(1, 20)),
             ["GamePanelView.BottomBorder"] = o => Border(o, "BottomBorder", BorderTypes.Bottom, new Vector3(0, -5), new Vector2(10, 1)),
             ["GamePanelView.TopBorder"] = o => Border(o, "TopBorder", BorderTypes.Top, new Vector3(0, 10), new Vector2(10, 1)),
+            // The shield's own border just above the base, there while a shield is up (ShieldView.InitShield shows it).
+            ["GamePanelView.ShieldView"] = o => Add(Hidden(Border(o, "ShieldView", BorderTypes.Shield, new Vector3(0, -4), new Vector2(10, 1)).gameObject), T("ShieldView")),
             ["GamePanelView.BaseTransform"] = o => Row(o.transform, "BaseTransform", -6, 1)[0],
             ["GamePanelView.EnemyPositionDetector"] = o => Row(o.transform, "EnemyPositionDetector", -4.5f, 1)[0],
+            ["GamePanelView.BottomRandomSpawnSlider"] = o => SpawnSlider(o.transform),
+            // The multi-kill banners, hidden until SmashController shows one.
+            ["GamePanelView.DoubleKillText"] = o => Banner(o, "DoubleKillText", "DOUBLE KILL"),
+            ["GamePanelView.TripleKill"] = o => Banner(o, "TripleKill", "TRIPLE KILL"),
             ["GamePanelView.ArrowTargets"] = o => Row(o.transform, "ArrowTarget", -5.5f, ListSize),
             ["WaveManager.SpawnPoses"] = o => Row((Transform)Get(o, "SpawnPosesObject") ?? o.transform, "SpawnPos", 7, ListSize),
             ["WaveManager.BossLevelCreatureSpawnLocations"] = o => Row(o.transform, "BossLevelCreatureSpawnLocation", 0, Episodes + 1, 0),
@@ -47,13 +53,51 @@ namespace PouSmashPlayer
                 .Select(i => (UnityEngine.UI.Image)Add(Child(o.transform, "LevelBackgroundRawImage" + i), typeof(UnityEngine.UI.Image))).ToArray(),
             ["LevelBgManager.LevelBackgroundTextures"] = o => Blanks("Background", Episodes * 8),
             ["LevelBgManager.BonusLevelBackgroundTextures"] = o => Blanks("BonusBackground", 6),
-            // The episode map (EpisodeController and its level pins) is shown by MapPanelView.ShowEpisodeMap.
-            ["MapPanelView.EpisodeMap"] = o => Hidden(Child(o.transform, "EpisodeMap", typeof(RectTransform), T("EpisodeController"))).transform,
+            // The episode map (EpisodeController and its level pins, and the bonus level's pin) is shown by MapPanelView.ShowEpisodeMap.
+            ["MapPanelView.EpisodeMap"] = o =>
+            {
+                GameObject map = Hidden(Child(o.transform, "EpisodeMap", typeof(RectTransform), T("EpisodeController")));
+                Child(map.transform, "LevelItem_Bonus", typeof(RectTransform), T("BonusLevelItemView"));
+                return map.transform;
+            },
             ["EpisodeController.LevelPins"] = o => Enumerable.Range(1, 40).Select(i => Child(o.transform, "LevelItem_" + i, T(i == 40 ? "BossLevelItemView" : "LevelItemView") ?? typeof(Transform))).ToArray(),
             ["EpisodeController.MapPinImagesDictionary"] = o => Sprites(o, "MapPinImagesDictionary", "BossActivePin", "BossDisabledPin",
                 "BossIndicatorActive", "BossIndicatorDisabled", "BossIndicatorSuccess", "BossSuccessPin"),
             // The skill screen's upgrade buttons, one per level above the first (TempConstants.MAX_SKILL_LEVEL).
-            ["SkillScreenView.SkillUpgradeItems"] = o => Levels(o, "SkillUpgradeItem", "SkillLevel", 2, TempConstants.MAX_SKILL_LEVEL)
+            ["SkillScreenView.SkillUpgradeItems"] = o => Levels(o, "SkillUpgradeItem", "SkillLevel", 2, TempConstants.MAX_SKILL_LEVEL),
+            // The three shields of an episode (types 1-3), on the shield screen and the pre-level shield popup.
+            ["ShieldScreenPopupView.ShieldItemsList"] = o => Levels(o, "ShieldItemView", "ShieldType", 1, 3),
+            ["ShieldPopupView.ShiledItemsList"] = o => Levels(o, "ShieldItemView", "ShieldType", 1, 3),
+            // The pre-level spell popup: a slot (with its button) for each of the seven spells a user holds.
+            ["SpellSelectionPopupView.SpellSlotItemList"] = o => WithButtons(Levels(o, "SpellSlotItem", "SpellType", 1, 7)),
+            // The 3-2-1 before play goes on (after a pause or a paid continue) counts while shown.
+            ["GameOverPopupView.CountDownUI"] = CountDown,
+            ["PausePopupView.CountDownUI"] = CountDown,
+            // The two in-game spell slots are the HUD's SpellSlot1 and SpellSlot2.
+            ["CommonUIController.SpellSlots"] = o => SpellSlots(Get(o, "InGameUiObjects") as Component),
+            // Every cinematic starts after the cloud transition (none waits for a phone call or message to be answered).
+            ["CinematicPopupView.CinematicInteractions"] = o =>
+            {
+                var interactions = ((Assets.Scripts.Views.Popups.CinematicPopupView)o).CinematicInteractions;
+                foreach (CinematicType type in Enum.GetValues(typeof(CinematicType)))
+                    interactions[type] = CinematicInteractionType.CloudTransition;
+                return interactions;
+            },
+            // The HUD's skill slot carries its script (TutorialManager finds it by name and GetComponent<SkillSlot>s it),
+            // ticked to cool down after each use.
+            ["InGameUiObejcts.SkillSlot"] = o => Ticked(Child(o.transform, "SkillSlot", typeof(RectTransform), T("SkillSlot")), "SkillSlot", "IsCoolDownActive"),
+            // The spells the slots cast: one script of each (PlayerSpellTypes 1..7).
+            ["GamePanelView.SpellItemList"] = o => Spells(o, "HealPlayer", "Bomb", "WhirlWind", "IceFreeze", "BouncingDeath", "SlowTime", "Fireball")
+        };
+
+        // The buttons the tutorial finds by name to point at (TutorialManager), on the screens that show them.
+        private static readonly (string Owner, string Name)[] TutorialTargets =
+        {
+            ("CommonUIController", "MainMenuSmashButton"),
+            ("CommonUIController", "MainMenuUpgradeButton"),
+            ("GameTypeSelectionPopupView", "CampaignButton"),
+            ("UpgradePopupView", "SpellsButton"),
+            ("SpellSelectionPopupView", "PlayButton")
         };
 
         private static Array Levels(Component owner, string script, string field, int from, int to)
@@ -66,6 +110,70 @@ namespace PouSmashPlayer
                 items.SetValue(item, level - from);
             }
             return items;
+        }
+
+        private static RectTransform Banner(Component owner, string name, string text)
+        {
+            GameObject banner = Hidden(Child(owner.transform, name, typeof(RectTransform)));
+            ((UnityEngine.UI.Text)Add(Child(banner.transform, name + "Label"), typeof(UnityEngine.UI.Text))).text = text;
+            return (RectTransform)banner.transform;
+        }
+
+        private static object CountDown(Component owner)
+        {
+            GameObject countDown = Hidden(Child(owner.transform, "CountDownUI"));
+            Add(countDown, typeof(Chronos.Timeline));
+            Add(countDown, T("CountDownController"));
+            return countDown;
+        }
+
+        private static Array WithButtons(Array items)
+        {
+            foreach (Component item in items)
+                Add(item.gameObject, typeof(UnityEngine.UI.Button));
+            return items;
+        }
+
+        // The spells' spawn line across the bottom of the playfield: the handle moves along it with the value.
+        private static UnityEngine.UI.Slider SpawnSlider(Transform parent)
+        {
+            GameObject go = Child(parent, "BottomRandomSpawnSlider", typeof(RectTransform), typeof(UnityEngine.UI.Slider));
+            go.transform.localPosition = new Vector3(0, -4);
+            ((RectTransform)go.transform).sizeDelta = new Vector2(8, 1);
+            var slider = go.GetComponent<UnityEngine.UI.Slider>();
+            slider.handleRect = (RectTransform)Child(go.transform, "Handle", typeof(RectTransform)).transform;
+            slider.value = 0.5f;
+            return slider;
+        }
+
+        private static GameObject Ticked(GameObject go, string script, string field)
+        {
+            Set(Script(go, script), field, true);
+            return go;
+        }
+
+        private static Array SpellSlots(Component hud)
+        {
+            Array slots = Array.CreateInstance(T("SpellBaseSlot"), 2);
+            for (int i = 1; i <= 2; i++)
+            {
+                GameObject slot = Get(hud, "SpellSlot" + i) as GameObject ?? Child(hud.transform, "SpellSlot" + i);
+                Set(hud, "SpellSlot" + i, slot);
+                slots.SetValue(Add(slot, T("SpellBaseSlot")), i - 1);
+            }
+            return slots;
+        }
+
+        private static Array Spells(Component owner, params string[] scripts)
+        {
+            Array spells = Array.CreateInstance(T("SpellItem"), scripts.Length);
+            for (int i = 0; i < scripts.Length; i++)
+            {
+                Component spell = Script(Child(owner.transform, scripts[i], T(scripts[i])), scripts[i]);
+                Set(spell, "SpellType", i + 1);
+                spells.SetValue(spell, i);
+            }
+            return spells;
         }
 
         // Slots for the backgrounds the bundles give (8 per episode, 6 bonus ones).
@@ -122,6 +230,10 @@ namespace PouSmashPlayer
             GameObject popups = Root("LoadingController", typeof(Canvas), typeof(Assets.Scripts.Navigation.PopupManager), T("LoadingController"));
             AddViews(popups, typeof(PopupView));
             Load(popups);
+            // The pause menu's volume sliders call its setters when moved.
+            var pause = (Assets.Scripts.Views.Popups.PausePopupView)Single("PausePopupView");
+            pause.MusicVolumeSlider.onValueChanged.AddListener(v => pause.SetMusicVolume());
+            pause.EffectsVolumeSlider.onValueChanged.AddListener(v => pause.SetEffectsVolume());
         }
 
         private static void BuildGame()
@@ -144,6 +256,20 @@ namespace PouSmashPlayer
             pool.GetComponent<ObjectPoolManager>().PoolList = Prefabs.PoolList();
             // The screens first: what they hold (the maps, the playfield's managers) is made within them.
             Load(canvas, pouSmash, environment, versioning, analytics, internet, pool, camera);
+            // The map's chakra selected until one is pressed (the skill screen opens at it).
+            Set(Single("MapPanelView"), "SelectedEpisodeType", EpisodeTypes.FirstChakra);
+            foreach ((string owner, string name) in TutorialTargets)
+                if (Single(owner) is Component c)
+                    Child(Get(c, "BottomButtons") as Transform ?? c.transform, name, typeof(RectTransform), typeof(UnityEngine.UI.Button));
+            // The island's chakra buttons (the tutorial finds the first by name), each with its lock.
+            if (Single("ChakraButtonsController") is Component chakras)
+                foreach (EpisodeTypes episode in new[] { EpisodeTypes.FirstChakra, EpisodeTypes.SecondChakra, EpisodeTypes.ThirdChakra })
+                {
+                    GameObject button = Child(chakras.transform, episode.ToString().Replace("Chakra", "") + "ChakraButton",
+                        typeof(RectTransform), typeof(UnityEngine.UI.Button), T("EpisodeItemView"));
+                    Set(Script(button, "EpisodeItemView"), "EpisodeType", episode);
+                    Set(Script(button, "EpisodeItemView"), "LockBehaviour", Add(Child(button.transform, "LockBehaviour"), T("LockBehaviour")));
+                }
 
             // The asset manager (made for AssetBundleController.AssetManager) lists what the bundles and the game give.
             Component assetManager = Single("AssetManager");
@@ -180,6 +306,10 @@ namespace PouSmashPlayer
                     go.SetActive(false);
                 var content = (ContentBase)Add(go, view);
                 content.ContentType = type.Value;
+                // The level-start offer fills its spells in before it shows (their texts are looked up among the shown
+                // objects), so in the scene it opens at once, not scaled in.
+                if (view.Name == "SinglePurchasePopupView")
+                    Set(content, "AnimationType", "None");
                 manager.Definitions.Add(type.Value, content);
             }
         }

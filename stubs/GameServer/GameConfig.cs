@@ -13,8 +13,8 @@ namespace GameServer
         public const int EpisodeCount = 3;
         public const int LevelsPerEpisode = 40;
         public const int LevelCount = EpisodeCount * LevelsPerEpisode;
-        public const int MaxSpellLevel = 5;
-        // The client's top levels (TempConstants.MAX_SKILL_LEVEL, MAX_AURA_LEVEL).
+        // The client's top levels (the spell names and the level-4 Hadouken of SpellItemView; TempConstants.MAX_SKILL_LEVEL, MAX_AURA_LEVEL).
+        public const int MaxSpellLevel = 4;
         public const int MaxSkillLevel = 3;
         public const int MaxHomeBaseLevel = 7;
         public const int StarChiEnergyReward = 10;
@@ -147,7 +147,7 @@ namespace GameServer
                 watchVideoRewardMultiplier = WatchVideoRewardMultiplier,
                 watchVideoStoreReward = 20,
                 openGraphShareRootUrl = "http://localhost/og",
-                cinematicsRootUrl = "http://localhost/cinematics",
+                cinematicsRootUrl = "http://localhost:3000/cinematics",
                 sendMailStatus = true,
                 serverTime = now,
                 enemies = Enumerable.Range(1, EpisodeCount).SelectMany(episode => EpisodeEnemies(episode).Select(type => Enemy(type, episode))).ToArray(),

@@ -13,6 +13,9 @@ namespace GameServer
     {
         readonly Settings _settings;
         readonly Users _users;
+
+        // What the server recorded, for the tests
+        public Users Users => _users;
         readonly Dictionary<string, Func<Request, object>> _routes;
 
         public Server(Settings settings)
@@ -82,6 +85,11 @@ namespace GameServer
             if (request.Path.StartsWith(Bundles.PathPrefix))
             {
                 return Bundles.Answer(request.Path);
+            }
+            // The cinematics' videos ({cinematicsRootUrl}/{resolution}/{name}.mp4): there, under their names.
+            if (request.Path.StartsWith("/cinematics/"))
+            {
+                return request.Path.Substring(request.Path.LastIndexOf('/') + 1);
             }
             Func<Request, object> route;
             if (!_routes.TryGetValue(request.Path, out route))
@@ -634,7 +642,7 @@ namespace GameServer
         }
 
         // Links the guest account to Facebook (71 when the Facebook id or the account is already linked elsewhere).
-        // The chi reward is added by the client's own addEnergy request.
+        // The chi reward is added here: the client only shows it (ChiEnergyController.IncreaseChiEnergy).
         object ConvertAccountToFacebook(Request request)
         {
             var user = Me(request);
@@ -645,6 +653,7 @@ namespace GameServer
                 throw new ApiError(ErrorCodes.AlreadyConnectedWithFacebook);
             }
             user.FacebookId = facebookId;
+            user.Chi += GameConfig.FbLoginChiEnergyReward;
             return new { platformUserId = facebookId };
         }
 

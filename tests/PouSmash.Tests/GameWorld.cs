@@ -1,7 +1,10 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
+using System.Reflection;
 using System.Threading;
+using Assets.Scripts.Game;
 using Assets.Scripts.Navigation;
 using Assets.Scripts.Navigation.Models;
 using PouSmashLibrary.Data.Helpers.Enums;
@@ -13,23 +16,56 @@ namespace PouSmash.Tests
     // start program's scenes, driven by the start program's own commands.
     public sealed class GameWorld : IDisposable
     {
+        // The running world: a test whose constructor failed after Start never disposes it, so the next Start does.
+        private static GameWorld _running;
+
         private (GameServer.Server Server, HttpListener Listener, Thread Loop) _host;
+
+        private string _serverArgs;
 
         public GameServer.Server Server => _host.Server;
 
+        // The server goes down (as if not running), and comes back anew with the same arguments.
+        public void StopServer()
+        {
+            _host.Listener.Close();
+            _host.Loop.Join();
+        }
+
+        public void StartServer() => _host = GameServer.Program.Start(_serverArgs.Split(' ', StringSplitOptions.RemoveEmptyEntries));
+
         public static GameWorld Start(string serverArgs = "")
         {
+            _running?.Dispose();
             Engine.Reset();
             PlayerPrefs.FilePath = Path.Combine(Path.GetTempPath(), "pousmash-tests", Path.GetRandomFileName() + ".json");
-            var world = new GameWorld { _host = GameServer.Program.Start(serverArgs.Split(' ', StringSplitOptions.RemoveEmptyEntries)) };
+            Facebook.Unity.FB.LogOut(); // a new device has no Facebook session
+            var world = _running = new GameWorld { _serverArgs = serverArgs, _host = GameServer.Program.Start(serverArgs.Split(' ', StringSplitOptions.RemoveEmptyEntries)) };
             world.Launch();
             return world;
         }
 
         private void Launch()
         {
+            ForgetLastStart();
             PouSmashPlayer.Program.Start();
             Engine.Run(2f);
+        }
+
+        // What a new process would not have: the last start's game state in statics, and the handlers of its destroyed
+        // objects on static events, the game's and the plug-ins' (some scripts never unsubscribe, e.g. ChiEnergyController
+        // from LevelController.LevelStarted, PouSmash from OneSignal.permissionObserver).
+        private static void ForgetLastStart()
+        {
+            Assets.Scripts.PouSmash.Instance = null;
+            GamePanelView.CurrentGameState = default;
+            GamePanelView.CurrentGameType = default;
+            foreach (FieldInfo field in typeof(GamePanelView).Assembly.GetTypes().Concat(typeof(Facebook.Unity.FB).Assembly.GetTypes())
+                .Where(t => !t.ContainsGenericParameters)
+                .SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)))
+                if (field.GetValue(null) is Delegate handlers && !field.IsInitOnly)
+                    field.SetValue(null, Delegate.Combine(handlers.GetInvocationList()
+                        .Where(h => !(h.Target is UnityEngine.Object target) || target != null).ToArray()));
         }
 
         // Agreement (on a first start), guest login, then up to a minute of game time until the map panel is open.
@@ -71,6 +107,8 @@ namespace PouSmash.Tests
 
         public void Dispose()
         {
+            if (_running == this)
+                _running = null;
             _host.Listener.Close();
             _host.Loop.Join();
             Engine.Reset();

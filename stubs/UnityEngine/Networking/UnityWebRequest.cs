@@ -113,8 +113,26 @@ namespace UnityEngine.Networking
                 error = answer.error;
                 if (answer.body != null && downloadHandler != null)
                     error = downloadHandler.Receive(answer.body, answer.error == null) ?? error;
+                if (downloadHandler is DownloadHandlerAssetBundle && error == null)
+                {
+                    Arrive(1);
+                    return;
+                }
             }
             _operation.Finish();
+        }
+
+        // A downloaded bundle arrives over half a second of game time, its progress rising frame by frame.
+        private void Arrive(int frame)
+        {
+            const int frames = 30;
+            if (frame == frames)
+            {
+                _operation.Finish();
+                return;
+            }
+            _operation.SetProgress(frame / (float)frames);
+            Engine.Await(Task.CompletedTask, () => Arrive(frame + 1));
         }
     }
 

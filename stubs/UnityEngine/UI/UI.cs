@@ -120,6 +120,13 @@ namespace UnityEngine.UI
 
         public RectTransform handleRect;
 
+        public class SliderEvent : UnityEvent<float>
+        {
+        }
+
+        // Raised when the value changes (the scene wires it to the screen's setter)
+        public SliderEvent onValueChanged = new SliderEvent();
+
         public float minValue
         {
             get => _minValue;
@@ -141,7 +148,10 @@ namespace UnityEngine.UI
         // The value is kept within the range and the handle is placed along the slider's width.
         private void Set(float v)
         {
+            float old = _value;
             _value = v < _minValue ? _minValue : v > _maxValue ? _maxValue : v;
+            if (_value != old)
+                onValueChanged.Invoke(_value);
             RectTransform area = handleRect != null ? handleRect.parent as RectTransform : null;
             if (area == null)
                 return;

@@ -302,6 +302,7 @@ namespace Assets.Scripts
 
             Nav.Popup.Closed -= CinematicClosed;
 
+            ShowIntro = false;
             CompleteLoginProcess();
         }
 
@@ -481,11 +482,11 @@ namespace Assets.Scripts
 
                 if (ShowIntro == false)
                 {
-                    MELRETRACoroutineController.StartChildCoroutine(AssetBundleController.LoadEpisodeAssetsAllAtOnceAsync(PousmashUtil.GetMaxReachedEpisode(UserData.UserProgress.LastPlayedEpisodeId), CompleteLoginProcess));
+                    MELRETRACoroutineController.StartChildCoroutine(AssetBundleController.LoadEpisodeAssetsAllAtOnceAsync(PousmashUtil.GetMaxReachedEpisode(UserData.UserProgress.MaxAchievedLevelId), CompleteLoginProcess));
                 }
                 else
                 {
-                    MELRETRACoroutineController.StartChildCoroutine(AssetBundleController.LoadEpisodeAssetsAllAtOnceAsync(PousmashUtil.GetMaxReachedEpisode(UserData.UserProgress.LastPlayedEpisodeId), ShowIntroVideo));
+                    MELRETRACoroutineController.StartChildCoroutine(AssetBundleController.LoadEpisodeAssetsAllAtOnceAsync(PousmashUtil.GetMaxReachedEpisode(UserData.UserProgress.MaxAchievedLevelId), ShowIntroVideo));
                 }
             }
         }
@@ -1171,7 +1172,7 @@ namespace Assets.Scripts
                 showDateIsValid = (hideDate.Date - PousmashUtil.PouSmashDateTimeNow.Date).TotalDays > 0;
             }
 
-            return ((sessionNumber > 0 || winARowCount > 0) && showDateIsValid == false && SessionCount == sessionNumber);
+            return ((sessionNumber > 0 || winARowCount > 0) && showDateIsValid == false && SessionCount >= sessionNumber);
         }
 
         public bool CheckFacebookEncouragementPopupRequirements(string userPlatformUserId, int fbLoginMinLoginCount, int fbLoginPostponeDay)

@@ -386,11 +386,12 @@ namespace PouSmashLibrary.Data.Helpers.Enums
         Right,
         Backward,
         Stationary,
-        Fireball,
 
         Down = Forward,
         Up = Backward,
         None = Stationary,
+        // The player's fireballs fly up (WhirlWind leaves Up throwables alone; BaseThrowableBehaviour moves them).
+        Fireball = Backward,
     }
     
     public enum DroppableTypes : byte
@@ -731,12 +732,12 @@ namespace PouSmashLibrary.Data.Helpers.Enums
         Critical,
         PlayerBaseHit,
         AuraHit,
-        Normal,
         NormalHit,
         SkillOrSuperPowerHit,
         Miss,
         Player,
 
+        Normal = Smash, // a smash kill (Cadejo leaves its smoke)
         GreenDeath = Skill,
         IceFreeze = Spell,
         Boomerang = Spell,

@@ -65,6 +65,8 @@ namespace Assets.Scripts.Game.Controllers
             if (IsBonusLevel())
             {
                 _pouSmash.GetEpisodeBonusLevelWaves(CurrentLevel.id);
+                // A bonus level is fought against the next episode's enemies (WaveManager takes them from there).
+                _pouSmash.AssetBundleController.LoadEnemyPrefabs(Episode + 1);
             }
             else
             {
@@ -189,6 +191,8 @@ namespace Assets.Scripts.Game.Controllers
         public void StartSurvival(int levelId, Action onSurvivalStarted)
         {
             _onStarted = onSurvivalStarted;
+            // Every run (a restart from the ending popup too) starts at wave 0 with no score.
+            _pouSmash.GamePanelView.SurvivalManager.ResetSurvivalData();
             LogicRequestHelper.StartSurvival((int)Episode, GetSpellList(), OnStartSurvivalRequestFinished);
         }
 

@@ -130,7 +130,7 @@ namespace Assets.Scripts.Game.Spells
         /// </summary>
         public void OnSpellSlotClick()
         {
-            if (!_isSpellUsable || _spellItem == null || GamePanelView.CurrentGameState != GameStates.InGame || _pouSmash.GamePanelView.IsGamePaused)
+            if (!_isSpellUsable || _spellItem == null || !_spellItem.CheckSpellAmountIsEnough() || GamePanelView.CurrentGameState != GameStates.InGame || _pouSmash.GamePanelView.IsGamePaused)
             {
                 return;
             }

@@ -39,6 +39,7 @@ namespace Assets.Scripts.Views.Popups
         public CinematicInteractionObjectsDictionary CinematicInteractionObjects = new CinematicInteractionObjectsDictionary();
         public Dictionary<CinematicType, string> Cinematics = new Dictionary<CinematicType, string>
         {
+            { CinematicType.Opening, "Opening.mp4" },
             { CinematicType.Episode1PrepareForBoss, "Episode1PrepareForBoss.mp4" },
             { CinematicType.Episode1BeforeBonus, "Episode1BeforeBonus.mp4" },
             { CinematicType.Episode1AfterBonus, "Episode1AfterBonus.mp4" },

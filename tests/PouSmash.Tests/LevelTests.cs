@@ -15,18 +15,19 @@ namespace PouSmash.Tests
 {
     // The rules a level rests on, played through the real classes: the Game scene as the start program builds it,
     // its server stand-in, a logged-in user whose tutorial is finished, level 1 of episode 1 opened from the map.
-    // GameWorld (the coordinator's harness shared with Player/) provides that start; these tests only play.
     public class LevelTests : IDisposable
     {
+        private readonly GameWorld _world = GameWorld.Start("--tutorial-step 100");
         private readonly List<LevelResults> _results = new List<LevelResults>();
         private readonly List<bool> _civilianSmashed = new List<bool>();
         private readonly List<int> _wavesStarted = new List<int>();
+        private int _healthAtEnd = -1;
 
         private static GamePanelView Game => Assets.Scripts.PouSmash.Instance.GamePanelView;
 
         public LevelTests()
         {
-            GameWorld.StartOnMap();
+            _world.StartOnMap();
             LevelController.LevelCompleted += OnLevelCompleted;
             WaveManager.WaveStarted += OnWaveStarted;
         }
@@ -35,7 +36,7 @@ namespace PouSmash.Tests
         {
             LevelController.LevelCompleted -= OnLevelCompleted;
             WaveManager.WaveStarted -= OnWaveStarted;
-            GameWorld.Stop();
+            _world.Dispose();
         }
 
         [Fact]
@@ -63,7 +64,7 @@ namespace PouSmash.Tests
             PlayUntilTheLevelEnds(smash: false);
 
             Assert.Equal(new[] { LevelResults.Failed }, _results);
-            Assert.True(Assets.Scripts.PouSmash.Instance.CommonUiController.BaseHealthController.CurrentBaseHealth <= 0);
+            Assert.Equal(0, _healthAtEnd);
             Assert.False(Game.IsWin);
         }
 
@@ -151,7 +152,7 @@ namespace PouSmash.Tests
             throw new InvalidOperationException("no such enemy came");
         }
 
-        // A touch on the enemy for one frame, as the start program's tap does.
+        // A touch on the enemy for one frame.
         private static void Tap(StandardEnemyBehaviour enemy)
         {
             Input.SetTouches(new Touch { position = enemy.transform.position, phase = TouchPhase.Began });
@@ -162,6 +163,7 @@ namespace PouSmash.Tests
         {
             _results.Add(result);
             _civilianSmashed.Add(civilianSmashed);
+            _healthAtEnd = health;
         }
 
         private void OnWaveStarted(int waveNo)

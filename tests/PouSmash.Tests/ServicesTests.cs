@@ -16,20 +16,21 @@ namespace PouSmash.Tests
     // Game scene of the start program and its server stand-in (GameWorld), a logged-in user on the map.
     public class ServicesTests : IDisposable
     {
+        private readonly GameWorld _world = GameWorld.Start("--tutorial-step 100");
         private readonly List<string> _purchaseResults = new List<string>();
 
         private static Assets.Scripts.PouSmash Game => Assets.Scripts.PouSmash.Instance;
 
         public ServicesTests()
         {
-            GameWorld.StartOnMap();
+            _world.StartOnMap();
             Game.PurchaseController.PurchaseItemSuccessful += (productId, transactionId, receipt, currency, amount) => _purchaseResults.Add("Successful " + productId);
             Game.PurchaseController.PurchaseItemFailed += productId => _purchaseResults.Add("Failed " + productId);
         }
 
         public void Dispose()
         {
-            GameWorld.Stop();
+            _world.Dispose();
         }
 
         [Fact]
@@ -58,6 +59,7 @@ namespace PouSmash.Tests
 
             Assert.Equal(new[] { "Successful " + product.GetProductId() }, _purchaseResults);
             Assert.Equal(chi + product.GetChiAmount(), Game.ChiEnergyController.CurrentChiEnergyAmount);
+            Assert.Contains(ProductTypes.Pack1, _world.Server.Users.All.Single().BoughtProducts);
         }
 
         [Fact]
@@ -81,6 +83,7 @@ namespace PouSmash.Tests
             Assert.True(achievements.IsAchievementUnlocked(achievement));
             Assert.False(achievements.IsAchievementsProgressedInLevel());
             Assert.Equal(chi + achievement.Reward.Amount, Game.UserData.UserCurrency.chiEnergy);
+            Assert.True(_world.Server.Users.All.Single().Achievements[achievement.AchievementId].IsClaimed);
         }
 
         // Opens the store as the map's store button does and returns the item selling the product.

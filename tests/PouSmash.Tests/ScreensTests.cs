@@ -1,0 +1,346 @@
+using System;
+using System.Linq;
+using Assets.Scripts.DTOs;
+using Assets.Scripts.Game;
+using Assets.Scripts.Game.CharacterBehaviours;
+using Assets.Scripts.Navigation;
+using PouSmashLibrary.Data.Helpers.Enums;
+using UnityEngine;
+using Xunit;
+
+namespace PouSmash.Tests
+{
+    // The screens around the levels, played from the map with the start program's commands against the server stand-in.
+    public class ScreensTests : IDisposable
+    {
+        private GameWorld _world;
+
+        private static Assets.Scripts.PouSmash Game => Assets.Scripts.PouSmash.Instance;
+
+        private GameServer.User ServerUser => _world.Server.Users.All.First();
+
+        public void Dispose()
+        {
+            _world?.Dispose();
+        }
+
+        private void StartOnMap(string serverArgs = "--tutorial-step 100")
+        {
+            _world = GameWorld.Start(serverArgs);
+            _world.StartOnMap();
+        }
+
+        [Fact]
+        public void AnAchievementCompletedInALevelIsShownAfterItAndItsRewardIsPaid()
+        {
+            StartOnMap();
+            BaseAchievement oops = Game.Achievements.OfType<KillAchievement>().Single(a => a.KillType == KillTypes.Civilian);
+            int chi = Game.UserData.UserCurrency.chiEnergy;
+
+            OpenLevel(1);
+            Game.GamePanelView.WaveManager.CreateEnemyOutOfWave(EnemyType.Civilian1, EpisodeTypes.FirstChakra, DirectionTypes.Down,
+                Game.GamePanelView.WaveManager.SpawnPoses[2].position, Game.GamePanelView.EnemySpawnContainer);
+            _world.Do("wait 1");
+            StandardEnemyBehaviour civilian = Game.GamePanelView.SpawnedEnemiesDict.Values.First(e => e.IsActuallyFriend);
+            Input.SetTouches(new Touch { position = civilian.transform.position, phase = TouchPhase.Began });
+            _world.Do("wait 5");
+
+            Assert.Equal(ContentType.AchievementPopup, Nav.Popup.ActivePopupView.ContentType);
+            Assert.Contains("AchievementNameText=Oops", _world.Do("look"));
+            _world.Do("click AchievementPopupView OnOkeyButtonPressed");
+            _world.Do("wait 3");
+
+            Assert.Equal(ContentType.GameOverPopup, Nav.Popup.ActivePopupView.ContentType);
+            Assert.True(ServerUser.Achievements[oops.AchievementId].IsClaimed);
+            Assert.Equal(chi + oops.Reward.Amount, ServerUser.Chi);
+            Assert.Equal(chi + oops.Reward.Amount, Game.UserData.UserCurrency.chiEnergy);
+        }
+
+        [Fact]
+        public void TheLeaderboardListsTheServersPlayersFromTheMenuAndAfterASurvivalRun()
+        {
+            StartOnMap("--tutorial-step 100 --levels-passed 20");
+            GameServer.User best = _world.Server.Users.Create();
+            best.Name = "Best";
+            best.Survival[1] = new GameServer.SurvivalRecord { HighScore = 1200 };
+
+            _world.Do("click CommonUIController OnLeaderboardButtonClick");
+            _world.Do("wait 2");
+            Assert.Contains("RankText=1.; UserNameText=Best; UserScoreText=1.200; RankText=2.; UserNameText=Player1; UserScoreText=0", _world.Do("look"));
+            _world.Do("click LeaderboardPopupView Close");
+
+            _world.Do("click CommonUIController OnSmashButtonClick");
+            _world.Do("click GameTypeSelectionPopupView OnSurvivalButtonClick");
+            PassPreLevelPopups();
+            for (int i = 0; i < 300 && Nav.Popup.ActivePopupView?.ContentType != ContentType.SurvivalEndingPopup; i++)
+                _world.Do("wait 1");
+            _world.Do("click SurvivalEndingPopupView OnLeaderboardButtonClick");
+            _world.Do("wait 2");
+
+            Assert.Equal(ContentType.LeaderboardPopup, Nav.Popup.ActivePopupView.ContentType);
+            Assert.Contains("RankText=1.; UserNameText=Best; UserScoreText=1.200; RankText=2.; UserNameText=Player1", _world.Do("look"));
+        }
+
+        [Fact]
+        public void TheSoundSettingsOfTheMenuAndThePauseMenuChangeTheAudioAndAreKept()
+        {
+            StartOnMap();
+            _world.Do("click View_MainMenu_Settings OnMusicButtonClick");
+            _world.Do("click View_MainMenu_Settings OnEffectButtonClick");
+            Assert.True(Game.AudioController.MainMenuAudioSource.mute);
+            Assert.True(Game.AudioController.CommonButtonAudioSource.mute);
+
+            OpenLevel(1);
+            _world.Do("click CommonUIController OnPauseButtonClick");
+            _world.Do("wait 1");
+            var pause = (Assets.Scripts.Views.Popups.PausePopupView)Nav.Popup.ActivePopupView;
+            _world.Do("click PausePopupView OnMusicButtonClick");
+            _world.Do("click PausePopupView OnEffectButtonClick");
+            pause.MusicVolumeSlider.value = 0.5f;
+            pause.EffectsVolumeSlider.value = 0.25f;
+            Assert.False(Game.AudioController.GameMusicAudioSource.mute);
+            Assert.Equal(0.5f, Game.AudioController.GameMusicAudioSource.volume);
+            Assert.False(Game.AudioController.CommonButtonAudioSource.mute);
+            Assert.Equal(0.25f, Game.AudioController.CommonButtonAudioSource.volume);
+
+            _world.Restart();
+            _world.StartOnMap();
+            Assert.False(Game.AudioController.MainMenuAudioSource.mute);
+            Assert.Equal(0.5f, Game.AudioController.GameMusicAudioSource.volume);
+            Assert.Equal(0.25f, Game.AudioController.CommonButtonAudioSource.volume);
+            _world.Do("click View_MainMenu_Settings OnEffectButtonClick");
+            _world.Restart();
+            _world.StartOnMap();
+            Assert.True(Game.AudioController.CommonButtonAudioSource.mute);
+        }
+
+        [Fact]
+        public void RateUsOpensOnTheConfiguredSessionComesBackAfterLaterAndNotAfterRating()
+        {
+            StartOnMap();
+            Assert.Equal(ContentType.DailyReward, VisitIsland());
+            _world.Do("click DailyRewardPopupView OnDailyRewardButtonClick");
+            _world.Do("wait 3");
+            for (int session = 2; session < Game.Config.rateUsAfterSessions; session++)
+            {
+                NextSession();
+                Assert.NotEqual(ContentType.PopupRatePopup, VisitIsland());
+            }
+            NextSession();
+            Assert.Equal(ContentType.PopupRatePopup, VisitIsland());
+            _world.Do("click RatingPopupView OnCloseButtonClicked");
+
+            NextSession();
+            Assert.NotEqual(ContentType.PopupRatePopup, VisitIsland());
+            // Shown the configured days ago
+            CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.SetString("RateUsShowDate",
+                Assets.Scripts.PousmashUtil.PouSmashDateTimeNow.AddDays(-Game.Config.rateUsLaterAfterDays).ToString());
+            NextSession();
+            Assert.Equal(ContentType.PopupRatePopup, VisitIsland());
+            Assert.Contains("OpenURL: market://details?id=com.raldadex.pousmash", Logged("click RatingPopupView OnRateButtonClicked true"));
+
+            NextSession();
+            Assert.NotEqual(ContentType.PopupRatePopup, VisitIsland());
+        }
+
+        [Fact]
+        public void AllowingNotificationsSendsTheIdAndAMailReachesTheServerButAnEmptyOneIsRefused()
+        {
+            StartOnMap();
+            Nav.Popup.Open(ContentType.NotificationRequestPopup);
+            _world.Do("wait 1");
+            _world.Do("click NotificationPopupView OnAllowNotificationsButtonClicked");
+            _world.Do("wait 2");
+            Assert.Equal(OneSignal.GetPermissionSubscriptionState().subscriptionStatus.userId, ServerUser.NotificationId);
+            Assert.False(string.IsNullOrEmpty(ServerUser.NotificationId));
+
+            _world.Do("click CommonUIController OnSendMailButtonClicked");
+            _world.Do("wait 1");
+            var mail = (Assets.Scripts.Views.Popups.SendMailPopupView)Nav.Popup.ActivePopupView;
+            mail.InputFieldSubject.text = "Hello";
+            _world.Do("click SendMailPopupView OnSendMailButtonClicked");
+            _world.Do("wait 1");
+            Assert.Contains("TextError=Body is empty", _world.Do("look"));
+            mail.InputFieldBody.text = "Nice game";
+            _world.Do("click SendMailPopupView OnSendMailButtonClicked");
+            _world.Do("wait 2");
+
+            Assert.Equal(new[] { "Hello\nNice game" }, ServerUser.Mails);
+            Assert.Equal(ContentType.ConfirmPopup, Nav.Popup.ActivePopupView.ContentType);
+        }
+
+        [Fact]
+        public void TheEnemiesInfoShowsTheChakrasEnemiesOneByOneWithNextAndPrevious()
+        {
+            StartOnMap();
+            _world.Do("click CommonUIController OnEnemiesButtonClick");
+            _world.Do("wait 1");
+            var info = (Assets.Scripts.Views.Popups.CharactersInfoPopupView)Nav.Popup.ActivePopupView;
+            var snap = info.CharacterScrollRect.GetComponent<UnityEngine.UI.Extensions.HorizontalScrollSnap>();
+            EnemyType Shown() => info.CharacterScrollRect.GetComponentsInChildren<Assets.Scripts.Game.Views.CharacterInfoItemView>()[snap.CurrentScreen()].EnemyType;
+
+            var shown = new System.Collections.Generic.List<EnemyType> { Shown() };
+            Assert.False(info.PreviousButton.gameObject.activeSelf);
+            while (info.NextButton.gameObject.activeSelf && shown.Count < 50)
+            {
+                _world.Do("click CharactersInfoPopupView OnNextCharacterButtonClick");
+                shown.Add(Shown());
+                Assert.True(info.PreviousButton.gameObject.activeSelf);
+            }
+            Assert.Equal(GameServer.GameConfig.EpisodeEnemies(1).OrderBy(e => e), shown.OrderBy(e => e));
+
+            _world.Do("click CharactersInfoPopupView OnPreviousCharacterButtonClick");
+            Assert.Equal(shown[shown.Count - 2], Shown());
+            Assert.True(info.NextButton.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void TheIntroPlaysOnAFirstStartAndClosesToTheMapAndAVideoThatCannotPlayShowsTheError()
+        {
+            _world = GameWorld.Start("--tutorial-step 100");
+            for (int i = 0; i < 600 && Nav.Popup.ActivePopupView?.ContentType != ContentType.CinematicView; i++)
+            {
+                if (Game != null && i < 30)
+                    Game.ShowIntro = true;
+                if (Nav.Popup.ActivePopupView?.ContentType == ContentType.AgreementPopup)
+                    _world.Do("click AgreementPopupView OnContinueButtonClick");
+                if (Nav.Popup.ActivePopupView?.ContentType == ContentType.LoginPopup)
+                    _world.Do("click LoginPopupView OnGuestButtonClick");
+                Engine.Run(0.1f);
+            }
+            var cinematic = (Assets.Scripts.Views.Popups.CinematicPopupView)Nav.Popup.ActivePopupView;
+            _world.Do("wait 15");
+            Assert.True(cinematic.ContinueButton.gameObject.activeInHierarchy);
+            _world.Do("click CinematicPopupView OnSkipButtonClick");
+            _world.Do("wait 5");
+            Assert.Equal(ContentType.Map, Nav.Panel.ActivePanelView?.ContentType);
+            Assert.Equal(ContentType.DailyReward, Nav.Popup.ActivePopupView?.ContentType);
+            _world.Do("click DailyRewardPopupView OnDailyRewardButtonClick");
+            _world.Do("wait 3");
+
+            // Where nothing answers
+            Game.Config.cinematicsRootUrl = "http://localhost:1/cinematics";
+            _world.Do("click CommonUIController OnTestCinematicButtonClick");
+            _world.Do("wait 5");
+            Assert.Equal(ContentType.ErrorPopup, Nav.Popup.ActivePopupView?.ContentType);
+        }
+
+        [Fact]
+        public void ANewPlayerIsLedThroughTheFirstFightAndASecondStartResumesAtTheSavedStep()
+        {
+            StartOnMap("");
+            _world.Do("wait 3");
+            var tutorial = Game.TutorialManager;
+            Assert.Equal(TutorialSteps.FirstInformation, tutorial.CurrentTutorialStep);
+            _world.Do("click View_Tutorial_Instructions OnContinueButtonClicked");
+            _world.Do("wait 2");
+            Assert.Equal((int)TutorialSteps.FirstFight, ServerUser.TutorialStep);
+
+            AssertMarked("MainMenuSmashButton");
+            _world.Do("click CommonUIController OnSmashButtonClick");
+            _world.Do("wait 2");
+            AssertMarked("CampaignButton");
+            _world.Do("click GameTypeSelectionPopupView OnCampaignButtonClick");
+            _world.Do("wait 3");
+            AssertMarked("LevelItem_1");
+            _world.Do("click LevelItem_1 OnLevelItemClick");
+            _world.Do("wait 3");
+            _world.Do("click View_Tutorial_Popup ClosePopup");
+            _world.Do("wait 3");
+            Assert.NotNull(tutorial.TutorialMarkersView.ImageMarker.GetComponentInParent<StandardEnemyBehaviour>());
+            for (int i = 0; i < 240 && tutorial.CurrentTutorialStep == TutorialSteps.FirstFight; i++)
+            {
+                foreach (StandardEnemyBehaviour enemy in Game.GamePanelView.SpawnedEnemiesDict.Values.Where(e => !e.IsActuallyFriend && !e.IsDead).ToList())
+                {
+                    Input.SetTouches(new Touch { position = enemy.transform.position, phase = TouchPhase.Began });
+                    Engine.Step();
+                }
+                _world.Do("wait 0.5");
+            }
+            _world.Do("wait 2");
+            Assert.Equal(TutorialSteps.LearnSpell, tutorial.CurrentTutorialStep);
+            Assert.Equal((int)TutorialSteps.LearnSpell, ServerUser.TutorialStep);
+
+            _world.Restart();
+            _world.StartOnMap();
+            Assert.Equal(TutorialSteps.LearnSpell, Game.TutorialManager.CurrentTutorialStep);
+        }
+
+        // The tutorial's marker is shown and the object is lifted above its dark background.
+        private static void AssertMarked(string name)
+        {
+            Assert.True(GameObject.Find(name).GetComponent<Canvas>()?.overrideSorting == true, name + " is not highlighted");
+            Assert.True(Game.TutorialManager.TutorialMarkersView.ImageMarker.gameObject.activeInHierarchy);
+        }
+
+        [Fact]
+        public void TheChakraButtonsTurnTheIslandToTheirEpisode()
+        {
+            StartOnMap("--tutorial-step 100 --levels-passed 80");
+            _world.Do("click SecondChakraButton EpisodeButtonClick");
+            _world.Do("wait 1");
+            Assert.Equal(Quaternion.Euler(0f, 0f, Game.IslandMapController.AnglePerEpisode), Game.IslandMapController.Island.rotation);
+            Assert.Equal(EpisodeTypes.SecondChakra, Game.MapPanelView.SelectedEpisodeType);
+
+            _world.Do("click FirstChakraButton EpisodeButtonClick");
+            _world.Do("wait 1");
+            Assert.Equal(Quaternion.Euler(0f, 0f, 0f), Game.IslandMapController.Island.rotation);
+            Assert.Equal(EpisodeTypes.FirstChakra, Game.EpisodeController.CurrentEpisode);
+        }
+
+        private void NextSession()
+        {
+            _world.Restart();
+            _world.StartOnMap();
+        }
+
+        // To a chakra's levels and back to the island map, whose popups (daily reward, rate us...) open a second later.
+        private ContentType? VisitIsland()
+        {
+            _world.Do("click CommonUIController OnSmashButtonClick");
+            _world.Do("click GameTypeSelectionPopupView OnCampaignButtonClick");
+            _world.Do("wait 2");
+            _world.Do("click CommonUIController BackButtonClick");
+            _world.Do("wait 3");
+            return Nav.Popup.ActivePopupView?.ContentType;
+        }
+
+        // What the game logs during a command
+        private string Logged(string command)
+        {
+            var log = new System.IO.StringWriter();
+            System.IO.TextWriter stdout = Console.Out;
+            Console.SetOut(log);
+            try
+            {
+                _world.Do(command);
+            }
+            finally
+            {
+                Console.SetOut(stdout);
+            }
+            return log.ToString();
+        }
+
+        // Level LEVEL of the first chakra from the map's smash button, its pre-level popups passed, in play.
+        private void OpenLevel(int level)
+        {
+            _world.Do("click CommonUIController OnSmashButtonClick");
+            _world.Do("click GameTypeSelectionPopupView OnCampaignButtonClick");
+            _world.Do("wait 2");
+            _world.Do("click LevelItem_" + level + " OnLevelItemClick");
+            PassPreLevelPopups();
+        }
+
+        private void PassPreLevelPopups()
+        {
+            for (int i = 0; i < 5 && GamePanelView.CurrentGameState != GameStates.InGame; i++)
+            {
+                _world.Do("wait 2");
+                if (Nav.Popup.ActivePopupView != null)
+                    Nav.Popup.Close(Nav.Popup.ActivePopupView.ContentType);
+            }
+            Assert.Equal(GameStates.InGame, GamePanelView.CurrentGameState);
+        }
+    }
+}

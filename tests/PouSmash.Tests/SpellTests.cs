@@ -1,0 +1,239 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Assets.Scripts.Game;
+using Assets.Scripts.Game.CharacterBehaviours;
+using Assets.Scripts.Game.Views;
+using Assets.Scripts.Navigation;
+using PouSmashLibrary.Data.Helpers.Enums;
+using UnityEngine;
+using Xunit;
+
+namespace PouSmash.Tests
+{
+    // Spells and the episode skill, played as a user does: level 1 from the map, spells dragged from the
+    // spell selection into the two slots, cast from the slots, the skill slot's button tapped.
+    public class SpellTests : IDisposable
+    {
+        private GameWorld _world;
+        private readonly List<StandardEnemyBehaviour> _killed = new List<StandardEnemyBehaviour>();
+
+        private static Assets.Scripts.PouSmash Pou => Assets.Scripts.PouSmash.Instance;
+        private static GamePanelView Game => Pou.GamePanelView;
+
+        public SpellTests()
+        {
+            BaseEnemyBehaviour.EnemyDeathStarted += _killed.Add;
+        }
+
+        public void Dispose()
+        {
+            BaseEnemyBehaviour.EnemyDeathStarted -= _killed.Add;
+            _world?.Dispose();
+        }
+
+        [Fact]
+        public void SpellsPlacedInTheSlotsAreTheLevelsAndThePlusBuysOneWithChiOrOpensTheStore()
+        {
+            OpenSpellSelection("--spells 3 --chi 15");
+            _world.Do("drag SpellSlotItem2 SpellSlot1");
+            _world.Do("drag SpellSlotItem5 SpellSlot2");
+            Assert.Equal(new[] { PlayerSpellTypes.Bomb, PlayerSpellTypes.BouncingDeath }, Pou.CommonUiController.SpellSlots.Select(s => s.PlayerSpellType));
+
+            _world.Do("click SpellSlotItem2 OnAddSpellButtonClick");
+            _world.Do("click SpellItemView OnAddSpellButtonClick");
+            _world.Do("wait 1");
+            Assert.Equal(4, Game.SpellAmountDict[PlayerSpellTypes.Bomb]);
+            Assert.Equal(5, Pou.ChiEnergyController.CurrentChiEnergyAmount);
+            Assert.Equal((4, 5), (User.Spells[(int)PlayerSpellTypes.Bomb].Amount, User.Chi));
+
+            _world.Do("click SpellItemView OnAddSpellButtonClick");
+            _world.Do("wait 1");
+            Assert.Equal(ContentType.Store, Nav.Popup.ActivePopupView.ContentType);
+            Assert.Equal((4, 5), (User.Spells[(int)PlayerSpellTypes.Bomb].Amount, User.Chi));
+        }
+
+        [Fact]
+        public void BombKillsTheEnemiesInItsRadiusOnly()
+        {
+            Play(PlayerSpellTypes.Bomb, PlayerSpellTypes.HealPlayer);
+            // The blast: radius 5 around a point effectModifier1 (3 at level 1) below the bottom border.
+            Vector2 center = (Vector2)Game.BottomBorder.position + Vector2.down * 3;
+            WaitFor(() => Enemies().Any(e => Vector2.Distance(e.transform.position, center) < 4.5f));
+            var inRadius = Enemies().Where(e => Vector2.Distance(e.transform.position, center) <= 5).ToList();
+            var outside = Enemies().Except(inRadius).ToList();
+
+            Cast(1);
+
+            Assert.Subset(_killed.ToHashSet(), inRadius.ToHashSet());
+            Assert.Empty(outside.Intersect(_killed));
+            AssertUsedOnce(PlayerSpellTypes.Bomb);
+        }
+
+        [Fact]
+        public void HealRestoresBaseHealth()
+        {
+            Play(PlayerSpellTypes.HealPlayer, PlayerSpellTypes.Bomb);
+            var health = Pou.CommonUiController.BaseHealthController;
+            WaitFor(() => health.CurrentBaseHealth < health.MaxBaseHealthAmount);
+            double before = health.CurrentBaseHealth;
+
+            Cast(1);
+
+            Assert.Equal(Math.Min(health.MaxBaseHealthAmount, before + 50), health.CurrentBaseHealth);
+            AssertUsedOnce(PlayerSpellTypes.HealPlayer);
+        }
+
+        [Fact]
+        public void IceFreezesWaveKillsEveryEnemyItSweeps()
+        {
+            Play(PlayerSpellTypes.IceFreeze, PlayerSpellTypes.Bomb);
+            WaitFor(() => Enemies().Count(e => e.transform.position.y < 2) >= 2);
+            var enemies = Enemies().Where(e => e.transform.position.y < 2).ToList();
+
+            Cast(1);
+            Engine.Run(4f);
+
+            Assert.Subset(_killed.ToHashSet(), enemies.ToHashSet());
+            AssertUsedOnce(PlayerSpellTypes.IceFreeze);
+        }
+
+        [Fact]
+        public void BouncingDeathsBoomerangBouncesFromEnemyToEnemy()
+        {
+            Play(PlayerSpellTypes.BouncingDeath, PlayerSpellTypes.Bomb);
+            WaitFor(() => Enemies().Count() >= 3);
+            var enemies = Enemies().ToList();
+
+            Cast(1);
+            Engine.Run(5f);
+
+            // Three bounces at level 1 (effectModifier1): the three enemies there were.
+            Assert.Subset(_killed.ToHashSet(), enemies.ToHashSet());
+            AssertUsedOnce(PlayerSpellTypes.BouncingDeath);
+        }
+
+        [Fact]
+        public void FireballRainsFireballsUpTheScreenThatKillWhatTheyHit()
+        {
+            Play(PlayerSpellTypes.Fireball, PlayerSpellTypes.Bomb);
+            WaitFor(() => Enemies().Any());
+
+            Cast(1);
+            Engine.Run(0.1f);
+            BaseThrowableBehaviour fireball = Game.SpawnedThrowables.First(t => t.DirectionType == DirectionTypes.Fireball);
+            // The fireball's x is random: the enemy lowest on screen steps into its way, above it.
+            StandardEnemyBehaviour target = Enemies().OrderBy(e => e.transform.position.y).First();
+            target.transform.position = fireball.transform.position + Vector3.up;
+            Engine.Run(1f);
+
+            Assert.Contains(target, _killed);
+            AssertUsedOnce(PlayerSpellTypes.Fireball);
+        }
+
+        [Fact]
+        public void WhirlwindPushesBackTheEnemiesNearTheBaseAndSlowTimeSlowsThemForTheirTime()
+        {
+            Play(PlayerSpellTypes.WhirlWind, PlayerSpellTypes.SlowTime);
+            WaitFor(() => Enemies().Any(e => e.transform.position.y < -1));
+            StandardEnemyBehaviour enemy = Enemies().OrderBy(e => e.transform.position.y).First();
+
+            float y = enemy.transform.position.y;
+            Cast(1);
+            Engine.Run(2f);
+            Assert.True(enemy.transform.position.y > y);
+            Engine.Run(3f);
+            Assert.Equal(1f, SpeedOf(enemy, 1f), 1);
+
+            Cast(2);
+            Assert.Equal(0.5f, SpeedOf(enemy, 2f), 1);
+            Engine.Run(4f);
+            Assert.Equal(1f, SpeedOf(enemy, 1f), 1);
+            AssertUsedOnce(PlayerSpellTypes.WhirlWind);
+            AssertUsedOnce(PlayerSpellTypes.SlowTime);
+        }
+
+        [Fact]
+        public void ASlotWithNoneLeftCannotCast()
+        {
+            Play(PlayerSpellTypes.IceFreeze, PlayerSpellTypes.Bomb, "--spells 1");
+            Cast(1);
+            Engine.Run(60f);
+            Cast(1);
+
+            Assert.Equal(0, Game.SpellAmountDict[PlayerSpellTypes.IceFreeze]);
+            Assert.Equal(1, User.Spells[(int)PlayerSpellTypes.IceFreeze].TotalUsageAmount);
+        }
+
+        [Fact]
+        public void TerraStrikeKillsWhatItTouchesThenCoolsDownForItsLevelsTime()
+        {
+            Play(PlayerSpellTypes.Bomb, PlayerSpellTypes.HealPlayer);
+            WaitFor(() => Enemies().Count() >= 2);
+            var enemies = Enemies().ToList();
+
+            _world.Do("tap ButtonObject");
+            Engine.Run(1f);
+            Assert.Subset(_killed.ToHashSet(), enemies.ToHashSet());
+
+            // Cooldown 18 s at level 1 (the server's 20 - 2 x level).
+            Engine.Run(15f);
+            _world.Do("tap ButtonObject");
+            Engine.Run(3f);
+            _world.Do("tap ButtonObject");
+            Assert.Equal(2, User.Skills[(int)PlayerSkillTypes.Sand].UsageAmount);
+        }
+
+        private GameServer.User User => _world.Server.Users.All.Single();
+
+        private void OpenSpellSelection(string serverArgs)
+        {
+            _world = GameWorld.Start("--tutorial-step 100 " + serverArgs);
+            _world.StartOnMap();
+            foreach (string command in new[] { "click CommonUIController OnSmashButtonClick", "wait 2", "click GameTypeSelectionPopupView OnCampaignButtonClick",
+                "wait 3", "click LevelItem_1 OnLevelItemClick", "wait 3", "click ShieldPopupView OnContinueButtonClick", "wait 2" })
+            {
+                _world.Do(command);
+            }
+            Assert.Equal(ContentType.SpellSelection, Nav.Popup.ActivePopupView.ContentType);
+        }
+
+        // The spell selection lists the user's spells in the server's order (PlayerSpellTypes 1..7).
+        private void Play(PlayerSpellTypes first, PlayerSpellTypes second, string serverArgs = "--spells 3")
+        {
+            OpenSpellSelection(serverArgs);
+            _world.Do($"drag SpellSlotItem{(int)first} SpellSlot1");
+            _world.Do($"drag SpellSlotItem{(int)second} SpellSlot2");
+            _world.Do("click SpellSelectionPopupView ClosePopup");
+            WaitFor(() => GamePanelView.CurrentGameState == GameStates.InGame);
+        }
+
+        private void Cast(int slot) => _world.Do($"click SpellSlot{slot} OnSpellSlotClick");
+
+        private void AssertUsedOnce(PlayerSpellTypes spell)
+        {
+            Assert.Equal(2, Game.SpellAmountDict[spell]);
+            Assert.Equal(2, User.Spells[(int)spell].Amount);
+        }
+
+        private static IEnumerable<StandardEnemyBehaviour> Enemies() =>
+            Game.SpawnedEnemiesDict.Values.Where(e => e && e.gameObject.activeInHierarchy && !e.IsDead && !e.IsActuallyFriend);
+
+        // How far down the enemy walks a second, over the given time.
+        private static float SpeedOf(StandardEnemyBehaviour enemy, float seconds)
+        {
+            float y = enemy.transform.position.y;
+            Engine.Run(seconds);
+            return (y - enemy.transform.position.y) / seconds;
+        }
+
+        private static void WaitFor(Func<bool> condition)
+        {
+            for (int i = 0; i < 600 && !condition(); i++)
+            {
+                Engine.Run(0.1f);
+            }
+            Assert.True(condition());
+        }
+    }
+}

@@ -1,0 +1,325 @@
+using System;
+using System.Linq;
+using Assets.Scripts.Game;
+using Assets.Scripts.Game.Skills;
+using Assets.Scripts.Game.Spells;
+using Assets.Scripts.Game.Views;
+using Assets.Scripts.Helpers.Utils;
+using Assets.Scripts.Navigation;
+using Assets.Scripts.Views.Popups;
+using Assets.Scripts.Views.Popups.Purchase;
+using PouSmashLibrary.Data.Helpers.Enums;
+using UnityEngine;
+using Xunit;
+
+namespace PouSmash.Tests
+{
+    // Upgrades, shields, the daily reward and the store, played from the map with the start program's commands
+    // against the server stand-in (which takes the prices), the store stand-in (which never pays) and no ads.
+    public class UpgradeStoreTests : IDisposable
+    {
+        private GameWorld _world;
+
+        private static Assets.Scripts.PouSmash Game => Assets.Scripts.PouSmash.Instance;
+
+        private GameServer.User ServerUser => _world.Server.Users.All.Single();
+
+        private static ContentType? Active => Nav.Popup.ActivePopupView?.ContentType;
+
+        public void Dispose()
+        {
+            _world?.Dispose();
+        }
+
+        private void StartOnMap(string serverArgs)
+        {
+            _world = GameWorld.Start("--tutorial-step 100 " + serverArgs);
+            _world.StartOnMap();
+        }
+
+        // A button of one item of a screen's list pressed, and a moment for the server's answer.
+        private void Press(Action press)
+        {
+            press();
+            _world.Do("wait 1");
+        }
+
+        // The chi the server keeps, the user's currency and the amount shown.
+        private void AssertChi(int chi)
+        {
+            Assert.Equal(chi, ServerUser.Chi);
+            Assert.Equal(chi, Game.UserData.UserCurrency.chiEnergy);
+            Assert.Equal(chi.ConvertToDottedNumber(), Game.ChiEnergyController.ChiEnergyAmountText.text);
+        }
+
+        private T OpenFromUpgradeHub<T>(string button) where T : Component
+        {
+            _world.Do("click CommonUIController OnUpgradeButtonClick");
+            _world.Do("click UpgradePopupView " + button);
+            _world.Do("wait 1");
+            return Nav.Popup.ActivePopupView.GetComponent<T>();
+        }
+
+        private void ClosePopup(ContentType type)
+        {
+            Assert.Equal(type, Active);
+            Nav.Popup.Close(type);
+            _world.Do("wait 1");
+        }
+
+        // Level LEVEL of the first chakra from the map's smash button, its pre-level popups passed, in play.
+        private void OpenLevel(int level)
+        {
+            _world.Do("click CommonUIController OnSmashButtonClick");
+            _world.Do("click GameTypeSelectionPopupView OnCampaignButtonClick");
+            _world.Do("wait 2");
+            _world.Do("click LevelItem_" + level + " OnLevelItemClick");
+            for (int i = 0; i < 5 && GamePanelView.CurrentGameState != GameStates.InGame; i++)
+            {
+                _world.Do("wait 2");
+                if (Nav.Popup.ActivePopupView != null)
+                    Nav.Popup.Close(Nav.Popup.ActivePopupView.ContentType);
+            }
+            Assert.Equal(GameStates.InGame, GamePanelView.CurrentGameState);
+        }
+
+        [Fact]
+        public void TheUpgradeHubOpensTheSpellsSkillsAuraAndShieldsScreens()
+        {
+            StartOnMap("--chi 5000");
+
+            foreach ((string button, Type screen) in new[] { ("OnSpellsButtonClick", typeof(SpellScreenView)),
+                ("OnSkillsButtonClick", typeof(SkillScreenView)), ("OnAuraButtonClick", typeof(AuraUpgradePopupView)),
+                ("OnShieldButtonClick", typeof(ShieldScreenPopupView)) })
+            {
+                _world.Do("click CommonUIController OnUpgradeButtonClick");
+                Assert.Equal(ContentType.Upgrade, Active);
+                string shown = _world.Do("click UpgradePopupView " + button);
+                _world.Do("wait 1");
+
+                Assert.Equal("", shown);
+                Assert.IsType(screen, Nav.Popup.ActivePopupView);
+                Nav.Popup.Close(Active.Value);
+                Nav.Popup.Close(ContentType.Upgrade);
+                _world.Do("wait 1");
+            }
+        }
+
+        [Fact]
+        public void ASpellIsBoughtAndUpgradedToItsTopLevelForItsPricesAndWithTooLittleChiTheStoreOpens()
+        {
+            // One spell at level 1 (10), then the upgrades to levels 2, 3 and 4 (50 + 75 + 100): nothing left
+            StartOnMap("--chi 235");
+            var screen = OpenFromUpgradeHub<SpellScreenView>("OnSpellsButtonClick");
+            SpellItemView whirlwind = screen.SpellItemViewList.Single(item => item.SpellType == PlayerSpellTypes.WhirlWind);
+
+            Press(whirlwind.OnAddSpellButtonClick);
+            Assert.Contains("Your spells have been added.", _world.Do("look"));
+            Assert.Equal("2", whirlwind.AmountLabel.text);
+            Assert.Equal(2, ServerUser.Spells[(int)PlayerSpellTypes.WhirlWind].Amount);
+            AssertChi(225);
+            ClosePopup(ContentType.Confirm);
+
+            whirlwind.OnInfoButtonClick();
+            _world.Do("wait 1");
+            Assert.Contains("SpellInfoText=Summons a whirlwind that sweeps the creatures away and stuns them.", _world.Do("look"));
+            ClosePopup(ContentType.SpellInfo);
+
+            for (int level = 2; level <= 4; level++)
+            {
+                Press(whirlwind.OnUpgradeSpellButtonClick);
+                Assert.Contains($"has been upgraded to level {level}!", _world.Do("look"));
+                Assert.Equal(level.ToString(), whirlwind.SpellLevelText.text);
+                Assert.Equal(level, ServerUser.Spells[(int)PlayerSpellTypes.WhirlWind].Level);
+                ClosePopup(ContentType.Confirm);
+            }
+            AssertChi(0);
+            Assert.False(whirlwind.UpgradeButton.interactable);
+            Assert.Equal("MAX LEVEL", whirlwind.UpgradeButtonText.text);
+
+            Press(whirlwind.OnAddSpellButtonClick);
+            Assert.Equal(ContentType.Shop, Active);
+            Assert.Equal(2, ServerUser.Spells[(int)PlayerSpellTypes.WhirlWind].Amount);
+        }
+
+        [Fact]
+        public void ASkillIsUpgradedForItsPriceAndWithTooLittleChiTheInsufficientFundsPopupOpens()
+        {
+            // Level 2 of the first chakra's skill costs 80, level 3 then 120
+            StartOnMap("--chi 100");
+            var screen = OpenFromUpgradeHub<SkillScreenView>("OnSkillsButtonClick");
+            SkillUpgradeItem toLevel2 = screen.SkillUpgradeItems.Single(item => item.SkillLevel == 2);
+            SkillUpgradeItem toLevel3 = screen.SkillUpgradeItems.Single(item => item.SkillLevel == 3);
+
+            Press(toLevel2.OnUpgradeButtonClick);
+
+            Assert.Contains("TerraStrike has been upgraded to level 2!", _world.Do("look"));
+            Assert.Equal(2, ServerUser.Skills[(int)PlayerSkillTypes.Sand].Level);
+            Assert.Equal(2, Game.UserData.UserSkills[PlayerSkillTypes.Sand].level);
+            Assert.Equal("2", screen.SkillLevelText.text);
+            AssertChi(20);
+            ClosePopup(ContentType.Confirm);
+
+            Press(toLevel3.OnUpgradeButtonClick);
+            Assert.Equal(ContentType.InsufficientFundsPopup, Active);
+            Assert.Equal(2, ServerUser.Skills[(int)PlayerSkillTypes.Sand].Level);
+            AssertChi(20);
+        }
+
+        [Fact]
+        public void TheAuraIsUpgradedToItsTopLevelForItsPricesAndTheNextLevelsBaseHasItsHealth()
+        {
+            // Levels 2 to 7 cost 60 * (level - 1): 1260 in all (the achievement for spending 500 chi gives 50 back)
+            StartOnMap("--chi 1260");
+            var aura = OpenFromUpgradeHub<AuraUpgradePopupView>("OnAuraButtonClick");
+
+            for (int level = 2; level <= 7; level++)
+            {
+                Press(aura.OnUpgradeButtonClick);
+                Assert.Contains("Your base now has 50 more health.", _world.Do("look"));
+                Assert.Equal(level, ServerUser.HomeBaseLevel);
+                Assert.Equal(level.ToString(), aura.CurrentUpgradeLevelText.text);
+                ClosePopup(ContentType.Confirm);
+            }
+            AssertChi(50);
+            Assert.False(aura.UpgradeButton.interactable);
+            Assert.Equal("MAX LEVEL", aura.UpgradeAuraButtonText.text);
+            Nav.Popup.Close(ContentType.BaseUpgrade);
+            Nav.Popup.Close(ContentType.Upgrade);
+            _world.Do("wait 1");
+
+            OpenLevel(1);
+            Assert.Contains("base health 550", _world.Do("look"));
+        }
+
+        [Fact]
+        public void AShieldBoughtWithChiTakesTheNextLevelsHitsUntilItBreaksAndTheBaseBarReturns()
+        {
+            StartOnMap("--chi 100");
+            var shields = OpenFromUpgradeHub<ShieldScreenPopupView>("OnShieldButtonClick");
+            ShieldItemView silver = shields.ShieldItemsList.Single(item => item.ShieldType == 2);
+            ShieldItemView golden = shields.ShieldItemsList.Single(item => item.ShieldType == 3);
+
+            Press(silver.BuyButtonClick);
+            Assert.Contains("You bought the Silver Shield!", _world.Do("look"));
+            Assert.Equal(2, ServerUser.ShieldTypes[1]);
+            AssertChi(40);
+            ClosePopup(ContentType.Confirm);
+
+            Press(silver.BuyButtonClick);
+            Assert.Contains("ErrorText=You already own this shield.", _world.Do("look"));
+            ClosePopup(ContentType.ErrorPopup);
+
+            Press(golden.BuyShieldWithAd);
+            Assert.False(golden.ButtonBuyShieldWithAd.interactable);
+            Assert.Equal(2, ServerUser.ShieldTypes[1]);
+            AssertChi(40);
+            Nav.Popup.Close(ContentType.Shield);
+            Nav.Popup.Close(ContentType.Upgrade);
+            _world.Do("wait 1");
+
+            OpenLevel(1);
+            ShieldView shield = Game.GamePanelView.ShieldView;
+            var baseHealth = Game.CommonUiController.BaseHealthController;
+            Assert.True(shield.ShieldHealthController.gameObject.activeInHierarchy);
+            for (int i = 0; i < 60 && shield.CurrentShield.RemainingHealth == 200; i++)
+                _world.Do("wait 1");
+            Assert.InRange(shield.ShieldHealthController.ShieldHealthBar.fillAmount, 0.01f, 0.99f);
+            Assert.Equal(baseHealth.MaxBaseHealthAmount, baseHealth.CurrentBaseHealth);
+
+            for (int i = 0; i < 120 && shield.IsShieldAlive; i++)
+                _world.Do("wait 1");
+            Assert.False(shield.IsShieldAlive);
+            Assert.False(shield.ShieldHealthController.gameObject.activeInHierarchy);
+            Assert.True(baseHealth.gameObject.activeInHierarchy);
+            for (int i = 0; i < 60 && baseHealth.CurrentBaseHealth == baseHealth.MaxBaseHealthAmount; i++)
+                _world.Do("wait 1");
+            Assert.True(baseHealth.CurrentBaseHealth < baseHealth.MaxBaseHealthAmount);
+        }
+
+        [Fact]
+        public void TheDailyRewardIsClaimedOnceADay()
+        {
+            StartOnMap("--chi 100");
+
+            ReturnToIslandMap();
+            Assert.Equal(ContentType.DailyReward, Active);
+            _world.Do("click DailyRewardPopupView OnDailyRewardButtonClick");
+            _world.Do("wait 3");
+            Assert.Null(Active);
+            AssertChi(110);
+
+            ReturnToIslandMap();
+            Assert.Null(Active);
+            AssertChi(110);
+        }
+
+        // Back on the island map from an episode's map, where the day's reward is offered.
+        private void ReturnToIslandMap()
+        {
+            _world.Do("click CommonUIController OnSmashButtonClick");
+            _world.Do("click GameTypeSelectionPopupView OnCampaignButtonClick");
+            _world.Do("wait 2");
+            _world.Do("click CommonUIController BackButtonClick");
+            _world.Do("wait 3");
+        }
+
+        [Fact]
+        public void TheStoreListsItsProductsItsOffersFailUnpaidAndNoRewardedAdGrantsAnything()
+        {
+            StartOnMap("--chi 100 --levels-passed 17");
+            int iceFreezes = Game.UserData.UserSpells[PlayerSpellTypes.IceFreeze].amount;
+
+            _world.Do("click MapPanelView ShowStoreScreen");
+            _world.Do("wait 2");
+            string store = _world.Do("look");
+            Assert.Contains("NameText=Chi Pack 1; PriceText=$0.01", store);
+            Assert.Contains("NameText=Special Offer 1; PriceText=$0.01", store);
+            var watchAndWin = Nav.Popup.ActivePopupView.GetComponentInChildren<Button_Store_WatchAndWin>();
+            Press(watchAndWin.OnWatchAndWinButtonClicked);
+            Assert.False(watchAndWin.ButtonWatchAndWin.interactable);
+            AssertChi(100);
+            Nav.Popup.Close(ContentType.Store);
+            _world.Do("wait 1");
+
+            // The level-start offer of level 17 on its fifth start
+            for (int i = 0; i < 4; i++)
+                Game.UserData.SetSameLevelStartAmount(17);
+            _world.Do("click CommonUIController OnSmashButtonClick");
+            _world.Do("click GameTypeSelectionPopupView OnCampaignButtonClick");
+            _world.Do("wait 2");
+            _world.Do("click LevelItem_17 OnLevelItemClick");
+            _world.Do("wait 3");
+            Assert.Equal(ContentType.LevelStartSinglePurchasePopup, Active);
+            Assert.Contains("NameText=SPECIAL OFFER 1", _world.Do("look"));
+            _world.Do("click SinglePurchasePopupView OnBuyButtonPressed");
+            _world.Do("wait 3");
+            Assert.Contains("ErrorText=The purchase of SPECIAL OFFER 1 failed.", _world.Do("look"));
+            AssertChi(100);
+            Assert.Equal(iceFreezes, Game.UserData.UserSpells[PlayerSpellTypes.IceFreeze].amount);
+
+            // The single-spell offer after a lost level, once a spell has been used 20 times
+            var anySpell = Game.GamePanelView.GetComponentInChildren<SpellItem>(true);
+            for (int i = 0; i < 20; i++)
+                anySpell.FireSpellIsUsedEvent(true, PlayerSpellTypes.Bomb, 1, 17);
+            foreach (var enemy in Game.Enemies.Values)
+                enemy.EnemyHitPower = 1000;
+            ClosePopup(ContentType.ErrorPopup);
+            for (int i = 0; i < 60 && Active != ContentType.GameOver; i++)
+            {
+                _world.Do("wait 1");
+                if (Nav.Popup.ActivePopupView != null && Active != ContentType.GameOver)
+                    Nav.Popup.Close(Active.Value);
+            }
+            _world.Do("click GameOverPopupView OnWatchAdButtonClick");
+            _world.Do("wait 8");
+            Assert.Equal(GameStates.AfterGame, GamePanelView.CurrentGameState);
+            Assert.Equal(ContentType.SingleSpellPurchasePopup, Active);
+            _world.Do("click SingleSpellPurchasePopupView OnBuyButtonPressed");
+            _world.Do("wait 3");
+            Assert.Equal(ContentType.ErrorPopup, Active);
+            Assert.Equal(1, ServerUser.Spells[(int)PlayerSpellTypes.Bomb].Level);
+            AssertChi(100);
+        }
+    }
+}
