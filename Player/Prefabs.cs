@@ -208,7 +208,7 @@ namespace PouSmashPlayer
                 ("CadejoSmoke", Make("CadejoSmoke", "CadejoSmoke CollidableEnemyWeapon CircleCollider2D Animator", 0, Trigger))
             };
             foreach (DroppableTypes drop in Enum.GetValues(typeof(DroppableTypes)).Cast<DroppableTypes>().Where(d => d != DroppableTypes.None))
-                misc.Add((drop + "Drop", Make(drop + "Drop", "BaseDroppableBehaviour CircleCollider2D SpriteRenderer Animator", 0,
+                misc.Add((drop + "Drop", Make(drop + "Drop", "CircleCollider2D BaseDroppableBehaviour SpriteRenderer Animator", 0,
                     p => Set(Script(p, "BaseDroppableBehaviour"), "DroppableType", drop))));
             Set(assetManager, "MiscGameObjects", Resources(misc));
             Set(assetManager, "Throwables", Resources(Missiles.Select(m => (m.Key, m.Value))

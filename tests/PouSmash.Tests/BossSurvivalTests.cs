@@ -137,7 +137,7 @@ namespace PouSmash.Tests
             Assert.True(survival.IsHighScore);
             Assert.Equal(score, world.Server.Users.All.Single().Survival[1].HighScore);
             Assert.Equal("SCORE: " + score, ending.NewRecord_ScoreText.text);
-            Assert.Equal("x" + score / GameServer.GameConfig.SurvivalPointsPerChi, ending.NewRecord_ChiRewardText.text);
+            Assert.Equal("x" + score / GameServer.GameConfig.SurvivalPointsPerChi, ending.NewRecord_ChiRewardFromEnemiesAmount.text);
 
             Play(world, "click SurvivalEndingPopupView OnRestartButtonClick");
             Assert.Equal(0, survival.Score);
