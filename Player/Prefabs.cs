@@ -89,14 +89,25 @@ namespace PouSmashPlayer
         public static List<ObjectPoolManager.PoolItem> PoolList()
         {
             var pool = Enumerable.Range(0, 16).Select(_ => new ObjectPoolManager.PoolItem()).ToList();
-            pool[9].ItemPrefab = Make("Stampede", "StampedeBehaviour StampedeWeapon BoxCollider2D Animator SpriteRenderer", 0, Trigger);
+            // The stampede is a herd across the playfield running up it from the base.
+            pool[9].ItemPrefab = Make("Stampede", "StampedeBehaviour StampedeWeapon BoxCollider2D Animator SpriteRenderer", 0, p =>
+            {
+                Trigger(p);
+                p.GetComponent<BoxCollider2D>().size = new Vector2(10, 2);
+                p.GetComponent<StampedeBehaviour>().DirectionType = DirectionTypes.Up;
+            });
             // Terra Strike strikes the playfield around the middle of the screen.
             pool[12].ItemPrefab = Make("TerraStrike", "SkillEffectBehaviour TerraStrikeWeapon BoxCollider2D Animator", 0, p =>
             {
                 Trigger(p);
                 p.GetComponent<BoxCollider2D>().size = new Vector2(8, 12);
             });
-            pool[13].ItemPrefab = Make("GreenDeath", "BoomerangBehaviour GreenDeathWeapon CircleCollider2D Animator SpriteRenderer", 0, Trigger);
+            // Green Death flies from enemy to enemy until none is left (GreenDeathWeapon counts no bounces then).
+            pool[13].ItemPrefab = Make("GreenDeath", "BoomerangBehaviour GreenDeathWeapon CircleCollider2D Animator SpriteRenderer", 0, p =>
+            {
+                Trigger(p);
+                p.GetComponent<BoomerangBehaviour>().IsClearingAllTheEnemiesOnScreen = true;
+            });
             // The ice wave is a band across the playfield (IceFreezeWeapon sweeps its collider's offset up the screen).
             pool[15].ItemPrefab = Make("IceFreeze", "IceFreezeBehaviour BoxCollider2D IceFreezeWeapon Animator", 0, p =>
             {

@@ -73,7 +73,7 @@ namespace PouSmashPlayer
             // The 3-2-1 before play goes on (after a pause or a paid continue) counts while shown.
             ["GameOverPopupView.CountDownUI"] = CountDown,
             ["PausePopupView.CountDownUI"] = CountDown,
-            // The two in-game spell slots are the HUD's SpellSlot1 and SpellSlot2.
+            // The two in-game spell slots are the HUD's SpellSlot1 and SpellSlot2, named as the tutorial finds them.
             ["CommonUIController.SpellSlots"] = o => SpellSlots(Get(o, "InGameUiObjects") as Component),
             // Every cinematic starts after the cloud transition (none waits for a phone call or message to be answered).
             ["CinematicPopupView.CinematicInteractions"] = o =>
@@ -157,7 +157,8 @@ namespace PouSmashPlayer
             Array slots = Array.CreateInstance(T("SpellBaseSlot"), 2);
             for (int i = 1; i <= 2; i++)
             {
-                GameObject slot = Get(hud, "SpellSlot" + i) as GameObject ?? Child(hud.transform, "SpellSlot" + i);
+                GameObject slot = Get(hud, "SpellSlot" + i) as GameObject ?? Child(hud.transform, "");
+                slot.name = i == 1 ? "SpellContainer_Left" : "SpellContainer_Right";
                 Set(hud, "SpellSlot" + i, slot);
                 slots.SetValue(Add(slot, T("SpellBaseSlot")), i - 1);
             }
@@ -261,11 +262,11 @@ namespace PouSmashPlayer
             foreach ((string owner, string name) in TutorialTargets)
                 if (Single(owner) is Component c)
                     Child(Get(c, "BottomButtons") as Transform ?? c.transform, name, typeof(RectTransform), typeof(UnityEngine.UI.Button));
-            // The island's chakra buttons (the tutorial finds the first by name), each with its lock.
+            // The island's chakra buttons (the tutorial finds the first by name; the enum's names have aliases), each with its lock.
             if (Single("ChakraButtonsController") is Component chakras)
                 foreach (EpisodeTypes episode in new[] { EpisodeTypes.FirstChakra, EpisodeTypes.SecondChakra, EpisodeTypes.ThirdChakra })
                 {
-                    GameObject button = Child(chakras.transform, episode.ToString().Replace("Chakra", "") + "ChakraButton",
+                    GameObject button = Child(chakras.transform, new[] { "", "First", "Second", "Third" }[(int)episode] + "ChakraButton",
                         typeof(RectTransform), typeof(UnityEngine.UI.Button), T("EpisodeItemView"));
                     Set(Script(button, "EpisodeItemView"), "EpisodeType", episode);
                     Set(Script(button, "EpisodeItemView"), "LockBehaviour", Add(Child(button.transform, "LockBehaviour"), T("LockBehaviour")));

@@ -266,6 +266,35 @@ namespace PouSmash.Tests
             Assert.Equal(TutorialSteps.LearnSpell, Game.TutorialManager.CurrentTutorialStep);
         }
 
+        [Fact]
+        public void AtLevelFourTheTutorialLeadsTheSpellsIntoTheSlotsAndSavesTheNextStep()
+        {
+            StartOnMap("--tutorial-step 2 --levels-passed 3");
+            _world.Do("click CommonUIController OnSmashButtonClick");
+            _world.Do("click GameTypeSelectionPopupView OnCampaignButtonClick");
+            _world.Do("wait 3");
+            _world.Do("click LevelItem_4 OnLevelItemClick");
+            _world.Do("wait 3");
+            AssertMarked("SpellSlotItem2");
+            AssertMarked("SpellContainer_Left");
+            _world.Do("drag SpellSlotItem2 SpellContainer_Left");
+            _world.Do("wait 1");
+            AssertMarked("SpellSlotItem1");
+            AssertMarked("SpellContainer_Right");
+            _world.Do("drag SpellSlotItem1 SpellContainer_Right");
+            _world.Do("wait 1");
+            AssertMarked("PlayButton");
+            _world.Do("click SpellSelectionPopupView ClosePopup");
+            _world.Do("wait 3");
+            _world.Do("click View_Tutorial_Popup ClosePopup");
+            _world.Do("wait 2");
+            _world.Do("click View_Tutorial_Popup ClosePopup");
+            _world.Do("wait 2");
+
+            Assert.Equal(TutorialSteps.UpgradeSpell, Game.TutorialManager.CurrentTutorialStep);
+            Assert.Equal((int)TutorialSteps.UpgradeSpell, ServerUser.TutorialStep);
+        }
+
         // The tutorial's marker is shown and the object is lifted above its dark background.
         private static void AssertMarked(string name)
         {

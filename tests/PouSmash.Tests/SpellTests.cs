@@ -36,8 +36,8 @@ namespace PouSmash.Tests
         public void SpellsPlacedInTheSlotsAreTheLevelsAndThePlusBuysOneWithChiOrOpensTheStore()
         {
             OpenSpellSelection("--spells 3 --chi 15");
-            _world.Do("drag SpellSlotItem2 SpellSlot1");
-            _world.Do("drag SpellSlotItem5 SpellSlot2");
+            _world.Do("drag SpellSlotItem2 SpellContainer_Left");
+            _world.Do("drag SpellSlotItem5 SpellContainer_Right");
             Assert.Equal(new[] { PlayerSpellTypes.Bomb, PlayerSpellTypes.BouncingDeath }, Pou.CommonUiController.SpellSlots.Select(s => s.PlayerSpellType));
 
             _world.Do("click SpellSlotItem2 OnAddSpellButtonClick");
@@ -184,14 +184,49 @@ namespace PouSmash.Tests
             Assert.Equal(2, User.Skills[(int)PlayerSkillTypes.Sand].UsageAmount);
         }
 
+        [Fact]
+        public void GreenDeathFliesFromEnemyToEnemyUntilNoneIsLeft()
+        {
+            OpenSpellSelection("--levels-passed 40", "Second", "41");
+            _world.Do("click SpellSelectionPopupView ClosePopup");
+            WaitFor(() => Enemies().Count() >= 3);
+            var enemies = Enemies().ToList();
+
+            _world.Do("tap ButtonObject");
+            Engine.Run(4f);
+
+            Assert.Subset(_killed.ToHashSet(), enemies.ToHashSet());
+            Assert.Equal(1, User.Skills[(int)PlayerSkillTypes.Suicide].UsageAmount);
+        }
+
+        [Fact]
+        public void TheSkillIsOffOnABonusLevel()
+        {
+            OpenSpellSelection("--levels-passed 45", "Second", "Bonus");
+            _world.Do("click SpellSelectionPopupView ClosePopup");
+            WaitFor(() => Enemies().Any());
+
+            _world.Do("tap ButtonObject");
+            Engine.Run(1f);
+
+            Assert.True(Pou.LevelController.IsBonusLevel());
+            Assert.DoesNotContain(Game.SpawnedThrowables, t => t is BoomerangBehaviour);
+            Assert.Equal(0, User.Skills[(int)PlayerSkillTypes.Suicide].UsageAmount);
+        }
+
         private GameServer.User User => _world.Server.Users.All.Single();
 
-        private void OpenSpellSelection(string serverArgs)
+        private void OpenSpellSelection(string serverArgs, string chakra = null, string level = "1")
         {
             _world = GameWorld.Start("--tutorial-step 100 " + serverArgs);
             _world.StartOnMap();
+            if (chakra != null)
+            {
+                _world.Do($"click {chakra}ChakraButton EpisodeButtonClick");
+                _world.Do("wait 2");
+            }
             foreach (string command in new[] { "click CommonUIController OnSmashButtonClick", "wait 2", "click GameTypeSelectionPopupView OnCampaignButtonClick",
-                "wait 3", "click LevelItem_1 OnLevelItemClick", "wait 3", "click ShieldPopupView OnContinueButtonClick", "wait 2" })
+                "wait 3", $"click LevelItem_{level} OnLevelItemClick", "wait 3", "click ShieldPopupView OnContinueButtonClick", "wait 2" })
             {
                 _world.Do(command);
             }
@@ -202,13 +237,13 @@ namespace PouSmash.Tests
         private void Play(PlayerSpellTypes first, PlayerSpellTypes second, string serverArgs = "--spells 3")
         {
             OpenSpellSelection(serverArgs);
-            _world.Do($"drag SpellSlotItem{(int)first} SpellSlot1");
-            _world.Do($"drag SpellSlotItem{(int)second} SpellSlot2");
+            _world.Do($"drag SpellSlotItem{(int)first} SpellContainer_Left");
+            _world.Do($"drag SpellSlotItem{(int)second} SpellContainer_Right");
             _world.Do("click SpellSelectionPopupView ClosePopup");
             WaitFor(() => GamePanelView.CurrentGameState == GameStates.InGame);
         }
 
-        private void Cast(int slot) => _world.Do($"click SpellSlot{slot} OnSpellSlotClick");
+        private void Cast(int slot) => _world.Do($"click SpellContainer_{(slot == 1 ? "Left" : "Right")} OnSpellSlotClick");
 
         private void AssertUsedOnce(PlayerSpellTypes spell)
         {
