@@ -43,6 +43,15 @@ namespace PouSmashPlayer
         }
 
         // One command line (look, click, tap, wait), printing to output.
+        // A touch at that point for one frame; the finger lifts in the next frame.
+        public static void Tap(Vector2 at)
+        {
+            Input.SetTouches(new Touch { position = at, phase = TouchPhase.Began });
+            Engine.Step();
+            Input.SetTouches(new Touch { position = at, phase = TouchPhase.Ended });
+            Engine.Step();
+        }
+
         public static void Execute(string line, TextWriter output)
         {
             Out = output;
@@ -85,11 +94,7 @@ namespace PouSmashPlayer
                         Engine.Step();
                         break;
                     }
-                    Vector2 at = target.transform.position;
-                    Input.SetTouches(new Touch { position = at, phase = TouchPhase.Began });
-                    Engine.Step();
-                    Input.SetTouches(new Touch { position = at, phase = TouchPhase.Ended }); // the finger lifts in the next frame
-                    Engine.Step();
+                    Tap(target.transform.position);
                     break;
                 case "drag" when w.Length == 3:
                     // A drag from one object dropped on another: the drop handlers of the second get the first.

@@ -183,10 +183,7 @@ namespace PouSmash.Tests
             {
                 return;
             }
-            Input.SetTouches(new Touch { position = position, phase = TouchPhase.Began });
-            Engine.Step();
-            Input.SetTouches(new Touch { position = position, phase = TouchPhase.Ended });
-            Engine.Step();
+            PouSmashPlayer.Program.Tap(position);
         }
 
         private void OnLevelStarted(EpisodeTypes episode, int levelId) => _started.Add(levelId);

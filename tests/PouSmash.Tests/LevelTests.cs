@@ -152,11 +152,9 @@ namespace PouSmash.Tests
             throw new InvalidOperationException("no such enemy came");
         }
 
-        // A touch on the enemy for one frame.
         private static void Tap(StandardEnemyBehaviour enemy)
         {
-            Input.SetTouches(new Touch { position = enemy.transform.position, phase = TouchPhase.Began });
-            Engine.Step();
+            PouSmashPlayer.Program.Tap(enemy.transform.position);
         }
 
         private void OnLevelCompleted(LevelResults result, EpisodeTypes episode, int levelId, int stars, int reward, int health, float duration, bool civilianSmashed)

@@ -252,8 +252,7 @@ namespace PouSmash.Tests
             {
                 foreach (StandardEnemyBehaviour enemy in Game.GamePanelView.SpawnedEnemiesDict.Values.Where(e => !e.IsActuallyFriend && !e.IsDead).ToList())
                 {
-                    Input.SetTouches(new Touch { position = enemy.transform.position, phase = TouchPhase.Began });
-                    Engine.Step();
+                    PouSmashPlayer.Program.Tap(enemy.transform.position);
                 }
                 _world.Do("wait 0.5");
             }
