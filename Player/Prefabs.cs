@@ -144,9 +144,10 @@ namespace PouSmashPlayer
                     : new[] { stem + "EnemyBehaviour", stem + "Behaviour", Regex.Replace(stem, "[0-9]+$", "1") + "Behaviour" }
                         .FirstOrDefault(n => T(n) != null && Is(T(n), "BaseEnemyBehaviour")) ?? "StandardEnemyBehaviour";
                 bool boss = T(script) != null && Is(T(script), "StandardBossBehaviour");
-                // A thrower's prefab holds its missile (the game also finds it by name, "<EnemyType>_Missile").
+                // A thrower's prefab holds its missile (the game also finds it by name, "<EnemyType>_Missile"), on the
+                // enemies' layer, where the Bomb looks for enemies and missiles.
                 GameObject missile = T(script) != null && Is(T(script), "StandardThrowerBehaviour")
-                    ? Missiles[name + "_Missile"] = Make(name + "_Missile", "BaseThrowableBehaviour CollidableEnemyWeapon BoxCollider2D Animator SpriteRenderer", 0, Trigger)
+                    ? Missiles[name + "_Missile"] = Make(name + "_Missile", "BaseThrowableBehaviour CollidableEnemyWeapon BoxCollider2D Animator SpriteRenderer", EnemyLayer, Trigger)
                     : null;
                 GameObject prefab = Make(name, $"{script} EnemyAnimations Animator SpriteRenderer CircleCollider2D Rigidbody2D " +
                     (boss ? "CollidableBoss" : "CollidableEnemy"), boss ? BossLayer : EnemyLayer, p =>

@@ -122,8 +122,15 @@ namespace PouSmashPlayer
             }
         }
 
-        private static IEnumerable<GameObject> Named(string name) =>
-            UnityEngine.Object.FindObjectsOfType<GameObject>().Where(go => go.name == name || go.name == name + "(Clone)");
+        // NAME#N is the Nth of several active objects so named (from 1, in the order they were made, as look lists them).
+        private static IEnumerable<GameObject> Named(string name)
+        {
+            int hash = name.LastIndexOf('#');
+            int nth = hash > 0 && int.TryParse(name.Substring(hash + 1), out int n) ? n : 0;
+            name = nth > 0 ? name.Substring(0, hash) : name;
+            var named = UnityEngine.Object.FindObjectsOfType<GameObject>().Where(go => go.name == name || go.name == name + "(Clone)");
+            return nth > 0 ? named.Skip(nth - 1).Take(1) : named;
+        }
 
         // The active scripts of the objects so named, and the active scripts of that class.
         private static IEnumerable<Component> Targets(string name) =>
@@ -184,6 +191,11 @@ namespace PouSmashPlayer
                 Out.WriteLine($"hud {hud.Key.Name} click: {string.Join(", ", Clicks(hud.Key))}");
 
             object pouSmash = T("PouSmash")?.GetProperty("Instance")?.GetValue(null);
+            // What the tutorial points at: its arrow, and the objects it lifts above its dark background.
+            string[] lifted = UnityEngine.Object.FindObjectsOfType<Canvas>().Where(c => c.overrideSorting && c.sortingLayerName == "Foreground").Select(c => c.name).ToArray();
+            var arrow = Get(Get(Get(pouSmash, "TutorialManager"), "TutorialMarkersView"), "ImageMarker") as Component;
+            if (lifted.Length > 0 || (arrow != null && arrow.gameObject.activeInHierarchy))
+                Out.WriteLine($"tutorial: arrow {(arrow != null && arrow.gameObject.activeInHierarchy ? "at " + arrow.transform.position : "hidden")}; lifts {string.Join(", ", lifted)}");
             if (!(Get(pouSmash, "GamePanelView") is Component game) || !game.gameObject.activeInHierarchy)
             {
                 if (Get(pouSmash, "ChiEnergyController") is Component chi && chi.gameObject.activeInHierarchy)
@@ -219,7 +231,8 @@ namespace PouSmashPlayer
             Out.WriteLine(title);
             Button[] buttons = view.GetComponentsInChildren<Button>();
             if (buttons.Length > 0)
-                Out.WriteLine("  buttons: " + string.Join(", ", buttons.Select(b => b.name + (b.interactable ? "" : " (disabled)"))));
+                Out.WriteLine("  buttons: " + string.Join(", ", buttons.Select(b => b.name + (b.interactable ? "" : " (disabled)") +
+                    (b.GetComponentInChildren<Assets.Scripts.Helpers.Level.LockBehaviour>() != null ? " (lock shown)" : ""))));
             Text[] texts = view.GetComponentsInChildren<Text>().Where(t => !string.IsNullOrEmpty(t.text)).ToArray();
             if (texts.Length > 0)
                 Out.WriteLine("  texts: " + string.Join("; ", texts.Select(t => $"{t.name}={t.text.Replace("\n", " ")}")));

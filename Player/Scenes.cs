@@ -83,6 +83,16 @@ namespace PouSmashPlayer
                     interactions[type] = CinematicInteractionType.CloudTransition;
                 return interactions;
             },
+            // The skip button is on the button panel, shown once the video has played far enough (or was watched before).
+            ["CinematicPopupView.ButtonPanel"] = o =>
+            {
+                var panel = (RectTransform)Child(o.transform, "ButtonPanel", typeof(RectTransform)).transform;
+                ((Assets.Scripts.Views.Popups.CinematicPopupView)o).SkipButton.transform.SetParent(panel, false);
+                return panel;
+            },
+            // The tutorial girl's arrow spots, one per side she may stand at (TutorialGirlDirections 1..9).
+            ["View_Tutorial_Instructions.ArrowTransforms"] = o => Enum.GetNames(typeof(Assets.Scripts.Tutorial.Instructions.View_Tutorial_Instructions.TutorialGirlDirections))
+                .Select(side => Child(o.transform, "Arrow" + side).transform).ToArray(),
             // The HUD's skill slot carries its script (TutorialManager finds it by name and GetComponent<SkillSlot>s it),
             // ticked to cool down after each use.
             ["InGameUiObejcts.SkillSlot"] = o => Ticked(Child(o.transform, "SkillSlot", typeof(RectTransform), T("SkillSlot")), "SkillSlot", "IsCoolDownActive"),
@@ -90,11 +100,12 @@ namespace PouSmashPlayer
             ["GamePanelView.SpellItemList"] = o => Spells(o, "HealPlayer", "Bomb", "WhirlWind", "IceFreeze", "BouncingDeath", "SlowTime", "Fireball")
         };
 
-        // The buttons the tutorial finds by name to point at (TutorialManager), on the screens that show them.
+        // The buttons the tutorial finds by name to point at (TutorialManager), on the screens that show them; the main
+        // menu's are on the island map, with its MainMenuStoreButton (the bottom buttons hide for good on a chakra's map).
         private static readonly (string Owner, string Name)[] TutorialTargets =
         {
-            ("CommonUIController", "MainMenuSmashButton"),
-            ("CommonUIController", "MainMenuUpgradeButton"),
+            ("IslandMapController", "MainMenuSmashButton"),
+            ("IslandMapController", "MainMenuUpgradeButton"),
             ("GameTypeSelectionPopupView", "CampaignButton"),
             ("UpgradePopupView", "SpellsButton"),
             ("SpellSelectionPopupView", "PlayButton")
@@ -270,6 +281,7 @@ namespace PouSmashPlayer
                         typeof(RectTransform), typeof(UnityEngine.UI.Button), T("EpisodeItemView"));
                     Set(Script(button, "EpisodeItemView"), "EpisodeType", episode);
                     Set(Script(button, "EpisodeItemView"), "LockBehaviour", Add(Child(button.transform, "LockBehaviour"), T("LockBehaviour")));
+                    button.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(((Assets.Scripts.Game.Views.EpisodeItemView)Script(button, "EpisodeItemView")).EpisodeButtonClick);
                 }
 
             // The asset manager (made for AssetBundleController.AssetManager) lists what the bundles and the game give.

@@ -270,7 +270,8 @@ namespace GameServer
         }
 
         // Three waves of 3, 4 and 5 enemies. Level k of an episode brings in its enemy types by turns (2 at first, one
-        // more every 5 levels); a civilian walks in wave 2 from level 3 on; wave 3 of every 10th level has a mini-boss.
+        // more every 5 levels); a civilian walks in wave 2 from level 3 on; wave 3 of every 10th level has a mini-boss
+        // (the episode's last four in turn), walking straight down as SurvivalManager places mini-bosses.
         static object[] Waves(int episode, int inEpisode, int seed)
         {
             var walkers = Walkers[episode - 1];
@@ -282,17 +283,24 @@ namespace GameServer
                 for (int i = 0; i < wave + 2; i++)
                 {
                     var type = walkers[(seed + wave + i) % kinds];
-                    if (wave == 3 && i == wave + 1 && inEpisode % 10 == 9)
+                    bool miniBoss = wave == 3 && i == wave + 1 && inEpisode % 10 == 9;
+                    if (miniBoss)
                     {
-                        type = MiniBosses[episode - 1][(seed / 10) % MiniBosses[episode - 1].Length];
+                        type = MiniBosses[episode - 1][MiniBosses[episode - 1].Length - 4 + inEpisode / 10];
                     }
                     // WaveManager times a wave's enemies ('ca', seconds) on the wall clock, which runs far slower
                     // than the simulated game clock: close spacing keeps them coming in game time.
-                    enemies.Add(Spawn(type, i % 3, (seed + 2 * i + wave) % 5 + 1, 0.2 * i));
+                    enemies.Add(Spawn(type, miniBoss ? 0 : i % 3, (seed + 2 * i + wave) % 5 + 1, 0.2 * i));
                 }
                 if (wave == 2 && inEpisode >= 3)
                 {
                     enemies.Add(Spawn(Civilians[episode - 1], 0, (seed + 3) % 5 + 1, 0.3));
+                }
+                // The first boss fight (the tutorial's UnlockSkill and BossFight steps): Ani comes with wave 2 of level 10
+                // and attacks from the next wave on (a boss starts its attacks as a wave starts).
+                if (wave == 2 && seed == 10)
+                {
+                    enemies.Insert(0, Spawn(Bosses[0], 0, 3, 0));
                 }
                 waves.Add(new { wid = wave, waveEnemies = enemies });
             }

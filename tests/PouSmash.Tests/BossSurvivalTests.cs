@@ -6,6 +6,7 @@ using Assets.Scripts.Game.CharacterBehaviours;
 using Assets.Scripts.Game.CharacterBehaviours.Bosses;
 using Assets.Scripts.Game.Controllers;
 using Assets.Scripts.Navigation;
+using Assets.Scripts.Views.Popups;
 using PouSmashLibrary.Data.Helpers.Enums;
 using UnityEngine;
 using Xunit;
@@ -63,34 +64,94 @@ namespace PouSmash.Tests
             Assert.Equal(new[] { (LevelResults.Succeeded, 40) }, _completed);
             Assert.True(Nav.Popup.Definitions[ContentType.Victory].gameObject.activeSelf);
             Assert.True(world.Server.Users.All.Single().Stars[40] > 0);
+
+            // The victory after the boss's cinematic leads back to the map, where the next chakra is open.
+            Assert.True(skipped);
+            world.Do("click VictoryPopupView OnWorldButtonClick");
+            world.Do("wait 5");
+            Assert.Equal(ContentType.Map, Nav.Panel.ActivePanelView.ContentType);
+            Assert.Contains("SecondChakraButton, ThirdChakraButton (disabled)", world.Do("look"));
         }
 
         [Fact]
-        public void AMiniBossShowsItsHealthBarAndTakesThreeSmashes()
+        public void AFlyingHeadWeavesAndTheWhintosserMiniBossShowsItsHealthBarSprintsNearTheBaseAndTakesThreeSmashes()
         {
             using var world = GameWorld.Start("--tutorial-step 100 --levels-passed 38");
             world.StartOnMap();
             Play(world, "click LevelItem_39 OnLevelItemClick");
 
-            StandardEnemyBehaviour miniBoss = null;
-            for (int i = 0; i < 600 && miniBoss == null; i++)
+            // The first flying head is watched on its way down (smashed once low), the others smashed.
+            StandardEnemyBehaviour miniBoss = null, flyingHead = null;
+            var headX = new List<float>();
+            for (int i = 0; i < 3000 && miniBoss == null; i++)
             {
-                SmashEnemies(e => !e.IsMiniBoss);
-                Engine.Run(0.5f);
+                flyingHead ??= Game.SpawnedEnemiesDict.Values.FirstOrDefault(e => e is FlyingHeadEnemyBehaviour && e.gameObject.activeInHierarchy);
+                if (flyingHead != null && !flyingHead.IsDead && flyingHead.transform.position.y > 0f)
+                {
+                    headX.Add(flyingHead.transform.position.x);
+                }
+                SmashEnemies(e => !e.IsMiniBoss && (e != flyingHead || e.transform.position.y <= 0f));
+                Engine.Run(0.1f);
                 miniBoss = Game.SpawnedEnemiesDict.Values.FirstOrDefault(e => e.IsMiniBoss && e.gameObject.activeInHierarchy);
             }
+            // It turns sideways mid-field, where a walker goes on until the field's side.
+            Assert.Contains(Enumerable.Range(1, headX.Count - 2).Where(k => (headX[k] - headX[k - 1]) * (headX[k + 1] - headX[k]) < 0f), k => Math.Abs(headX[k]) < 2f);
+
+            Assert.IsType<WhintosserEnemyBehaviour>(miniBoss);
             MiniBossBar bar = miniBoss.GetComponentInChildren<MiniBossBar>();
             Assert.True(bar.gameObject.activeInHierarchy);
-
             Tap(miniBoss.transform.position);
             Engine.Run(1f);
             Assert.False(miniBoss.IsDead);
             Assert.True(bar.MiniBossHitPointsImage.fillAmount < 1f);
 
+            // Near the base it stops to prepare, then charges at several times its walking speed.
+            float y = miniBoss.transform.position.y, walking = 0f, fastest = 0f;
+            bool stopped = false;
+            for (int i = 0; i < 300 && fastest <= 2f * walking; i++)
+            {
+                SmashEnemies(e => !e.IsMiniBoss);
+                Engine.Run(0.1f);
+                float speed = (y - miniBoss.transform.position.y) / 0.1f;
+                y = miniBoss.transform.position.y;
+                walking = walking == 0f ? speed : walking;
+                stopped |= speed == 0f;
+                fastest = stopped ? Math.Max(fastest, speed) : 0f;
+            }
+            Assert.True(walking > 0f && fastest > 2f * walking);
+
             Tap(miniBoss.transform.position);
             Assert.False(miniBoss.IsDead);
             Tap(miniBoss.transform.position);
             Assert.True(miniBoss.IsDead);
+        }
+
+        [Fact]
+        public void ASmashedCadejoLeavesSmokeWhereItFellForAFewSeconds()
+        {
+            using var world = GameWorld.Start("--tutorial-step 100 --levels-passed 45");
+            world.StartOnMap();
+            world.Do("click SecondChakraButton EpisodeButtonClick");
+            world.Do("wait 2");
+            Play(world, "click LevelItem_41 OnLevelItemClick");
+
+            CadejoEnemyBehaviour cadejo = null;
+            for (int i = 0; i < 600 && cadejo == null; i++)
+            {
+                SmashEnemies(e => !(e is CadejoEnemyBehaviour));
+                Engine.Run(0.5f);
+                cadejo = Game.SpawnedEnemiesDict.Values.OfType<CadejoEnemyBehaviour>().FirstOrDefault(e => e.gameObject.activeInHierarchy);
+            }
+            cadejo.SmokeChance = 100; // a Cadejo leaves smoke by chance; this one surely
+            Vector2 fell = cadejo.transform.position;
+            Tap(fell);
+            Engine.Run(0.5f);
+
+            CadejoSmoke smoke = UnityEngine.Object.FindObjectOfType<CadejoSmoke>();
+            Assert.True(cadejo.IsDead);
+            Assert.True(Vector2.Distance(fell, smoke.transform.position) < 0.5f);
+            Engine.Run(5f);
+            Assert.False(smoke.gameObject.activeInHierarchy);
         }
 
         [Fact]
@@ -109,32 +170,42 @@ namespace PouSmash.Tests
             Assert.Equal(new[] { 502 }, _started);
             Assert.Equal(new[] { (LevelResults.Succeeded, 502) }, _completed);
             Assert.False(world.Server.Users.All.Single().Stars.ContainsKey(502));
+
+            // The cinematic after it, skipped once its buttons come in near the video's end, leads to the chakra's levels.
+            var cinematic = (Assets.Scripts.Views.Popups.CinematicPopupView)Nav.Popup.Definitions[ContentType.Cinematic];
+            for (int i = 0; i < 60 && !cinematic.ContinueButton.gameObject.activeInHierarchy; i++)
+                Engine.Run(0.5f);
+            world.Do("click CinematicPopupView OnSkipButtonClick");
+            world.Do("wait 5");
+            Assert.Equal(ContentType.Map, Nav.Panel.ActivePanelView.ContentType);
+            Assert.True(Assets.Scripts.PouSmash.Instance.MapPanelView.EpisodeMap.gameObject.activeInHierarchy);
         }
 
         [Fact]
-        public void SurvivalEndsWhenTheBaseFallsWithScoreNewHighScoreAndTheServersRewardAndRestartsFromZero()
+        public void SurvivalAnnouncedOnceEndsWhenTheBaseFallsWithScoreNewHighScoreAndRewardThenRestartsOrReturnsToTheMap()
         {
-            using var world = GameWorld.Start("--tutorial-step 100 --levels-passed 10");
+            using var world = GameWorld.Start("--tutorial-step 9 --levels-passed 10");
             world.StartOnMap();
+            var gameTypes = (GameTypeSelectionPopupView)Nav.Popup.Definitions[ContentType.GameTypeSelection];
             world.Do("click CommonUIController OnSmashButtonClick");
             world.Do("wait 2");
-            Play(world, "click GameTypeSelectionPopupView OnSurvivalButtonClick");
-            SurvivalManager survival = Game.SurvivalManager;
+            Assert.True(gameTypes.SurvivalModeUnlockedPopupView.gameObject.activeSelf);
+            world.Do("click SurvivalModeUnlockedPopupView OnOkayButtonClicked");
+            world.Do("wait 1");
 
-            for (int i = 0; i < 600 && Nav.Popup.ActivePopupView?.ContentType != ContentType.SurivalEndingPopup; i++)
-            {
-                if (survival.Score < 20)
-                {
-                    SmashEnemies();
-                }
-                Engine.Run(0.5f);
-            }
-            Engine.Run(2f);
+            // The shield popup opens while the game-type popup is still closing: it is the active one.
+            world.Do("click GameTypeSelectionPopupView OnSurvivalButtonClick");
+            world.Do("wait 3");
+            Assert.IsType<ShieldPopupView>(Nav.Popup.ActivePopupView);
+            Play(world, "click ShieldPopupView OnContinueButtonClick");
+            SurvivalManager survival = Game.SurvivalManager;
+            PlayUntilTheBaseFalls(survival, 20);
 
             var ending = (SurvivalEndingPopupView)Nav.Popup.ActivePopupView;
             int score = survival.Score;
             Assert.True(score >= 20);
             Assert.True(survival.IsHighScore);
+            Assert.True(ending.NewRecordPanel.activeSelf);
             Assert.Equal(score, world.Server.Users.All.Single().Survival[1].HighScore);
             Assert.Equal("SCORE: " + score, ending.NewRecord_ScoreText.text);
             Assert.Equal("x" + score / GameServer.GameConfig.SurvivalPointsPerChi, ending.NewRecord_ChiRewardFromEnemiesAmount.text);
@@ -142,6 +213,30 @@ namespace PouSmash.Tests
             Play(world, "click SurvivalEndingPopupView OnRestartButtonClick");
             Assert.Equal(0, survival.Score);
             Assert.Equal(1, survival.WaveNo);
+
+            // The main menu button leads to the map; the next game-type popup no longer announces survival.
+            PlayUntilTheBaseFalls(survival, 0);
+            world.Do("click SurvivalEndingPopupView OnReturnMainMenuButtonClick");
+            world.Do("wait 5");
+            Assert.Equal(ContentType.Map, Nav.Panel.ActivePanelView.ContentType);
+            world.Do("click CommonUIController OnSmashButtonClick");
+            world.Do("wait 2");
+            Assert.Same(gameTypes, Nav.Popup.ActivePopupView);
+            Assert.False(gameTypes.SurvivalModeUnlockedPopupView.gameObject.activeSelf);
+        }
+
+        // Smashes the enemies until the score reaches a mark, then lets them hit the base until survival's ending shows.
+        private static void PlayUntilTheBaseFalls(SurvivalManager survival, int mark)
+        {
+            for (int i = 0; i < 600 && Nav.Popup.ActivePopupView?.ContentType != ContentType.SurivalEndingPopup; i++)
+            {
+                if (survival.Score < mark)
+                {
+                    SmashEnemies();
+                }
+                Engine.Run(0.5f);
+            }
+            Engine.Run(2f);
         }
 
         // A command that opens a level (from the map, the campaign's episode map first), then the level-start popups closed.

@@ -70,6 +70,37 @@ namespace PouSmash.Tests
         }
 
         [Fact]
+        public void APopupOpenedWhileTheActiveOneIsStillClosingStaysTheActiveOne()
+        {
+            var canvas = new GameObject("Canvas");
+            canvas.AddComponent<Canvas>();
+            PopupManager popupManager = canvas.AddComponent<PopupManager>();
+            var gameTypeView = AddView<PopupView>(canvas, ContentType.GameTypeSelection);
+            var shieldView = AddView<PopupView>(canvas, ContentType.ShieldPopup);
+            popupManager.Definitions.Add(ContentType.GameTypeSelection, gameTypeView);
+            popupManager.Definitions.Add(ContentType.ShieldPopup, shieldView);
+            Engine.Step();
+            Nav.Popup.Open(ContentType.GameTypeSelection);
+            Engine.Run(1f);
+
+            // The shield popup opens before the game-type popup's closing animation has ended.
+            Nav.Popup.Close(ContentType.GameTypeSelection);
+            Engine.Run(0.05f);
+            Nav.Popup.Open(ContentType.ShieldPopup);
+            Engine.Run(1f);
+
+            Assert.False(gameTypeView.gameObject.activeSelf);
+            Assert.True(shieldView.gameObject.activeSelf);
+            Assert.Same(shieldView, Nav.Popup.ActivePopupView);
+
+            Nav.Popup.Close(ContentType.ShieldPopup);
+            Engine.Run(1f);
+
+            Assert.False(shieldView.gameObject.activeSelf);
+            Assert.Null(Nav.Popup.ActivePopupView);
+        }
+
+        [Fact]
         public void ChangePanelClosesTheActivePanelThenOpensTheNextOne()
         {
             var canvas = new GameObject("Canvas");

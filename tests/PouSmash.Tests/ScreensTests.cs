@@ -294,6 +294,103 @@ namespace PouSmash.Tests
             Assert.Equal((int)TutorialSteps.UpgradeSpell, ServerUser.TutorialStep);
         }
 
+        [Fact]
+        public void AfterLevelSixTheTutorialLeadsTheHealUpgradeThenTheLaterStepsEachSavedUntilItIsCompleted()
+        {
+            StartOnMap("--tutorial-step 3 --levels-passed 5");
+            PlayTutorialLevel(6);
+            AssertMarked("ButtonReturnToWorld");
+            _world.Do("click VictoryPopupView OnWorldButtonClick");
+            _world.Do("wait 3");
+            _world.Do("click DailyRewardPopupView OnDailyRewardButtonClick");
+            AssertMarked("MainMenuUpgradeButton");
+            _world.Do("click CommonUIController OnUpgradeButtonClick");
+            _world.Do("wait 1");
+            AssertMarked("SpellsButton");
+            _world.Do("click UpgradePopupView OnSpellsButtonClick");
+            _world.Do("wait 1");
+            var items = ((Assets.Scripts.Game.Views.SpellScreenView)Nav.Popup.ActivePopupView).SpellItemViewList;
+            int heal = items.FindIndex(item => item.SpellType == PlayerSpellTypes.Heal);
+            Assert.True(items[heal].UpgradeButton.GetComponent<Canvas>()?.overrideSorting == true);
+            _world.Do($"click SpellItemView#{heal + 1} OnUpgradeSpellButtonClick");
+            _world.Do("wait 2");
+            _world.Do("click ConfirmPopupView ClosePopup");
+            _world.Do("wait 1");
+            Assert.Equal(2, ServerUser.Spells[(int)PlayerSpellTypes.Heal].Level);
+            Assert.Equal((int)TutorialSteps.UnlockSpell, ServerUser.TutorialStep);
+            _world.Do("click SpellScreenView ClosePopup");
+            _world.Do("click UpgradePopupView ClosePopup");
+
+            var steps = new System.Collections.Generic.List<TutorialSteps>();
+            Assets.Scripts.Tutorial.TutorialManager.TutorialStepChanged += steps.Add;
+            for (int level = 7; level <= 10; level++)
+            {
+                PlayTutorialLevel(level);
+                _world.Do("click VictoryPopupView OnWorldButtonClick");
+                _world.Do("wait 3");
+            }
+            _world.Do("click CommonUIController OnSmashButtonClick");
+            _world.Do("wait 2");
+            _world.Do("click SurvivalModeUnlockedPopupView OnOkayButtonClicked");
+            _world.Do("wait 1");
+            AssertMarked("SurvivalButton");
+            _world.Do("click GameTypeSelectionPopupView OnSurvivalButtonClick");
+            _world.Do("wait 2");
+            Assets.Scripts.Tutorial.TutorialManager.TutorialStepChanged -= steps.Add;
+            Assert.Equal(new[] { TutorialSteps.BewareTheHumans, TutorialSteps.PurchaseShield, TutorialSteps.UnlockSkill, TutorialSteps.BossFight,
+                TutorialSteps.UnlockSurvival, TutorialSteps.UpgradeHomeBase }, steps);
+            Assert.Equal((int)TutorialSteps.UpgradeHomeBase, ServerUser.TutorialStep);
+
+            _world.Dispose();
+            StartOnMap("--tutorial-step 10 --levels-passed 14");
+            Assert.Equal(TutorialSteps.UpgradeHomeBase, Game.TutorialManager.CurrentTutorialStep);
+            PlayTutorialLevel(15);
+            _world.Do("click VictoryPopupView OnWorldButtonClick");
+            _world.Do("wait 3");
+            _world.Do("click View_Tutorial_Instructions OnContinueButtonClicked");
+            _world.Do("wait 1");
+            Assert.Equal((int)TutorialSteps.Completed, ServerUser.TutorialStep);
+            Assert.False(Game.TutorialManager.gameObject.activeSelf);
+        }
+
+        // A level played from the map as a new player does: the tutorial's popups closed, the golden shield taken when it
+        // is pointed at, the creatures smashed (never a civilian), the skill and the enraged boss tapped when pointed at.
+        private void PlayTutorialLevel(int level)
+        {
+            var tutorial = Game.TutorialManager;
+            _world.Do("click CommonUIController OnSmashButtonClick");
+            _world.Do("click GameTypeSelectionPopupView OnCampaignButtonClick");
+            _world.Do("wait 3");
+            _world.Do($"click LevelItem_{level} OnLevelItemClick");
+            for (int i = 0; i < 600 && Nav.Popup.ActivePopupView?.ContentType != ContentType.Victory; i++)
+            {
+                string shown = _world.Do("look");
+                bool pointed = tutorial.TutorialMarkersView.ImageMarker.gameObject.activeInHierarchy;
+                if (tutorial.TutorialPopupView.gameObject.activeInHierarchy)
+                    _world.Do("click View_Tutorial_Popup ClosePopup");
+                else if (shown.Contains("lifts ShieldItemView3"))
+                    _world.Do("click ShieldItemView3 BuyButtonClick");
+                else if (Nav.Popup.ActivePopupView is Assets.Scripts.Navigation.Models.PopupView popup && tutorial.CurrentTutorialStep != TutorialSteps.PurchaseShield)
+                    _world.Do(popup is Assets.Scripts.Views.Popups.ShieldPopupView ? "click ShieldPopupView OnContinueButtonClick"
+                        : popup is Assets.Scripts.Views.Popups.AchievementPopupView ? "click AchievementPopupView OnOkeyButtonPressed"
+                        : "click " + popup.GetType().Name + " ClosePopup");
+                else if (pointed && tutorial.CurrentTutorialStep == TutorialSteps.UnlockSkill)
+                    _world.Do("tap ButtonObject");
+                else if (pointed && tutorial.CurrentTutorialStep == TutorialSteps.BossFight)
+                    PouSmashPlayer.Program.Tap(Game.GamePanelView.SpawnedBoss.transform.position);
+                // Once the boss is there, the tutorial's player leaves the creatures to the base until it has fought the boss.
+                if (tutorial.CurrentTutorialStep != TutorialSteps.BossFight || Game.GamePanelView.SpawnedBoss == null)
+                    foreach (StandardEnemyBehaviour enemy in Game.GamePanelView.SpawnedEnemiesDict.Values.Where(e => !e.IsActuallyFriend && !e.IsDead).ToList())
+                        PouSmashPlayer.Program.Tap(enemy.transform.position);
+                _world.Do("wait 0.4");
+            }
+            _world.Do("wait 3");
+            // An achievement of the level shows over the victory.
+            if (Nav.Popup.ActivePopupView?.ContentType == ContentType.AchievementPopup)
+                _world.Do("click AchievementPopupView OnOkeyButtonPressed");
+            _world.Do("wait 1");
+        }
+
         // The tutorial's marker is shown and the object is lifted above its dark background.
         private static void AssertMarked(string name)
         {
@@ -314,6 +411,26 @@ namespace PouSmash.Tests
             _world.Do("wait 1");
             Assert.Equal(Quaternion.Euler(0f, 0f, 0f), Game.IslandMapController.Island.rotation);
             Assert.Equal(EpisodeTypes.FirstChakra, Game.EpisodeController.CurrentEpisode);
+        }
+
+        [Fact]
+        public void ALockedChakraCannotBePressedAndANewlyReachedOneShowsItsLockOpeningOnce()
+        {
+            StartOnMap("--tutorial-step 100 --levels-passed 40");
+            Assert.Contains("SecondChakraButton (disabled), ThirdChakraButton (disabled)", _world.Do("look"));
+            _world.Do("tap ThirdChakraButton");
+            _world.Do("wait 2");
+            Assert.Contains("SecondChakraButton (disabled) (lock shown)", _world.Do("look"));
+            Assert.Equal(EpisodeTypes.FirstChakra, Game.MapPanelView.SelectedEpisodeType);
+
+            _world.Do("wait 4");
+            _world.Do("tap SecondChakraButton");
+            Assert.Equal(EpisodeTypes.SecondChakra, Game.MapPanelView.SelectedEpisodeType);
+            Assert.Contains("SecondChakraButton, ThirdChakraButton (disabled)", _world.Do("look"));
+
+            NextSession();
+            _world.Do("wait 3");
+            Assert.Contains("SecondChakraButton, ThirdChakraButton (disabled)", _world.Do("look"));
         }
 
         private void NextSession()

@@ -54,11 +54,21 @@ namespace PouSmash.Tests
         }
 
         [Fact]
-        public void BombKillsTheEnemiesInItsRadiusOnly()
+        public void BombKillsTheEnemiesAndDestroysTheMissilesInItsRadiusOnly()
         {
-            Play(PlayerSpellTypes.Bomb, PlayerSpellTypes.HealPlayer);
+            // Level 2 opens with a stone thrower walking straight down: it stops to throw a missile at the base.
+            Play(PlayerSpellTypes.Bomb, PlayerSpellTypes.HealPlayer, "--spells 3 --levels-passed 1", "2");
             // The blast: radius 5 around a point effectModifier1 (3 at level 1) below the bottom border.
             Vector2 center = (Vector2)Game.BottomBorder.position + Vector2.down * 3;
+            var health = Pou.CommonUiController.BaseHealthController;
+            WaitFor(() => Game.SpawnedThrowables.Any(m => Vector2.Distance(m.transform.position, center) <= 5));
+            BaseThrowableBehaviour missile = Game.SpawnedThrowables.Single();
+
+            Cast(1);
+            Assert.True(missile.IsDestroyed);
+            Engine.Run(1f);
+            Assert.Equal(health.MaxBaseHealthAmount, health.CurrentBaseHealth);
+
             WaitFor(() => Enemies().Any(e => Vector2.Distance(e.transform.position, center) < 4.5f));
             var inRadius = Enemies().Where(e => Vector2.Distance(e.transform.position, center) <= 5).ToList();
             var outside = Enemies().Except(inRadius).ToList();
@@ -67,13 +77,22 @@ namespace PouSmash.Tests
 
             Assert.Subset(_killed.ToHashSet(), inRadius.ToHashSet());
             Assert.Empty(outside.Intersect(_killed));
-            AssertUsedOnce(PlayerSpellTypes.Bomb);
+            Assert.Equal((1, 1), (Game.SpellAmountDict[PlayerSpellTypes.Bomb], User.Spells[(int)PlayerSpellTypes.Bomb].Amount));
         }
 
         [Fact]
-        public void HealRestoresBaseHealth()
+        public void HealIsRefusedWhileAShieldIsUpAndRestoresBaseHealthOnceItBroke()
         {
-            Play(PlayerSpellTypes.HealPlayer, PlayerSpellTypes.Bomb);
+            // The bronze shield (free) bought on the map is up in the next level.
+            Play(PlayerSpellTypes.HealPlayer, PlayerSpellTypes.Bomb, "--spells 3", "1", "click CommonUIController OnUpgradeButtonClick",
+                "click UpgradePopupView OnShieldButtonClick", "wait 1", "click ShieldItemView BuyButtonClick", "wait 1",
+                "click ConfirmPopupView ClosePopup", "click ShieldScreenPopupView ClosePopup", "click UpgradePopupView ClosePopup", "wait 1");
+            Assert.True(Pou.UserData.DoesUserHaveShield());
+
+            Cast(1);
+            Engine.Run(1f);
+            Assert.Equal((3, 3), (Game.SpellAmountDict[PlayerSpellTypes.HealPlayer], User.Spells[(int)PlayerSpellTypes.HealPlayer].Amount));
+
             var health = Pou.CommonUiController.BaseHealthController;
             WaitFor(() => health.CurrentBaseHealth < health.MaxBaseHealthAmount);
             double before = health.CurrentBaseHealth;
@@ -216,10 +235,15 @@ namespace PouSmash.Tests
 
         private GameServer.User User => _world.Server.Users.All.Single();
 
-        private void OpenSpellSelection(string serverArgs, string chakra = null, string level = "1")
+        // From the map (after the ONMAP commands there) to the spell selection of the chakra's level.
+        private void OpenSpellSelection(string serverArgs, string chakra = null, string level = "1", params string[] onMap)
         {
             _world = GameWorld.Start("--tutorial-step 100 " + serverArgs);
             _world.StartOnMap();
+            foreach (string command in onMap)
+            {
+                _world.Do(command);
+            }
             if (chakra != null)
             {
                 _world.Do($"click {chakra}ChakraButton EpisodeButtonClick");
@@ -234,9 +258,9 @@ namespace PouSmash.Tests
         }
 
         // The spell selection lists the user's spells in the server's order (PlayerSpellTypes 1..7).
-        private void Play(PlayerSpellTypes first, PlayerSpellTypes second, string serverArgs = "--spells 3")
+        private void Play(PlayerSpellTypes first, PlayerSpellTypes second, string serverArgs = "--spells 3", string level = "1", params string[] onMap)
         {
-            OpenSpellSelection(serverArgs);
+            OpenSpellSelection(serverArgs, null, level, onMap);
             _world.Do($"drag SpellSlotItem{(int)first} SpellContainer_Left");
             _world.Do($"drag SpellSlotItem{(int)second} SpellContainer_Right");
             _world.Do("click SpellSelectionPopupView ClosePopup");

@@ -8,6 +8,8 @@ namespace Assets.Scripts.Navigation
     // (ContentManagerBase keeps the stack and raises Closed once the popup's animation has ended).
     public class PopupManager : ContentManagerBase
     {
+        private ContentBase _closingView;
+
         public PopupView ActivePopupView
         {
             get { return (PopupView)ActiveView; }
@@ -30,6 +32,12 @@ namespace Assets.Scripts.Navigation
 
         public override ContentBase Open(NavParams navParams, bool animate = true)
         {
+            // The active popup is still closing: it leaves the stack now, or the end of its animation would take this one off.
+            if (ActiveView != null && ActiveView == _closingView)
+            {
+                ContentClosed(true);
+            }
+
             var contentBase = base.Open(navParams, animate);
             if (contentBase == null)
             {
@@ -70,7 +78,14 @@ namespace Assets.Scripts.Navigation
             }
 
             ActiveView.Closing -= ActivePopupView_Closing;
+            _closingView = ActiveView;
             base.Close();
+        }
+
+        protected override void ContentClosed(bool isSuccess)
+        {
+            _closingView = null;
+            base.ContentClosed(isSuccess);
         }
     }
 }

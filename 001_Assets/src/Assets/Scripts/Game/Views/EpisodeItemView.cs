@@ -99,7 +99,7 @@ namespace Assets.Scripts.Game.Views
                 ButtonBackgroundEffect.SetActive(active);
         }
 
-        private void CheckLockAnimation(Action continueCallback = null)
+        public void CheckLockAnimation(Action continueCallback = null)
         {
             int maxAchievedLevel = PouSmash.Instance.UserData.UserProgress.MaxAchievedLevelId;
             EpisodeTypes maxReachedEpisode = PousmashUtil.GetMaxReachedEpisode(maxAchievedLevel);
