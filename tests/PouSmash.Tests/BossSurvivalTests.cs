@@ -157,7 +157,7 @@ namespace PouSmash.Tests
         [Fact]
         public void ABonusLevelFromItsPinIsReportedThroughTheBonusLevelRequests()
         {
-            using var world = GameWorld.Start("--tutorial-step 100 --levels-passed 45");
+            using var world = GameWorld.Start("--tutorial-step 100 --levels-passed 30");
             world.StartOnMap();
             Play(world, "click LevelItem_Bonus OnLevelItemClick");
 
@@ -167,9 +167,9 @@ namespace PouSmash.Tests
                 Engine.Run(0.5f);
             }
 
-            Assert.Equal(new[] { 502 }, _started);
-            Assert.Equal(new[] { (LevelResults.Succeeded, 502) }, _completed);
-            Assert.False(world.Server.Users.All.Single().Stars.ContainsKey(502));
+            Assert.Equal(new[] { 501 }, _started);
+            Assert.Equal(new[] { (LevelResults.Succeeded, 501) }, _completed);
+            Assert.False(world.Server.Users.All.Single().Stars.ContainsKey(501));
 
             // The cinematic after it, skipped once its buttons come in near the video's end, leads to the chakra's levels.
             var cinematic = (Assets.Scripts.Views.Popups.CinematicPopupView)Nav.Popup.Definitions[ContentType.Cinematic];
@@ -179,6 +179,8 @@ namespace PouSmash.Tests
             world.Do("wait 5");
             Assert.Equal(ContentType.Map, Nav.Panel.ActivePanelView.ContentType);
             Assert.True(Assets.Scripts.PouSmash.Instance.MapPanelView.EpisodeMap.gameObject.activeInHierarchy);
+            // The first chakra's bonus pin is open from level 25 on.
+            Assert.True(UnityEngine.Object.FindObjectOfType<Assets.Scripts.Game.Views.BonusLevelItemView>().PinButton.interactable);
         }
 
         [Fact]

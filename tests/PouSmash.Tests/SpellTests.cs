@@ -221,7 +221,7 @@ namespace PouSmash.Tests
         [Fact]
         public void TheSkillIsOffOnABonusLevel()
         {
-            OpenSpellSelection("--levels-passed 45", "Second", "Bonus");
+            OpenSpellSelection("--levels-passed 70", "Second", "Bonus");
             _world.Do("click SpellSelectionPopupView ClosePopup");
             WaitFor(() => Enemies().Any());
 

@@ -59,7 +59,7 @@ namespace Assets.Scripts.Game.Views
 
             switch (_pouSmash.EpisodeController.CurrentEpisode)
             {
-                case EpisodeTypes.SecondChakra:
+                case EpisodeTypes.FirstChakra:
                     if (_pouSmash.UserData.UserProgress.MaxAchievedLevelId >= 25)
                     {
                         SetVisualsAndInteractibility(true);
@@ -70,7 +70,7 @@ namespace Assets.Scripts.Game.Views
                     }
                     break;
 
-                case EpisodeTypes.ThirdChakra:
+                case EpisodeTypes.SecondChakra:
                     if (_pouSmash.UserData.UserProgress.MaxAchievedLevelId >= 65)
                     {
                         SetVisualsAndInteractibility(true);
