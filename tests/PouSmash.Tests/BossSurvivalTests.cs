@@ -38,7 +38,7 @@ namespace PouSmash.Tests
         {
             using var world = GameWorld.Start("--tutorial-step 100 --levels-passed 39");
             world.StartOnMap();
-            Play(world, "click LevelItem_40 OnLevelItemClick");
+            world.PlayFromMap("LevelItem_40");
             StandardBossBehaviour boss = Game.SpawnedBoss;
             int interrupts = 0;
             bool skipped = false;
@@ -78,7 +78,7 @@ namespace PouSmash.Tests
         {
             using var world = GameWorld.Start("--tutorial-step 100 --levels-passed 38");
             world.StartOnMap();
-            Play(world, "click LevelItem_39 OnLevelItemClick");
+            world.PlayFromMap("LevelItem_39");
 
             // The first flying head is watched on its way down (smashed once low), the others smashed.
             StandardEnemyBehaviour miniBoss = null, flyingHead = null;
@@ -133,7 +133,7 @@ namespace PouSmash.Tests
             world.StartOnMap();
             world.Do("click SecondChakraButton EpisodeButtonClick");
             world.Do("wait 2");
-            Play(world, "click LevelItem_41 OnLevelItemClick");
+            world.PlayFromMap("LevelItem_41");
 
             CadejoEnemyBehaviour cadejo = null;
             for (int i = 0; i < 600 && cadejo == null; i++)
@@ -159,7 +159,7 @@ namespace PouSmash.Tests
         {
             using var world = GameWorld.Start("--tutorial-step 100 --levels-passed 30");
             world.StartOnMap();
-            Play(world, "click LevelItem_Bonus OnLevelItemClick");
+            world.PlayFromMap("LevelItem_Bonus");
 
             for (int i = 0; i < 600 && _completed.Count == 0; i++)
             {
@@ -173,8 +173,7 @@ namespace PouSmash.Tests
 
             // The cinematic after it, skipped once its buttons come in near the video's end, leads to the chakra's levels.
             var cinematic = (Assets.Scripts.Views.Popups.CinematicPopupView)Nav.Popup.Definitions[ContentType.Cinematic];
-            for (int i = 0; i < 60 && !cinematic.ContinueButton.gameObject.activeInHierarchy; i++)
-                Engine.Run(0.5f);
+            world.WaitFor(() => cinematic.ContinueButton.gameObject.activeInHierarchy, 30f);
             world.Do("click CinematicPopupView OnSkipButtonClick");
             world.Do("wait 5");
             Assert.Equal(ContentType.Map, Nav.Panel.ActivePanelView.ContentType);
@@ -199,7 +198,8 @@ namespace PouSmash.Tests
             world.Do("click GameTypeSelectionPopupView OnSurvivalButtonClick");
             world.Do("wait 3");
             Assert.IsType<ShieldPopupView>(Nav.Popup.ActivePopupView);
-            Play(world, "click ShieldPopupView OnContinueButtonClick");
+            world.Do("click ShieldPopupView OnContinueButtonClick");
+            world.CloseThePopupsBeforePlay();
             SurvivalManager survival = Game.SurvivalManager;
             PlayUntilTheBaseFalls(survival, 20);
 
@@ -212,7 +212,8 @@ namespace PouSmash.Tests
             Assert.Equal("SCORE: " + score, ending.NewRecord_ScoreText.text);
             Assert.Equal("x" + score / GameServer.GameConfig.SurvivalPointsPerChi, ending.NewRecord_ChiRewardFromEnemiesAmount.text);
 
-            Play(world, "click SurvivalEndingPopupView OnRestartButtonClick");
+            world.Do("click SurvivalEndingPopupView OnRestartButtonClick");
+            world.CloseThePopupsBeforePlay();
             Assert.Equal(0, survival.Score);
             Assert.Equal(1, survival.WaveNo);
 
@@ -242,28 +243,6 @@ namespace PouSmash.Tests
         }
 
         // A command that opens a level (from the map, the campaign's episode map first), then the level-start popups closed.
-        private static void Play(GameWorld world, string command)
-        {
-            if (command.Contains("LevelItem"))
-            {
-                world.Do("click CommonUIController OnSmashButtonClick");
-                world.Do("wait 2");
-                world.Do("click GameTypeSelectionPopupView OnCampaignButtonClick");
-                world.Do("wait 3");
-            }
-            world.Do(command);
-            world.Do("wait 3");
-            for (int i = 0; i < 10 && GamePanelView.CurrentGameState != GameStates.InGame; i++)
-            {
-                if (Nav.Popup.ActivePopupView != null)
-                {
-                    Nav.Popup.Close(Nav.Popup.ActivePopupView.ContentType);
-                }
-                Engine.Run(1f);
-            }
-            Assert.Equal(GameStates.InGame, GamePanelView.CurrentGameState);
-        }
-
         private static void SmashEnemies(Func<StandardEnemyBehaviour, bool> which = null)
         {
             foreach (StandardEnemyBehaviour enemy in Game.SpawnedEnemiesDict.Values

@@ -5,10 +5,12 @@ using System.Net;
 using System.Reflection;
 using System.Threading;
 using Assets.Scripts.Game;
+using Assets.Scripts.Game.CharacterBehaviours;
 using Assets.Scripts.Navigation;
 using Assets.Scripts.Navigation.Models;
 using PouSmashLibrary.Data.Helpers.Enums;
 using UnityEngine;
+using Xunit;
 
 namespace PouSmash.Tests
 {
@@ -94,6 +96,62 @@ namespace PouSmash.Tests
             PouSmashPlayer.Program.Execute(command, output);
             return output.ToString();
         }
+
+        // Runs the game a tenth of a second at a time until the condition holds, for at most SECONDS of game time.
+        public void WaitFor(Func<bool> condition, float seconds = 60f)
+        {
+            for (float t = 0f; t < seconds && !condition(); t += 0.1f)
+                Engine.Run(0.1f);
+            Assert.True(condition(), Do("look"));
+        }
+
+        // The first live enemy (or civilian) on the field that matches.
+        public StandardEnemyBehaviour WaitForEnemy(Func<StandardEnemyBehaviour, bool> match)
+        {
+            StandardEnemyBehaviour found = null;
+            WaitFor(() => (found = GamePanel.SpawnedEnemiesDict.Values.FirstOrDefault(e => !e.IsDead && match(e))) != null);
+            return found;
+        }
+
+        // From the island map to the selected chakra's levels: the smash button, then the campaign.
+        public void ToCampaignMap()
+        {
+            Do("click CommonUIController OnSmashButtonClick");
+            Do("wait 2");
+            Do("click GameTypeSelectionPopupView OnCampaignButtonClick");
+            Do("wait 3");
+        }
+
+        // To a chakra's levels and back to the island map, whose popups (daily reward, rate us...) open a second later.
+        public ContentType? ReturnToIslandMap()
+        {
+            ToCampaignMap();
+            Do("click CommonUIController BackButtonClick");
+            Do("wait 3");
+            return Nav.Popup.ActivePopupView?.ContentType;
+        }
+
+        // A pin of the campaign map (LevelItem_1, LevelItem_Bonus) from the island map, then in play.
+        public void PlayFromMap(string levelItem)
+        {
+            ToCampaignMap();
+            Do($"click {levelItem} OnLevelItemClick");
+            CloseThePopupsBeforePlay();
+        }
+
+        // The popups before a level (shield, spells) closed as they come, until the level is in play.
+        public void CloseThePopupsBeforePlay()
+        {
+            for (int i = 0; i < 10 && GamePanelView.CurrentGameState != GameStates.InGame; i++)
+            {
+                Engine.Run(1f);
+                if (Nav.Popup.ActivePopupView != null)
+                    Nav.Popup.Close(Nav.Popup.ActivePopupView.ContentType);
+            }
+            Assert.Equal(GameStates.InGame, GamePanelView.CurrentGameState);
+        }
+
+        private static GamePanelView GamePanel => Assets.Scripts.PouSmash.Instance.GamePanelView;
 
         // A second start on the same device: the app quits, the engine is emptied, "Loading" again with the same prefs.
         public void Restart()

@@ -72,7 +72,7 @@ namespace PouSmash.Tests
         public void ASmashTakes100HealthAndKillsAtZero()
         {
             OpenLevel(1);
-            StandardEnemyBehaviour enemy = WaitForEnemy(e => !e.IsActuallyFriend);
+            StandardEnemyBehaviour enemy = _world.WaitForEnemy(e => !e.IsActuallyFriend);
             enemy.Enemy.EnemyHealth = 200;
             enemy.SetEnemyFeatures();
 
@@ -87,10 +87,10 @@ namespace PouSmash.Tests
         public void SmashingACivilianFailsTheLevel()
         {
             OpenLevel(1);
-            WaitForEnemy(e => true);
+            _world.WaitForEnemy(e => true);
             Game.WaveManager.CreateEnemyOutOfWave(EnemyType.Civilian1, EpisodeTypes.FirstChakra, DirectionTypes.Down,
                 Game.WaveManager.SpawnPoses[2].position, Game.EnemySpawnContainer);
-            StandardEnemyBehaviour civilian = WaitForEnemy(e => e.IsActuallyFriend);
+            StandardEnemyBehaviour civilian = _world.WaitForEnemy(e => e.IsActuallyFriend);
 
             Tap(civilian);
             Engine.Run(5f);
@@ -136,20 +136,6 @@ namespace PouSmash.Tests
                 }
                 Engine.Run(0.5f);
             }
-        }
-
-        private static StandardEnemyBehaviour WaitForEnemy(Func<StandardEnemyBehaviour, bool> match)
-        {
-            for (int i = 0; i < 600; i++)
-            {
-                StandardEnemyBehaviour enemy = Game.SpawnedEnemiesDict.Values.FirstOrDefault(e => !e.IsDead && match(e));
-                if (enemy != null)
-                {
-                    return enemy;
-                }
-                Engine.Run(0.1f);
-            }
-            throw new InvalidOperationException("no such enemy came");
         }
 
         private static void Tap(StandardEnemyBehaviour enemy)

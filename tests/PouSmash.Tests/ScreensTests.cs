@@ -37,7 +37,7 @@ namespace PouSmash.Tests
             BaseAchievement oops = Game.Achievements.OfType<KillAchievement>().Single(a => a.KillType == KillTypes.Civilian);
             int chi = Game.UserData.UserCurrency.chiEnergy;
 
-            OpenLevel(1);
+            _world.PlayFromMap("LevelItem_1");
             Game.GamePanelView.WaveManager.CreateEnemyOutOfWave(EnemyType.Civilian1, EpisodeTypes.FirstChakra, DirectionTypes.Down,
                 Game.GamePanelView.WaveManager.SpawnPoses[2].position, Game.GamePanelView.EnemySpawnContainer);
             _world.Do("wait 1");
@@ -71,7 +71,7 @@ namespace PouSmash.Tests
 
             _world.Do("click CommonUIController OnSmashButtonClick");
             _world.Do("click GameTypeSelectionPopupView OnSurvivalButtonClick");
-            PassPreLevelPopups();
+            _world.CloseThePopupsBeforePlay();
             for (int i = 0; i < 300 && Nav.Popup.ActivePopupView?.ContentType != ContentType.SurvivalEndingPopup; i++)
                 _world.Do("wait 1");
             _world.Do("click SurvivalEndingPopupView OnLeaderboardButtonClick");
@@ -90,7 +90,7 @@ namespace PouSmash.Tests
             Assert.True(Game.AudioController.MainMenuAudioSource.mute);
             Assert.True(Game.AudioController.CommonButtonAudioSource.mute);
 
-            OpenLevel(1);
+            _world.PlayFromMap("LevelItem_1");
             _world.Do("click CommonUIController OnPauseButtonClick");
             _world.Do("wait 1");
             var pause = (Assets.Scripts.Views.Popups.PausePopupView)Nav.Popup.ActivePopupView;
@@ -118,29 +118,29 @@ namespace PouSmash.Tests
         public void RateUsOpensOnTheConfiguredSessionComesBackAfterLaterAndNotAfterRating()
         {
             StartOnMap();
-            Assert.Equal(ContentType.DailyReward, VisitIsland());
+            Assert.Equal(ContentType.DailyReward, _world.ReturnToIslandMap());
             _world.Do("click DailyRewardPopupView OnDailyRewardButtonClick");
             _world.Do("wait 3");
             for (int session = 2; session < Game.Config.rateUsAfterSessions; session++)
             {
                 NextSession();
-                Assert.NotEqual(ContentType.PopupRatePopup, VisitIsland());
+                Assert.NotEqual(ContentType.PopupRatePopup, _world.ReturnToIslandMap());
             }
             NextSession();
-            Assert.Equal(ContentType.PopupRatePopup, VisitIsland());
+            Assert.Equal(ContentType.PopupRatePopup, _world.ReturnToIslandMap());
             _world.Do("click RatingPopupView OnCloseButtonClicked");
 
             NextSession();
-            Assert.NotEqual(ContentType.PopupRatePopup, VisitIsland());
+            Assert.NotEqual(ContentType.PopupRatePopup, _world.ReturnToIslandMap());
             // Shown the configured days ago
             CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.SetString("RateUsShowDate",
                 Assets.Scripts.PousmashUtil.PouSmashDateTimeNow.AddDays(-Game.Config.rateUsLaterAfterDays).ToString());
             NextSession();
-            Assert.Equal(ContentType.PopupRatePopup, VisitIsland());
+            Assert.Equal(ContentType.PopupRatePopup, _world.ReturnToIslandMap());
             Assert.Contains("OpenURL: market://details?id=com.raldadex.pousmash", Logged("click RatingPopupView OnRateButtonClicked true"));
 
             NextSession();
-            Assert.NotEqual(ContentType.PopupRatePopup, VisitIsland());
+            Assert.NotEqual(ContentType.PopupRatePopup, _world.ReturnToIslandMap());
         }
 
         [Fact]
@@ -439,17 +439,6 @@ namespace PouSmash.Tests
             _world.StartOnMap();
         }
 
-        // To a chakra's levels and back to the island map, whose popups (daily reward, rate us...) open a second later.
-        private ContentType? VisitIsland()
-        {
-            _world.Do("click CommonUIController OnSmashButtonClick");
-            _world.Do("click GameTypeSelectionPopupView OnCampaignButtonClick");
-            _world.Do("wait 2");
-            _world.Do("click CommonUIController BackButtonClick");
-            _world.Do("wait 3");
-            return Nav.Popup.ActivePopupView?.ContentType;
-        }
-
         // What the game logs during a command
         private string Logged(string command)
         {
@@ -465,27 +454,6 @@ namespace PouSmash.Tests
                 Console.SetOut(stdout);
             }
             return log.ToString();
-        }
-
-        // Level LEVEL of the first chakra from the map's smash button, its pre-level popups passed, in play.
-        private void OpenLevel(int level)
-        {
-            _world.Do("click CommonUIController OnSmashButtonClick");
-            _world.Do("click GameTypeSelectionPopupView OnCampaignButtonClick");
-            _world.Do("wait 2");
-            _world.Do("click LevelItem_" + level + " OnLevelItemClick");
-            PassPreLevelPopups();
-        }
-
-        private void PassPreLevelPopups()
-        {
-            for (int i = 0; i < 5 && GamePanelView.CurrentGameState != GameStates.InGame; i++)
-            {
-                _world.Do("wait 2");
-                if (Nav.Popup.ActivePopupView != null)
-                    Nav.Popup.Close(Nav.Popup.ActivePopupView.ContentType);
-            }
-            Assert.Equal(GameStates.InGame, GamePanelView.CurrentGameState);
         }
     }
 }

@@ -61,7 +61,7 @@ namespace PouSmash.Tests
             // The blast: radius 5 around a point effectModifier1 (3 at level 1) below the bottom border.
             Vector2 center = (Vector2)Game.BottomBorder.position + Vector2.down * 3;
             var health = Pou.CommonUiController.BaseHealthController;
-            WaitFor(() => Game.SpawnedThrowables.Any(m => Vector2.Distance(m.transform.position, center) <= 5));
+            _world.WaitFor(() => Game.SpawnedThrowables.Any(m => Vector2.Distance(m.transform.position, center) <= 5));
             BaseThrowableBehaviour missile = Game.SpawnedThrowables.Single();
 
             Cast(1);
@@ -69,7 +69,7 @@ namespace PouSmash.Tests
             Engine.Run(1f);
             Assert.Equal(health.MaxBaseHealthAmount, health.CurrentBaseHealth);
 
-            WaitFor(() => Enemies().Any(e => Vector2.Distance(e.transform.position, center) < 4.5f));
+            _world.WaitFor(() => Enemies().Any(e => Vector2.Distance(e.transform.position, center) < 4.5f));
             var inRadius = Enemies().Where(e => Vector2.Distance(e.transform.position, center) <= 5).ToList();
             var outside = Enemies().Except(inRadius).ToList();
 
@@ -94,7 +94,7 @@ namespace PouSmash.Tests
             Assert.Equal((3, 3), (Game.SpellAmountDict[PlayerSpellTypes.HealPlayer], User.Spells[(int)PlayerSpellTypes.HealPlayer].Amount));
 
             var health = Pou.CommonUiController.BaseHealthController;
-            WaitFor(() => health.CurrentBaseHealth < health.MaxBaseHealthAmount);
+            _world.WaitFor(() => health.CurrentBaseHealth < health.MaxBaseHealthAmount);
             double before = health.CurrentBaseHealth;
 
             Cast(1);
@@ -107,7 +107,7 @@ namespace PouSmash.Tests
         public void IceFreezesWaveKillsEveryEnemyItSweeps()
         {
             Play(PlayerSpellTypes.IceFreeze, PlayerSpellTypes.Bomb);
-            WaitFor(() => Enemies().Count(e => e.transform.position.y < 2) >= 2);
+            _world.WaitFor(() => Enemies().Count(e => e.transform.position.y < 2) >= 2);
             var enemies = Enemies().Where(e => e.transform.position.y < 2).ToList();
 
             Cast(1);
@@ -121,7 +121,7 @@ namespace PouSmash.Tests
         public void BouncingDeathsBoomerangBouncesFromEnemyToEnemy()
         {
             Play(PlayerSpellTypes.BouncingDeath, PlayerSpellTypes.Bomb);
-            WaitFor(() => Enemies().Count() >= 3);
+            _world.WaitFor(() => Enemies().Count() >= 3);
             var enemies = Enemies().ToList();
 
             Cast(1);
@@ -136,7 +136,7 @@ namespace PouSmash.Tests
         public void FireballRainsFireballsUpTheScreenThatKillWhatTheyHit()
         {
             Play(PlayerSpellTypes.Fireball, PlayerSpellTypes.Bomb);
-            WaitFor(() => Enemies().Any());
+            _world.WaitFor(() => Enemies().Any());
 
             Cast(1);
             Engine.Run(0.1f);
@@ -154,7 +154,7 @@ namespace PouSmash.Tests
         public void WhirlwindPushesBackTheEnemiesNearTheBaseAndSlowTimeSlowsThemForTheirTime()
         {
             Play(PlayerSpellTypes.WhirlWind, PlayerSpellTypes.SlowTime);
-            WaitFor(() => Enemies().Any(e => e.transform.position.y < -1));
+            _world.WaitFor(() => Enemies().Any(e => e.transform.position.y < -1));
             StandardEnemyBehaviour enemy = Enemies().OrderBy(e => e.transform.position.y).First();
 
             float y = enemy.transform.position.y;
@@ -188,7 +188,7 @@ namespace PouSmash.Tests
         public void TerraStrikeKillsWhatItTouchesThenCoolsDownForItsLevelsTime()
         {
             Play(PlayerSpellTypes.Bomb, PlayerSpellTypes.HealPlayer);
-            WaitFor(() => Enemies().Count() >= 2);
+            _world.WaitFor(() => Enemies().Count() >= 2);
             var enemies = Enemies().ToList();
 
             _world.Do("tap ButtonObject");
@@ -208,7 +208,7 @@ namespace PouSmash.Tests
         {
             OpenSpellSelection("--levels-passed 40", "Second", "41");
             _world.Do("click SpellSelectionPopupView ClosePopup");
-            WaitFor(() => Enemies().Count() >= 3);
+            _world.WaitFor(() => Enemies().Count() >= 3);
             var enemies = Enemies().ToList();
 
             _world.Do("tap ButtonObject");
@@ -223,7 +223,7 @@ namespace PouSmash.Tests
         {
             OpenSpellSelection("--levels-passed 70", "Second", "Bonus");
             _world.Do("click SpellSelectionPopupView ClosePopup");
-            WaitFor(() => Enemies().Any());
+            _world.WaitFor(() => Enemies().Any());
 
             _world.Do("tap ButtonObject");
             Engine.Run(1f);
@@ -249,8 +249,8 @@ namespace PouSmash.Tests
                 _world.Do($"click {chakra}ChakraButton EpisodeButtonClick");
                 _world.Do("wait 2");
             }
-            foreach (string command in new[] { "click CommonUIController OnSmashButtonClick", "wait 2", "click GameTypeSelectionPopupView OnCampaignButtonClick",
-                "wait 3", $"click LevelItem_{level} OnLevelItemClick", "wait 3", "click ShieldPopupView OnContinueButtonClick", "wait 2" })
+            _world.ToCampaignMap();
+            foreach (string command in new[] { $"click LevelItem_{level} OnLevelItemClick", "wait 3", "click ShieldPopupView OnContinueButtonClick", "wait 2" })
             {
                 _world.Do(command);
             }
@@ -264,7 +264,7 @@ namespace PouSmash.Tests
             _world.Do($"drag SpellSlotItem{(int)first} SpellContainer_Left");
             _world.Do($"drag SpellSlotItem{(int)second} SpellContainer_Right");
             _world.Do("click SpellSelectionPopupView ClosePopup");
-            WaitFor(() => GamePanelView.CurrentGameState == GameStates.InGame);
+            _world.WaitFor(() => GamePanelView.CurrentGameState == GameStates.InGame);
         }
 
         private void Cast(int slot) => _world.Do($"click SpellContainer_{(slot == 1 ? "Left" : "Right")} OnSpellSlotClick");
@@ -284,15 +284,6 @@ namespace PouSmash.Tests
             float y = enemy.transform.position.y;
             Engine.Run(seconds);
             return (y - enemy.transform.position.y) / seconds;
-        }
-
-        private static void WaitFor(Func<bool> condition)
-        {
-            for (int i = 0; i < 600 && !condition(); i++)
-            {
-                Engine.Run(0.1f);
-            }
-            Assert.True(condition());
         }
     }
 }

@@ -43,18 +43,18 @@ namespace PouSmash.Tests
         public void TheCampaignPinShowsTheShieldAndSpellPopupsThenTheLevelsWavesWalkDown()
         {
             _world.Do("click CommonUIController OnSmashButtonClick");
-            WaitFor(() => IsOpen(ContentType.GameTypeSelectionPopup));
+            _world.WaitFor(() => IsOpen(ContentType.GameTypeSelectionPopup));
             _world.Do("click GameTypeSelectionPopupView OnCampaignButtonClick");
-            WaitFor(() => _world.Do("look").Contains("LevelItem_1"));
+            _world.WaitFor(() => _world.Do("look").Contains("LevelItem_1"));
             _world.Do("click LevelItem_1 OnLevelItemClick");
 
-            WaitFor(() => IsOpen(ContentType.PowerUps));
+            _world.WaitFor(() => IsOpen(ContentType.PowerUps));
             _world.Do("click ShieldPopupView OnContinueButtonClick");
-            WaitFor(() => IsOpen(ContentType.LoseParams));
+            _world.WaitFor(() => IsOpen(ContentType.LoseParams));
             Assert.Equal(GameStates.BeforeGame, GamePanelView.CurrentGameState);
             _world.Do("click SpellSelectionPopupView ClosePopup");
 
-            StandardEnemyBehaviour enemy = WaitForEnemy();
+            StandardEnemyBehaviour enemy = _world.WaitForEnemy(e => !e.IsActuallyFriend);
             Assert.Equal(GameStates.InGame, GamePanelView.CurrentGameState);
             Assert.Equal(1, User.LastPlayedLevelId);
             Assert.Contains((int)enemy.EnemyType, PouSmash.LevelWaves[1].Values.First().waveEnemies.Select(e => e.eid));
@@ -72,7 +72,7 @@ namespace PouSmash.Tests
                 _world.Do("tap StandardEnemyBehaviour");
                 _world.Do("wait 0.5");
             }
-            WaitFor(() => _world.Do("look").Contains("ChiRewardEnemiesText=x" + PouSmash.ChiEnergyController.GainedChiEnergyFromEnemies));
+            _world.WaitFor(() => _world.Do("look").Contains("ChiRewardEnemiesText=x" + PouSmash.ChiEnergyController.GainedChiEnergyFromEnemies));
 
             Assert.Equal(new[] { LevelResults.Succeeded }, _results);
             Assert.True(PouSmash.ChiEnergyController.GainedChiEnergyFromEnemies > 0);
@@ -81,7 +81,7 @@ namespace PouSmash.Tests
             int chiBefore = PouSmash.UserData.UserCurrency.chiEnergy;
 
             _world.Do("click VictoryPopupView OnNextLevelButtonClick");
-            WaitFor(() => IsOpen(ContentType.PowerUps));
+            _world.WaitFor(() => IsOpen(ContentType.PowerUps));
 
             Assert.Equal(2, PouSmash.LevelController.CurrentLevel.id);
             Assert.Equal(0, User.WaitingChi);
@@ -93,13 +93,13 @@ namespace PouSmash.Tests
         public void ContinuingWithChiAfterADefeatPaysAndResumesTheLostWave()
         {
             PlayLevel1();
-            WaitFor(() => IsOpen(ContentType.GameOver), 120);
+            _world.WaitFor(() => IsOpen(ContentType.GameOver), 120);
             int lostWave = _lastWave;
             int chi = User.Chi;
 
             _world.Do("wait 2");
             _world.Do("click GameOverPopupView OnResumeByUsingChi");
-            WaitFor(() => GamePanelView.CurrentGameState == GameStates.InGame);
+            _world.WaitFor(() => GamePanelView.CurrentGameState == GameStates.InGame);
 
             int cost = PouSmash.PayAndContinueAmounts[EpisodeTypes.FirstChakra][0].cost;
             Assert.Equal(chi - cost, User.Chi);
@@ -112,9 +112,9 @@ namespace PouSmash.Tests
         public void PauseStopsTheEnemiesResumeCountsDownAndRestartFailsTheLevel()
         {
             PlayLevel1();
-            StandardEnemyBehaviour enemy = WaitForEnemy();
+            StandardEnemyBehaviour enemy = _world.WaitForEnemy(e => !e.IsActuallyFriend);
             _world.Do("click CommonUIController OnPauseButtonClick");
-            WaitFor(() => Game.IsGamePaused);
+            _world.WaitFor(() => Game.IsGamePaused);
             Vector3 paused = enemy.transform.position;
             _world.Do("wait 3");
             Assert.Equal(paused, enemy.transform.position);
@@ -122,14 +122,14 @@ namespace PouSmash.Tests
             _world.Do("click PausePopupView OnResumeButtonClick");
             _world.Do("wait 0.5");
             Assert.True(Game.IsGamePaused);
-            WaitFor(() => !Game.IsGamePaused);
+            _world.WaitFor(() => !Game.IsGamePaused);
             _world.Do("wait 1");
             Assert.NotEqual(paused, enemy.transform.position);
 
             _world.Do("click CommonUIController OnPauseButtonClick");
-            WaitFor(() => Game.IsGamePaused);
+            _world.WaitFor(() => Game.IsGamePaused);
             _world.Do("click PausePopupView OnRestartButtonClick");
-            WaitFor(() => IsOpen(ContentType.PowerUps));
+            _world.WaitFor(() => IsOpen(ContentType.PowerUps));
             Assert.Equal(new[] { LevelResults.Failed }, _results);
         }
 
@@ -137,8 +137,8 @@ namespace PouSmash.Tests
         public void TwoEnemiesSmashedAtOnceShowDoubleKillWithMoreChiAndTheirLootGivesChiOrASpell()
         {
             PlayLevel1();
-            StandardEnemyBehaviour first = WaitForEnemy();
-            StandardEnemyBehaviour second = WaitForEnemy(e => e != first);
+            StandardEnemyBehaviour first = _world.WaitForEnemy(e => !e.IsActuallyFriend);
+            StandardEnemyBehaviour second = _world.WaitForEnemy(e => !e.IsActuallyFriend && e != first);
             second.transform.position = first.transform.position;
             first.DropChance = 100;
             second.DropChance = 0;
@@ -167,31 +167,15 @@ namespace PouSmash.Tests
             _world.Do("click GameTypeSelectionPopupView OnCampaignButtonClick");
             _world.Do("wait 2");
             _world.Do("click LevelItem_1 OnLevelItemClick");
-            WaitFor(() => IsOpen(ContentType.PowerUps));
+            _world.WaitFor(() => IsOpen(ContentType.PowerUps));
             _world.Do("click ShieldPopupView OnContinueButtonClick");
-            WaitFor(() => IsOpen(ContentType.LoseParams));
+            _world.WaitFor(() => IsOpen(ContentType.LoseParams));
             _world.Do("click SpellSelectionPopupView ClosePopup");
-            WaitFor(() => GamePanelView.CurrentGameState == GameStates.InGame);
+            _world.WaitFor(() => GamePanelView.CurrentGameState == GameStates.InGame);
         }
 
         private static bool IsOpen(ContentType type) =>
             Nav.Popup.ActivePopupView is ContentBase popup && popup.ContentType == type && popup.gameObject.activeInHierarchy;
-
-        private void WaitFor(Func<bool> condition, float seconds = 30)
-        {
-            for (float t = 0; t < seconds && !condition(); t += 0.1f)
-            {
-                _world.Do("wait 0.1");
-            }
-            Assert.True(condition(), _world.Do("look"));
-        }
-
-        private StandardEnemyBehaviour WaitForEnemy(Func<StandardEnemyBehaviour, bool> match = null)
-        {
-            StandardEnemyBehaviour found = null;
-            WaitFor(() => (found = Game.SpawnedEnemiesDict.Values.FirstOrDefault(e => !e.IsDead && !e.IsActuallyFriend && (match == null || match(e)))) != null);
-            return found;
-        }
 
         private void OnLevelCompleted(LevelResults result, EpisodeTypes episode, int levelId, int stars, int reward, int health, float duration, bool civilianSmashed)
         {

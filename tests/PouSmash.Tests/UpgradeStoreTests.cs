@@ -67,22 +67,6 @@ namespace PouSmash.Tests
             _world.Do("wait 1");
         }
 
-        // Level LEVEL of the first chakra from the map's smash button, its pre-level popups passed, in play.
-        private void OpenLevel(int level)
-        {
-            _world.Do("click CommonUIController OnSmashButtonClick");
-            _world.Do("click GameTypeSelectionPopupView OnCampaignButtonClick");
-            _world.Do("wait 2");
-            _world.Do("click LevelItem_" + level + " OnLevelItemClick");
-            for (int i = 0; i < 5 && GamePanelView.CurrentGameState != GameStates.InGame; i++)
-            {
-                _world.Do("wait 2");
-                if (Nav.Popup.ActivePopupView != null)
-                    Nav.Popup.Close(Nav.Popup.ActivePopupView.ContentType);
-            }
-            Assert.Equal(GameStates.InGame, GamePanelView.CurrentGameState);
-        }
-
         [Fact]
         public void TheUpgradeHubOpensTheSpellsSkillsAuraAndShieldsScreens()
         {
@@ -188,7 +172,7 @@ namespace PouSmash.Tests
             Nav.Popup.Close(ContentType.Upgrade);
             _world.Do("wait 1");
 
-            OpenLevel(1);
+            _world.PlayFromMap("LevelItem_1");
             Assert.Contains("base health 550", _world.Do("look"));
         }
 
@@ -218,7 +202,7 @@ namespace PouSmash.Tests
             Nav.Popup.Close(ContentType.Upgrade);
             _world.Do("wait 1");
 
-            OpenLevel(1);
+            _world.PlayFromMap("LevelItem_1");
             ShieldView shield = Game.GamePanelView.ShieldView;
             var baseHealth = Game.CommonUiController.BaseHealthController;
             Assert.True(shield.ShieldHealthController.gameObject.activeInHierarchy);
@@ -242,26 +226,16 @@ namespace PouSmash.Tests
         {
             StartOnMap("--chi 100");
 
-            ReturnToIslandMap();
+            _world.ReturnToIslandMap();
             Assert.Equal(ContentType.DailyReward, Active);
             _world.Do("click DailyRewardPopupView OnDailyRewardButtonClick");
             _world.Do("wait 3");
             Assert.Null(Active);
             AssertChi(110);
 
-            ReturnToIslandMap();
+            _world.ReturnToIslandMap();
             Assert.Null(Active);
             AssertChi(110);
-        }
-
-        // Back on the island map from an episode's map, where the day's reward is offered.
-        private void ReturnToIslandMap()
-        {
-            _world.Do("click CommonUIController OnSmashButtonClick");
-            _world.Do("click GameTypeSelectionPopupView OnCampaignButtonClick");
-            _world.Do("wait 2");
-            _world.Do("click CommonUIController BackButtonClick");
-            _world.Do("wait 3");
         }
 
         [Fact]
