@@ -298,7 +298,7 @@ namespace GameServer
                 }
                 // The first boss fight (the tutorial's UnlockSkill and BossFight steps): Ani comes with wave 2 of level 10
                 // and attacks from the next wave on (a boss starts its attacks as a wave starts).
-                if (wave == 2 && seed == 10)
+                if (wave == 2 && episode == 1 && inEpisode == 10)
                 {
                     enemies.Insert(0, Spawn(Bosses[0], 0, 3, 0));
                 }

@@ -242,7 +242,6 @@ namespace PouSmash.Tests
             Engine.Run(2f);
         }
 
-        // A command that opens a level (from the map, the campaign's episode map first), then the level-start popups closed.
         private static void SmashEnemies(Func<StandardEnemyBehaviour, bool> which = null)
         {
             foreach (StandardEnemyBehaviour enemy in Game.SpawnedEnemiesDict.Values

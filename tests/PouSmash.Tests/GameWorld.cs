@@ -106,10 +106,10 @@ namespace PouSmash.Tests
         }
 
         // The first live enemy (or civilian) on the field that matches.
-        public StandardEnemyBehaviour WaitForEnemy(Func<StandardEnemyBehaviour, bool> match)
+        public StandardEnemyBehaviour WaitForEnemy(Func<StandardEnemyBehaviour, bool> match, float seconds = 60f)
         {
             StandardEnemyBehaviour found = null;
-            WaitFor(() => (found = GamePanel.SpawnedEnemiesDict.Values.FirstOrDefault(e => !e.IsDead && match(e))) != null);
+            WaitFor(() => (found = GamePanel.SpawnedEnemiesDict.Values.FirstOrDefault(e => !e.IsDead && match(e))) != null, seconds);
             return found;
         }
 

@@ -43,18 +43,18 @@ namespace PouSmash.Tests
         public void TheCampaignPinShowsTheShieldAndSpellPopupsThenTheLevelsWavesWalkDown()
         {
             _world.Do("click CommonUIController OnSmashButtonClick");
-            _world.WaitFor(() => IsOpen(ContentType.GameTypeSelectionPopup));
+            WaitFor(() => IsOpen(ContentType.GameTypeSelectionPopup));
             _world.Do("click GameTypeSelectionPopupView OnCampaignButtonClick");
-            _world.WaitFor(() => _world.Do("look").Contains("LevelItem_1"));
+            WaitFor(() => _world.Do("look").Contains("LevelItem_1"));
             _world.Do("click LevelItem_1 OnLevelItemClick");
 
-            _world.WaitFor(() => IsOpen(ContentType.PowerUps));
+            WaitFor(() => IsOpen(ContentType.PowerUps));
             _world.Do("click ShieldPopupView OnContinueButtonClick");
-            _world.WaitFor(() => IsOpen(ContentType.LoseParams));
+            WaitFor(() => IsOpen(ContentType.LoseParams));
             Assert.Equal(GameStates.BeforeGame, GamePanelView.CurrentGameState);
             _world.Do("click SpellSelectionPopupView ClosePopup");
 
-            StandardEnemyBehaviour enemy = _world.WaitForEnemy(e => !e.IsActuallyFriend);
+            StandardEnemyBehaviour enemy = WaitForEnemy();
             Assert.Equal(GameStates.InGame, GamePanelView.CurrentGameState);
             Assert.Equal(1, User.LastPlayedLevelId);
             Assert.Contains((int)enemy.EnemyType, PouSmash.LevelWaves[1].Values.First().waveEnemies.Select(e => e.eid));
@@ -72,7 +72,7 @@ namespace PouSmash.Tests
                 _world.Do("tap StandardEnemyBehaviour");
                 _world.Do("wait 0.5");
             }
-            _world.WaitFor(() => _world.Do("look").Contains("ChiRewardEnemiesText=x" + PouSmash.ChiEnergyController.GainedChiEnergyFromEnemies));
+            WaitFor(() => _world.Do("look").Contains("ChiRewardEnemiesText=x" + PouSmash.ChiEnergyController.GainedChiEnergyFromEnemies));
 
             Assert.Equal(new[] { LevelResults.Succeeded }, _results);
             Assert.True(PouSmash.ChiEnergyController.GainedChiEnergyFromEnemies > 0);
@@ -81,7 +81,7 @@ namespace PouSmash.Tests
             int chiBefore = PouSmash.UserData.UserCurrency.chiEnergy;
 
             _world.Do("click VictoryPopupView OnNextLevelButtonClick");
-            _world.WaitFor(() => IsOpen(ContentType.PowerUps));
+            WaitFor(() => IsOpen(ContentType.PowerUps));
 
             Assert.Equal(2, PouSmash.LevelController.CurrentLevel.id);
             Assert.Equal(0, User.WaitingChi);
@@ -93,13 +93,13 @@ namespace PouSmash.Tests
         public void ContinuingWithChiAfterADefeatPaysAndResumesTheLostWave()
         {
             PlayLevel1();
-            _world.WaitFor(() => IsOpen(ContentType.GameOver), 120);
+            WaitFor(() => IsOpen(ContentType.GameOver), 120);
             int lostWave = _lastWave;
             int chi = User.Chi;
 
             _world.Do("wait 2");
             _world.Do("click GameOverPopupView OnResumeByUsingChi");
-            _world.WaitFor(() => GamePanelView.CurrentGameState == GameStates.InGame);
+            WaitFor(() => GamePanelView.CurrentGameState == GameStates.InGame);
 
             int cost = PouSmash.PayAndContinueAmounts[EpisodeTypes.FirstChakra][0].cost;
             Assert.Equal(chi - cost, User.Chi);
@@ -112,9 +112,9 @@ namespace PouSmash.Tests
         public void PauseStopsTheEnemiesResumeCountsDownAndRestartFailsTheLevel()
         {
             PlayLevel1();
-            StandardEnemyBehaviour enemy = _world.WaitForEnemy(e => !e.IsActuallyFriend);
+            StandardEnemyBehaviour enemy = WaitForEnemy();
             _world.Do("click CommonUIController OnPauseButtonClick");
-            _world.WaitFor(() => Game.IsGamePaused);
+            WaitFor(() => Game.IsGamePaused);
             Vector3 paused = enemy.transform.position;
             _world.Do("wait 3");
             Assert.Equal(paused, enemy.transform.position);
@@ -122,14 +122,14 @@ namespace PouSmash.Tests
             _world.Do("click PausePopupView OnResumeButtonClick");
             _world.Do("wait 0.5");
             Assert.True(Game.IsGamePaused);
-            _world.WaitFor(() => !Game.IsGamePaused);
+            WaitFor(() => !Game.IsGamePaused);
             _world.Do("wait 1");
             Assert.NotEqual(paused, enemy.transform.position);
 
             _world.Do("click CommonUIController OnPauseButtonClick");
-            _world.WaitFor(() => Game.IsGamePaused);
+            WaitFor(() => Game.IsGamePaused);
             _world.Do("click PausePopupView OnRestartButtonClick");
-            _world.WaitFor(() => IsOpen(ContentType.PowerUps));
+            WaitFor(() => IsOpen(ContentType.PowerUps));
             Assert.Equal(new[] { LevelResults.Failed }, _results);
         }
 
@@ -137,8 +137,8 @@ namespace PouSmash.Tests
         public void TwoEnemiesSmashedAtOnceShowDoubleKillWithMoreChiAndTheirLootGivesChiOrASpell()
         {
             PlayLevel1();
-            StandardEnemyBehaviour first = _world.WaitForEnemy(e => !e.IsActuallyFriend);
-            StandardEnemyBehaviour second = _world.WaitForEnemy(e => !e.IsActuallyFriend && e != first);
+            StandardEnemyBehaviour first = WaitForEnemy();
+            StandardEnemyBehaviour second = WaitForEnemy(e => e != first);
             second.transform.position = first.transform.position;
             first.DropChance = 100;
             second.DropChance = 0;
@@ -167,15 +167,21 @@ namespace PouSmash.Tests
             _world.Do("click GameTypeSelectionPopupView OnCampaignButtonClick");
             _world.Do("wait 2");
             _world.Do("click LevelItem_1 OnLevelItemClick");
-            _world.WaitFor(() => IsOpen(ContentType.PowerUps));
+            WaitFor(() => IsOpen(ContentType.PowerUps));
             _world.Do("click ShieldPopupView OnContinueButtonClick");
-            _world.WaitFor(() => IsOpen(ContentType.LoseParams));
+            WaitFor(() => IsOpen(ContentType.LoseParams));
             _world.Do("click SpellSelectionPopupView ClosePopup");
-            _world.WaitFor(() => GamePanelView.CurrentGameState == GameStates.InGame);
+            WaitFor(() => GamePanelView.CurrentGameState == GameStates.InGame);
         }
 
         private static bool IsOpen(ContentType type) =>
             Nav.Popup.ActivePopupView is ContentBase popup && popup.ContentType == type && popup.gameObject.activeInHierarchy;
+
+        // A story level's steps come within half a minute of game time.
+        private void WaitFor(Func<bool> condition, float seconds = 30f) => _world.WaitFor(condition, seconds);
+
+        private StandardEnemyBehaviour WaitForEnemy(Func<StandardEnemyBehaviour, bool> match = null) =>
+            _world.WaitForEnemy(e => !e.IsActuallyFriend && (match == null || match(e)), 30f);
 
         private void OnLevelCompleted(LevelResults result, EpisodeTypes episode, int levelId, int stars, int reward, int health, float duration, bool civilianSmashed)
         {
