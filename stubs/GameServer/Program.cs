@@ -188,6 +188,8 @@ namespace GameServer
             var response = context.Response;
             var bytes = Encoding.UTF8.GetBytes(body);
             response.StatusCode = status;
+            // Each answer closes its connection, so no client keeps one to a server that has since stopped and restarted.
+            response.KeepAlive = false;
             response.ContentType = "application/json";
             response.ContentLength64 = bytes.Length;
             if (request.Method != "HEAD")
