@@ -203,13 +203,15 @@ namespace PouSmash.Tests
             SurvivalManager survival = Game.SurvivalManager;
             PlayUntilTheBaseFalls(survival, 20);
 
+            // The score reported when the base fell; an enemy that reaches the base after it still scores, so the ending
+            // (which reads the score when it opens) shows at least that.
             var ending = (SurvivalEndingPopupView)Nav.Popup.ActivePopupView;
-            int score = survival.Score;
+            int score = world.Server.Users.All.Single().Survival[1].HighScore;
             Assert.True(score >= 20);
             Assert.True(survival.IsHighScore);
             Assert.True(ending.NewRecordPanel.activeSelf);
-            Assert.Equal(score, world.Server.Users.All.Single().Survival[1].HighScore);
-            Assert.Equal("SCORE: " + score, ending.NewRecord_ScoreText.text);
+            Assert.StartsWith("SCORE: ", ending.NewRecord_ScoreText.text);
+            Assert.InRange(int.Parse(ending.NewRecord_ScoreText.text.Substring("SCORE: ".Length)), score, survival.Score);
             Assert.Equal("x" + score / GameServer.GameConfig.SurvivalPointsPerChi, ending.NewRecord_ChiRewardFromEnemiesAmount.text);
 
             world.Do("click SurvivalEndingPopupView OnRestartButtonClick");

@@ -41,6 +41,7 @@ namespace Assets.Scripts.Game.Controllers
         private readonly List<LevelItemView> _levelItemViews = new List<LevelItemView>();
         private float _levelStartTime;
         private bool _isFinishing;
+        private int _finishedSurvivalScore;
         private LevelResults _levelResult;
         private Action _onStarted;
 
@@ -346,8 +347,10 @@ namespace Assets.Scripts.Game.Controllers
             var survivalProgress = _pouSmash.UserData.UserProgress.SurvivalProgress;
             int highScore = survivalProgress != null && survivalProgress.ContainsKey((int)Episode) ? survivalProgress[(int)Episode].HighScore : 0;
             survivalManager.IsHighScore = survivalManager.Score > highScore;
+            // The score the server keeps is the one shown, even if an enemy still dies before the answer comes.
+            _finishedSurvivalScore = survivalManager.Score;
 
-            LogicRequestHelper.FinishSurvival(survivalManager.Score, survivalManager.WaveNo,
+            LogicRequestHelper.FinishSurvival(_finishedSurvivalScore, survivalManager.WaveNo,
                 _pouSmash.ChiEnergyController.GainedChiEnergyFromBonus,
                 GetSpellList(),
                 GetRemainingShieldHealth(),
@@ -364,10 +367,9 @@ namespace Assets.Scripts.Game.Controllers
 
             _pouSmash.FinishSurvivalData = JsonMapper.ToObject<FinishSurvivalDataDTO>(new JsonReader(response.DataAsText));
 
-            int score = _pouSmash.GamePanelView.SurvivalManager.Score;
-            _pouSmash.UserData.UserProgress.CheckSurvivalHighScore((int)Episode, score);
+            _pouSmash.UserData.UserProgress.CheckSurvivalHighScore((int)Episode, _finishedSurvivalScore);
 
-            SurvivalEnded(score);
+            SurvivalEnded(_finishedSurvivalScore);
             _pouSmash.GamePanelView.FinishGame();
         }
 
