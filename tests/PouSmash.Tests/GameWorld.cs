@@ -113,6 +113,13 @@ namespace PouSmash.Tests
             return found;
         }
 
+        // A tap on each live enemy on the field (not on the civilians), as a player smashes them.
+        public void SmashTheEnemies()
+        {
+            foreach (StandardEnemyBehaviour enemy in GamePanel.SpawnedEnemiesDict.Values.Where(e => !e.IsActuallyFriend && !e.IsDead).ToList())
+                PouSmashPlayer.Program.Tap(enemy.transform.position);
+        }
+
         // From the island map to the selected chakra's levels: the smash button, then the campaign.
         public void ToCampaignMap()
         {

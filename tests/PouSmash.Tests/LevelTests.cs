@@ -129,10 +129,7 @@ namespace PouSmash.Tests
             {
                 if (smash)
                 {
-                    foreach (StandardEnemyBehaviour enemy in Game.SpawnedEnemiesDict.Values.Where(e => !e.IsActuallyFriend && !e.IsDead).ToList())
-                    {
-                        Tap(enemy);
-                    }
+                    _world.SmashTheEnemies();
                 }
                 Engine.Run(0.5f);
             }

@@ -250,10 +250,7 @@ namespace PouSmash.Tests
             Assert.NotNull(tutorial.TutorialMarkersView.ImageMarker.GetComponentInParent<StandardEnemyBehaviour>());
             for (int i = 0; i < 240 && tutorial.CurrentTutorialStep == TutorialSteps.FirstFight; i++)
             {
-                foreach (StandardEnemyBehaviour enemy in Game.GamePanelView.SpawnedEnemiesDict.Values.Where(e => !e.IsActuallyFriend && !e.IsDead).ToList())
-                {
-                    PouSmashPlayer.Program.Tap(enemy.transform.position);
-                }
+                _world.SmashTheEnemies();
                 _world.Do("wait 0.5");
             }
             _world.Do("wait 2");
@@ -380,8 +377,7 @@ namespace PouSmash.Tests
                     PouSmashPlayer.Program.Tap(Game.GamePanelView.SpawnedBoss.transform.position);
                 // Once the boss is there, the tutorial's player leaves the creatures to the base until it has fought the boss.
                 if (tutorial.CurrentTutorialStep != TutorialSteps.BossFight || Game.GamePanelView.SpawnedBoss == null)
-                    foreach (StandardEnemyBehaviour enemy in Game.GamePanelView.SpawnedEnemiesDict.Values.Where(e => !e.IsActuallyFriend && !e.IsDead).ToList())
-                        PouSmashPlayer.Program.Tap(enemy.transform.position);
+                    _world.SmashTheEnemies();
                 _world.Do("wait 0.4");
             }
             _world.Do("wait 3");

@@ -347,7 +347,7 @@ namespace Assets.Scripts.Game.Controllers
             var survivalProgress = _pouSmash.UserData.UserProgress.SurvivalProgress;
             int highScore = survivalProgress != null && survivalProgress.ContainsKey((int)Episode) ? survivalProgress[(int)Episode].HighScore : 0;
             survivalManager.IsHighScore = survivalManager.Score > highScore;
-            // The score the server keeps is the one shown, even if an enemy still dies before the answer comes.
+            // The score sent is the one the local record and the end event get, even if an enemy still dies before the answer comes.
             _finishedSurvivalScore = survivalManager.Score;
 
             LogicRequestHelper.FinishSurvival(_finishedSurvivalScore, survivalManager.WaveNo,
