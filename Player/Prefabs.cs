@@ -170,6 +170,9 @@ namespace PouSmashPlayer
                             Set(Script(p, script), "MaxAngerLevel", 3);
                             Set(Script(p, script), "AngerLevelDamages", new[] { 50f, 75f, 100f });
                         }
+                        if (T(script)?.Name == "StoneBossBossBehaviour") // its fists, hidden until an attack sends them
+                            foreach ((string fist, float x) in new[] { ("SingleFist", 0f), ("LeftFist", -0.5f), ("RightFist", 0.5f) })
+                                Set(Script(p, script), fist, Fist(p, fist, x));
                         if (name.EndsWith("MiniBoss") && T("MiniBossBar") != null)
                         {
                             Child(p.transform, "MiniBossBar", T("MiniBossBar"));
@@ -187,6 +190,18 @@ namespace PouSmashPlayer
                 AssetBundle.RegisterPrefab(name, prefab);
                 AssetBundle.RegisterPrefab(name + "_ShortAnim", prefab);
             }
+        }
+
+        // A Stone Boss's fist, in the boss but a body of its own: it flies down at the base's attack border (or the shield)
+        // and back up into the boss.
+        private static GameObject Fist(GameObject boss, string name, float x)
+        {
+            GameObject fist = Child(boss.transform, name, typeof(BoxCollider2D), typeof(Rigidbody2D), typeof(Animator), typeof(StoneBossFist));
+            fist.transform.localPosition = new Vector3(x, 0);
+            fist.GetComponent<StoneBossFist>().Fist = Enum.Parse<StoneBossFist.FistType>(name);
+            Trigger(fist);
+            fist.SetActive(false);
+            return fist;
         }
 
         // AssetManager's lists: the characters of each episode by name (the bundles fill in the prefabs), and the

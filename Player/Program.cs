@@ -152,6 +152,12 @@ namespace PouSmashPlayer
                     .FirstOrDefault(mi => mi.Name == method && mi.GetParameters().Length == (arg == null ? 0 : 1));
                 if (m == null)
                     continue;
+                // A button the game has switched off presses nothing, as a tap on it.
+                if (c.GetComponent<Button>() is Button button && !(button.isActiveAndEnabled && button.IsInteractable()))
+                {
+                    Out.WriteLine($"Player: {name} is disabled");
+                    return;
+                }
                 object[] args = arg == null ? null : new[] { Convert(arg, m.GetParameters()[0].ParameterType) };
                 try
                 {
@@ -231,7 +237,7 @@ namespace PouSmashPlayer
             Out.WriteLine(title);
             Button[] buttons = view.GetComponentsInChildren<Button>();
             if (buttons.Length > 0)
-                Out.WriteLine("  buttons: " + string.Join(", ", buttons.Select(b => b.name + (b.interactable ? "" : " (disabled)") +
+                Out.WriteLine("  buttons: " + string.Join(", ", buttons.Select(b => b.name + (b.isActiveAndEnabled && b.IsInteractable() ? "" : " (disabled)") +
                     (b.GetComponentInChildren<Assets.Scripts.Helpers.Level.LockBehaviour>() != null ? " (lock shown)" : ""))));
             Text[] texts = view.GetComponentsInChildren<Text>().Where(t => !string.IsNullOrEmpty(t.text)).ToArray();
             if (texts.Length > 0)

@@ -37,6 +37,8 @@ namespace PouSmashPlayer
             ["GamePanelView.TopBorder"] = o => Border(o, "TopBorder", BorderTypes.Top, new Vector3(0, 10), new Vector2(10, 1)),
             // The shield's own border just above the base, there while a shield is up (ShieldView.InitShield shows it).
             ["GamePanelView.ShieldView"] = o => Add(Hidden(Border(o, "ShieldView", BorderTypes.Shield, new Vector3(0, -4), new Vector2(10, 1)).gameObject), T("ShieldView")),
+            // The base's attack border, which a Stone Boss's fists hit.
+            ["GamePanelView.AttackBorderCollider"] = o => Border(o, "AttackBorderCollider", BorderTypes.Hero, new Vector3(0, -6), new Vector2(10, 1)).GetComponent<BoxCollider2D>(),
             ["GamePanelView.BaseTransform"] = o => Row(o.transform, "BaseTransform", -6, 1)[0],
             ["GamePanelView.EnemyPositionDetector"] = o => Row(o.transform, "EnemyPositionDetector", -4.5f, 1)[0],
             ["GamePanelView.BottomRandomSpawnSlider"] = o => SpawnSlider(o.transform),
@@ -145,12 +147,13 @@ namespace PouSmashPlayer
             return items;
         }
 
-        // The spells' spawn line across the bottom of the playfield: the handle moves along it with the value.
+        // The spells' spawn line across the bottom of the playfield: the handle moves along it with the value. A fireball
+        // (radius 0.5) spawned at either end stays clear of the side borders, whose inner edges are at x = -3.5 and 3.5.
         private static UnityEngine.UI.Slider SpawnSlider(Transform parent)
         {
             GameObject go = Child(parent, "BottomRandomSpawnSlider", typeof(RectTransform), typeof(UnityEngine.UI.Slider));
             go.transform.localPosition = new Vector3(0, -4);
-            ((RectTransform)go.transform).sizeDelta = new Vector2(8, 1);
+            ((RectTransform)go.transform).sizeDelta = new Vector2(5, 1);
             var slider = go.GetComponent<UnityEngine.UI.Slider>();
             slider.handleRect = (RectTransform)Child(go.transform, "Handle", typeof(RectTransform)).transform;
             slider.value = 0.5f;

@@ -90,7 +90,7 @@ public class Fireball : SpellItem
 			Debug.LogError(SpellType + "OnUseSpellRequestFinished SUCCESSFUL!!!");
 			if (PouSmash.Instance.GamePanelView.SpellAmountDict[SpellType] > 0)
 			{
-				PouSmash.Instance.GamePanelView.SpellAmountDict[SpellType]--;
+				DecreaseSpellAmount();
 				SetSpellAmountLabel();
 				_currentCoroutine = MELRETRACoroutineController.StartChildCoroutine(FireBallCoroutine());
 				_pouSmash.UserData.UserSpells[SpellType].lastUsedTime = DateTime.UtcNow;

@@ -78,7 +78,7 @@ public class SlowTime : SpellItem
         _isSpellActive = true;
         FireSlowStartedEvent();
         
-        PouSmash.Instance.GamePanelView.SpellAmountDict[SpellType] -= 1;
+        DecreaseSpellAmount();
         SetSpellAmountLabel();
         
         foreach (var enemy in PouSmash.Instance.GamePanelView.CollectAllEnemiesCurrentlyOnLevel(false))

@@ -31,9 +31,9 @@ namespace GameServer
         };
         static readonly string[] SpellNames = { "HealPlayer", "Bomb", "WhirlWind", "IceFreeze", "BouncingDeath", "SlowTime", "Fireball" };
 
-        // One skill per episode: TerraStrike (Sand), GreenDeath (Suicide), Stampede (Animals).
+        // One skill per episode: TerraStrike (Sand), GreenDeath (Suicide), Stampede (Animals), under the names the game shows.
         public static readonly PlayerSkillTypes[] Skills = { PlayerSkillTypes.Sand, PlayerSkillTypes.Suicide, PlayerSkillTypes.Animals };
-        static readonly string[] SkillNames = { "TerraStrike", "GreenDeath", "Stampede" };
+        static readonly string[] SkillNames = { "Sand Storm", "Green Death", "Animal Spirits" };
 
         public static readonly int[] DailyRewards = { 10, 15, 20, 25, 30, 40, 60 };
         public static readonly int[] ShieldTypes = { 1, 2, 3 };

@@ -1,5 +1,5 @@
 // Stand-in for Google Play Games (GooglePlayGames): signing in succeeds as the one local player of this machine;
-// achievement progress of the signed-in player is recorded in PlayGamesPlatform.Recorded and succeeds.
+// achievement progress of the signed-in player is recorded in PlayGamesPlatform.Recorded, logged, and succeeds.
 using System;
 using System.Collections.Generic;
 using PluginSupport;
@@ -47,7 +47,11 @@ namespace GooglePlayGames
         public void ReportProgress(string achievementID, double progress, Action<bool> callback)
         {
             if (_localUser.authenticated)
+            {
                 Recorded.Add($"ReportProgress {achievementID} {progress}");
+                if (DebugLogEnabled)
+                    Debug.Log("Play Games: " + Recorded[Recorded.Count - 1]);
+            }
             callback?.Invoke(_localUser.authenticated);
         }
     }

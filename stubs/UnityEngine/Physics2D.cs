@@ -83,6 +83,11 @@ namespace UnityEngine
         internal override float? Radius => radius;
     }
 
+    // A body of its own for the colliders on its object and below it (see Physics2D.SameBody); no dynamics.
+    public class Rigidbody2D : Component
+    {
+    }
+
     public class PolygonCollider2D : Collider2D
     {
     }
@@ -200,15 +205,19 @@ namespace UnityEngine
             }
         }
 
-        // Colliders of one object or of an object and its descendants move as one body and never meet.
-        private static bool SameBody(Transform a, Transform b)
+        // Colliders of one object or of an object and its descendants move as one body and never meet, except a
+        // descendant's that has a Rigidbody2D of its own (a body of its own, as a Stone Boss's fist).
+        private static bool SameBody(Transform a, Transform b) => InBodyOf(a, b) || InBodyOf(b, a);
+
+        private static bool InBodyOf(Transform descendant, Transform ancestor)
         {
-            for (Transform t = a; t != null; t = t.parent)
-                if (t == b)
+            for (Transform t = descendant; t != null; t = t.parent)
+            {
+                if (t == ancestor)
                     return true;
-            for (Transform t = b.parent; t != null; t = t.parent)
-                if (t == a)
-                    return true;
+                if (t.GetComponent<Rigidbody2D>() != null)
+                    return false;
+            }
             return false;
         }
 

@@ -15,8 +15,9 @@ namespace UnityEngine
             public Dictionary<string, string> Strings { get; set; } = new Dictionary<string, string>();
         }
 
+        // Under the user's data folder, made if it is not there yet (Unity's data path always exists).
         private static string _filePath = Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "PouSmash", "playerprefs.json");
+            Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "PouSmash", "playerprefs.json");
         private static Store _store;
 
         // Engine hook: where the prefs live (tests point it at a temporary file); read again after a change.

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Game;
+using Assets.Scripts.Game.Behaviours;
 using Assets.Scripts.Game.CharacterBehaviours;
 using Assets.Scripts.Game.CharacterBehaviours.Bosses;
 using Assets.Scripts.Game.Controllers;
@@ -74,6 +75,47 @@ namespace PouSmash.Tests
         }
 
         [Fact]
+        public void TheStoneBossSendsItsFistsDownAtTheBaseAndOnceTheyAreBackItPreparesItsNextAttack()
+        {
+            using var world = GameWorld.Start("--tutorial-step 100 --levels-passed 119");
+            world.StartOnMap();
+            world.PlayFromMap("LevelItem_120");
+            var boss = (StoneBossBossBehaviour)Game.SpawnedBoss;
+            bool FistOut() => boss.SingleFist.activeSelf || boss.LeftFist.activeSelf || boss.RightFist.activeSelf;
+            var fistHits = new List<double>();
+            int enrages = 0;
+            Action<double> onDamaged = damage =>
+            {
+                if (FistOut())
+                    fistHits.Add(damage);
+            };
+            boss.EnrageStarted += () => enrages++;
+            // The other enemies are smashed near the base, so that only the boss hurts it and its waves last.
+            void PlayUntil(Func<bool> condition)
+            {
+                for (int i = 0; i < 600 && !condition(); i++)
+                {
+                    SmashEnemies(e => e.transform.position.y < -2f);
+                    Engine.Run(0.1f);
+                }
+                Assert.True(condition(), world.Do("look"));
+            }
+            BaseHeroBehaviour.GetDamaged += onDamaged;
+            try
+            {
+                PlayUntil(() => fistHits.Count > 0);
+                Assert.Contains(fistHits[0], new double[] { boss.ModifiedDamage, boss.ModifiedDamage / 2f });
+                PlayUntil(() => !FistOut());
+                int attacks = enrages;
+                PlayUntil(() => enrages > attacks);
+            }
+            finally
+            {
+                BaseHeroBehaviour.GetDamaged -= onDamaged;
+            }
+        }
+
+        [Fact]
         public void AFlyingHeadWeavesAndTheWhintosserMiniBossShowsItsHealthBarSprintsNearTheBaseAndTakesThreeSmashes()
         {
             using var world = GameWorld.Start("--tutorial-step 100 --levels-passed 38");
@@ -129,10 +171,10 @@ namespace PouSmash.Tests
         [Fact]
         public void ASmashedCadejoLeavesSmokeWhereItFellForAFewSeconds()
         {
-            using var world = GameWorld.Start("--tutorial-step 100 --levels-passed 45");
+            // The third chakra is reached: the second's enemies load when it is chosen.
+            using var world = GameWorld.Start("--tutorial-step 100 --levels-passed 80");
             world.StartOnMap();
-            world.Do("click SecondChakraButton EpisodeButtonClick");
-            world.Do("wait 2");
+            world.ChooseChakra("Second");
             world.PlayFromMap("LevelItem_41");
 
             CadejoEnemyBehaviour cadejo = null;

@@ -120,6 +120,14 @@ namespace PouSmash.Tests
                 PouSmashPlayer.Program.Tap(enemy.transform.position);
         }
 
+        // A chakra chosen on the island map, once its button can be pressed (a newly reached one first shows its lock opening).
+        public void ChooseChakra(string chakra)
+        {
+            WaitFor(() => !Do("look").Contains(chakra + "ChakraButton (disabled)"), 10f);
+            Do($"click {chakra}ChakraButton EpisodeButtonClick");
+            Do("wait 2");
+        }
+
         // From the island map to the selected chakra's levels: the smash button, then the campaign.
         public void ToCampaignMap()
         {

@@ -112,6 +112,10 @@ namespace PouSmash.Tests
             _world.Restart();
             _world.StartOnMap();
             Assert.True(Game.AudioController.CommonButtonAudioSource.mute);
+            // Turned on from the menu, the effects play at full volume, as the pause menu's button sets them.
+            _world.Do("click View_MainMenu_Settings OnEffectButtonClick");
+            Assert.False(Game.AudioController.CommonButtonAudioSource.mute);
+            Assert.Equal(1f, Game.AudioController.GetEffectsVolume());
         }
 
         [Fact]

@@ -44,6 +44,7 @@ namespace PouSmash.Tests
             _world.Do("click SpellItemView OnAddSpellButtonClick");
             _world.Do("wait 1");
             Assert.Equal(4, Game.SpellAmountDict[PlayerSpellTypes.Bomb]);
+            Assert.Equal("4", Pou.CommonUiController.SpellSlots[0].SpellAmountText.text);
             Assert.Equal(5, Pou.ChiEnergyController.CurrentChiEnergyAmount);
             Assert.Equal((4, 5), (User.Spells[(int)PlayerSpellTypes.Bomb].Amount, User.Chi));
 
@@ -144,9 +145,12 @@ namespace PouSmash.Tests
             // The fireball's x is random: the enemy lowest on screen steps into its way, above it.
             StandardEnemyBehaviour target = Enemies().OrderBy(e => e.transform.position.y).First();
             target.transform.position = fireball.transform.position + Vector3.up;
-            Engine.Run(1f);
+            Engine.Run(1.5f);
 
             Assert.Contains(target, _killed);
+            // The cast's other fireballs fly up as well: none sticks at a side border where it starts.
+            Assert.All(Game.SpawnedThrowables.Where(t => t.DirectionType == DirectionTypes.Fireball && t != fireball),
+                other => Assert.True(other.transform.position.y > -3.5f));
             AssertUsedOnce(PlayerSpellTypes.Fireball);
         }
 
@@ -246,8 +250,7 @@ namespace PouSmash.Tests
             }
             if (chakra != null)
             {
-                _world.Do($"click {chakra}ChakraButton EpisodeButtonClick");
-                _world.Do("wait 2");
+                _world.ChooseChakra(chakra);
             }
             _world.ToCampaignMap();
             foreach (string command in new[] { $"click LevelItem_{level} OnLevelItemClick", "wait 3", "click ShieldPopupView OnContinueButtonClick", "wait 2" })
@@ -269,9 +272,11 @@ namespace PouSmash.Tests
 
         private void Cast(int slot) => _world.Do($"click SpellContainer_{(slot == 1 ? "Left" : "Right")} OnSpellSlotClick");
 
+        // Used once: in the level's slots, in the user's data (which the level's finish sends) and on the server.
         private void AssertUsedOnce(PlayerSpellTypes spell)
         {
             Assert.Equal(2, Game.SpellAmountDict[spell]);
+            Assert.Equal(2, Pou.UserData.UserSpells[spell].amount);
             Assert.Equal(2, User.Spells[(int)spell].Amount);
         }
 

@@ -46,6 +46,9 @@ namespace PouSmash.Tests
             WaitFor(() => IsOpen(ContentType.GameTypeSelectionPopup));
             _world.Do("click GameTypeSelectionPopupView OnCampaignButtonClick");
             WaitFor(() => _world.Do("look").Contains("LevelItem_1"));
+            // A pin not reached yet is locked: shown disabled, and pressing it starts nothing.
+            Assert.Contains("LevelItem_5 (disabled)", _world.Do("look"));
+            Assert.Contains("LevelItem_5 is disabled", _world.Do("click LevelItem_5 OnLevelItemClick"));
             _world.Do("click LevelItem_1 OnLevelItemClick");
 
             WaitFor(() => IsOpen(ContentType.PowerUps));
@@ -96,6 +99,8 @@ namespace PouSmash.Tests
             WaitFor(() => IsOpen(ContentType.GameOver), 120);
             int lostWave = _lastWave;
             int chi = User.Chi;
+            // The enemies that reached the base were not smashed: no "smash" achievement counts them.
+            Assert.All(PouSmash.Achievements.OfType<Assets.Scripts.DTOs.EnemyKillAchievement>(), a => Assert.Equal(0, a.CurrentProgress));
 
             _world.Do("wait 2");
             _world.Do("click GameOverPopupView OnResumeByUsingChi");

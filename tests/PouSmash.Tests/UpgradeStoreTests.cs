@@ -137,7 +137,7 @@ namespace PouSmash.Tests
 
             Press(toLevel2.OnUpgradeButtonClick);
 
-            Assert.Contains("TerraStrike has been upgraded to level 2!", _world.Do("look"));
+            Assert.Contains("Sand Storm has been upgraded to level 2!", _world.Do("look"));
             Assert.Equal(2, ServerUser.Skills[(int)PlayerSkillTypes.Sand].Level);
             Assert.Equal(2, Game.UserData.UserSkills[PlayerSkillTypes.Sand].level);
             Assert.Equal("2", screen.SkillLevelText.text);

@@ -47,6 +47,10 @@ namespace Assets.Scripts.Achievements
         private int _killsInLevel;
         private int _combosInLevel;
 
+        // The last hit and its target: an enemy that reaches the base dies by its own Target hit, not killed by the player.
+        private StandardEnemyBehaviour _lastHitEnemy;
+        private HitTypes _lastHitType;
+
         private static PouSmash _pouSmash
         {
             get { return PouSmash.Instance; }
@@ -467,6 +471,9 @@ namespace Assets.Scripts.Achievements
 
         private void BaseEnemyBehaviour_EnemyDeathStarted(StandardEnemyBehaviour enemy)
         {
+            if (enemy == _lastHitEnemy && _lastHitType == HitTypes.Target)
+                return;
+
             _killsInLevel++;
 
             if (enemy.IsActuallyFriend)
@@ -496,6 +503,9 @@ namespace Assets.Scripts.Achievements
 
         private void GamePanelView_CreatureKilled(StandardEnemyBehaviour enemy, HitTypes hitType)
         {
+            _lastHitEnemy = enemy;
+            _lastHitType = hitType;
+
             if (hitType == HitTypes.Smash)
                 _isSmashUsedInLevel = true;
         }

@@ -1,4 +1,5 @@
 using System;
+using Assets.Scripts.Game.Views;
 using PouSmashLibrary.Data.Helpers.Enums;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -31,6 +32,22 @@ namespace Assets.Scripts.Game.Spells
             {
                 SpellButton.onClick.AddListener(OnSpellSlotClick);
             }
+        }
+
+        private void OnEnable()
+        {
+            SpellScreenView.PurchaseSpellCompleted += SpellScreenView_PurchaseSpellCompleted;
+        }
+
+        private void OnDisable()
+        {
+            SpellScreenView.PurchaseSpellCompleted -= SpellScreenView_PurchaseSpellCompleted;
+        }
+
+        // A spell bought in the spell selection: the slot shows the amount the player now has.
+        private void SpellScreenView_PurchaseSpellCompleted(bool isSuccessful, PlayerSpellTypes spellType, int amount)
+        {
+            UpdateSpellAmount();
         }
 
         public void OnDrop(PointerEventData eventData)

@@ -26,14 +26,19 @@ namespace Assets.Scripts.MainMenu.Settings
                 ShowStatus();
         }
 
+        // Turned on, a sound plays at full volume, as the pause popup's buttons set it (its sliders may have left it at 0).
         public void OnMusicButtonClick()
         {
+            if (_audioController.MusicStatus == MusicStatus.Off)
+                _audioController.SetMusicVolume(1);
             _audioController.MusicStatus = _audioController.MusicStatus == MusicStatus.On ? MusicStatus.Off : MusicStatus.On;
             ShowStatus();
         }
 
         public void OnEffectButtonClick()
         {
+            if (_audioController.EffectsStatus == EffectStatus.Off)
+                _audioController.SetEffectsVolume(1);
             _audioController.EffectsStatus = _audioController.EffectsStatus == EffectStatus.On ? EffectStatus.Off : EffectStatus.On;
             ShowStatus();
         }

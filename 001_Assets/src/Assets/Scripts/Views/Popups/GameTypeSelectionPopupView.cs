@@ -1,3 +1,4 @@
+using Assets.Plugins.Raldadex;
 using Assets.Scripts.Navigation.Models;
 using PouSmashLibrary.Data.Helpers.Enums;
 using UnityEngine.UI;
@@ -45,7 +46,10 @@ namespace Assets.Scripts.Views.Popups
             if (StoryModeLoadStarted != null)
                 StoryModeLoadStarted();
 
-            _pouSmash.MapPanelView.LoadEpisode();
+            // The chosen chakra's assets, which the login loaded only for the highest reached one.
+            MELRETRACoroutineController.StartChildCoroutine(
+                _pouSmash.AssetBundleController.LoadEpisodeAssetsAllAtOnceAsync(
+                    _pouSmash.EpisodeController.CurrentEpisode, _pouSmash.MapPanelView.LoadEpisode));
         }
 
         public void OnSurvivalButtonClick()
