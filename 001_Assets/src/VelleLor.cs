@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using BestHTTP;
 using Raldadex;
 using UnityEngine;
@@ -9,12 +8,10 @@ public enum GalmeRa
     Critical
 }
 
-// A form request to the game's server. Every request carries the logged-in user's id; the pending ones are
-// kept until the server answers, and the caller's callback then runs on the player loop.
+// A form request to the game's server. Every request carries the logged-in user's id; when the server answers,
+// the caller's callback runs on the player loop.
 public class VelleLor
 {
-    public static readonly List<RequestHelper> PendingRequests = new List<RequestHelper>();
-
     private readonly HTTPRequest _request;
     private readonly OnRequestFinishedDelegate _callback;
     private bool _hasUserId;
@@ -36,21 +33,11 @@ public class VelleLor
         if (!_hasUserId && PlayerPrefs.HasKey("ID"))
             _request.AddField("userId", PlayerPrefs.GetString("ID"));
 
-        PendingRequests.Add(new RequestHelper
-        {
-            RequestType = requestType,
-            OperationKey = _request.Uri.AbsolutePath,
-            Request = _request,
-            Callback = _callback,
-            SentTime = DateTime.Now
-        });
-
         _request.Send();
     }
 
     private void OnRequestFinished(HTTPRequest request, HTTPResponse response)
     {
-        PendingRequests.RemoveAll(pending => pending.Request == request);
         CreaConnectionHelper.ReportAnswer(response.StatusCode != 0);
 
         if (_callback != null)

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Assets.Scripts;
 using Assets.Scripts.Game;
 using Assets.Scripts.Game.CharacterBehaviours;
 using Assets.Scripts.Game.Controllers;
-using Assets.Scripts.Game.Manager;
 using Assets.Scripts.Navigation;
 using PouSmashLibrary.Data.Helpers.Enums;
 using UnityEngine;
@@ -20,7 +18,6 @@ namespace PouSmash.Tests
         private readonly GameWorld _world = GameWorld.Start("--tutorial-step 100");
         private readonly List<LevelResults> _results = new List<LevelResults>();
         private readonly List<bool> _civilianSmashed = new List<bool>();
-        private readonly List<int> _wavesStarted = new List<int>();
         private int _healthAtEnd = -1;
 
         private static GamePanelView Game => Assets.Scripts.PouSmash.Instance.GamePanelView;
@@ -29,27 +26,12 @@ namespace PouSmash.Tests
         {
             _world.StartOnMap();
             LevelController.LevelCompleted += OnLevelCompleted;
-            WaveManager.WaveStarted += OnWaveStarted;
         }
 
         public void Dispose()
         {
             LevelController.LevelCompleted -= OnLevelCompleted;
-            WaveManager.WaveStarted -= OnWaveStarted;
             _world.Dispose();
-        }
-
-        [Fact]
-        public void KillingEveryEnemyOfAWaveStartsTheNextAndTheLastWaveWinsTheLevel()
-        {
-            int waveCount = OpenLevel(1);
-
-            PlayUntilTheLevelEnds(smash: true);
-
-            Assert.Equal(Enumerable.Range(1, waveCount), _wavesStarted);
-            Assert.Equal(new[] { LevelResults.Succeeded }, _results);
-            Assert.True(Game.IsWin);
-            Assert.Equal(GameStates.AfterGame, GamePanelView.CurrentGameState);
         }
 
         [Fact]
@@ -61,7 +43,7 @@ namespace PouSmash.Tests
             }
             OpenLevel(1);
 
-            PlayUntilTheLevelEnds(smash: false);
+            PlayUntilTheLevelEnds();
 
             Assert.Equal(new[] { LevelResults.Failed }, _results);
             Assert.Equal(0, _healthAtEnd);
@@ -100,8 +82,8 @@ namespace PouSmash.Tests
             Assert.True(Game.IsCivilianClicked);
         }
 
-        // Opens the level as a map pin does and lets the level-start popups close; returns its wave count.
-        private static int OpenLevel(int levelId)
+        // Opens the level as a map pin does and lets the level-start popups close.
+        private static void OpenLevel(int levelId)
         {
             var pouSmash = Assets.Scripts.PouSmash.Instance;
             GamePanelView.CurrentGameType = GameTypes.Story;
@@ -120,17 +102,12 @@ namespace PouSmash.Tests
             }
 
             Assert.Equal(GameStates.InGame, GamePanelView.CurrentGameState);
-            return pouSmash.LevelWaves[levelId].Count;
         }
 
-        private void PlayUntilTheLevelEnds(bool smash)
+        private void PlayUntilTheLevelEnds()
         {
             for (int i = 0; i < 1200 && _results.Count == 0; i++)
             {
-                if (smash)
-                {
-                    _world.SmashTheEnemies();
-                }
                 Engine.Run(0.5f);
             }
         }
@@ -145,11 +122,6 @@ namespace PouSmash.Tests
             _results.Add(result);
             _civilianSmashed.Add(civilianSmashed);
             _healthAtEnd = health;
-        }
-
-        private void OnWaveStarted(int waveNo)
-        {
-            _wavesStarted.Add(waveNo);
         }
     }
 }

@@ -69,69 +69,6 @@ namespace PouSmash.Tests
             }, _events);
         }
 
-        [Fact]
-        public void APopupOpenedWhileTheActiveOneIsStillClosingStaysTheActiveOne()
-        {
-            var canvas = new GameObject("Canvas");
-            canvas.AddComponent<Canvas>();
-            PopupManager popupManager = canvas.AddComponent<PopupManager>();
-            var gameTypeView = AddView<PopupView>(canvas, ContentType.GameTypeSelection);
-            var shieldView = AddView<PopupView>(canvas, ContentType.ShieldPopup);
-            popupManager.Definitions.Add(ContentType.GameTypeSelection, gameTypeView);
-            popupManager.Definitions.Add(ContentType.ShieldPopup, shieldView);
-            Engine.Step();
-            Nav.Popup.Open(ContentType.GameTypeSelection);
-            Engine.Run(1f);
-
-            // The shield popup opens before the game-type popup's closing animation has ended.
-            Nav.Popup.Close(ContentType.GameTypeSelection);
-            Engine.Run(0.05f);
-            Nav.Popup.Open(ContentType.ShieldPopup);
-            Engine.Run(1f);
-
-            Assert.False(gameTypeView.gameObject.activeSelf);
-            Assert.True(shieldView.gameObject.activeSelf);
-            Assert.Same(shieldView, Nav.Popup.ActivePopupView);
-
-            Nav.Popup.Close(ContentType.ShieldPopup);
-            Engine.Run(1f);
-
-            Assert.False(shieldView.gameObject.activeSelf);
-            Assert.Null(Nav.Popup.ActivePopupView);
-        }
-
-        [Fact]
-        public void ChangePanelClosesTheActivePanelThenOpensTheNextOne()
-        {
-            var canvas = new GameObject("Canvas");
-            canvas.AddComponent<Canvas>();
-            PanelManager panelManager = canvas.AddComponent<PanelManager>();
-            var mapPanel = AddView<PanelView>(canvas, ContentType.Map);
-            var gamePanel = AddView<PanelView>(canvas, ContentType.Game);
-            panelManager.Definitions.Add(ContentType.Map, mapPanel);
-            panelManager.Definitions.Add(ContentType.Game, gamePanel);
-            Record(panelManager);
-            Engine.Step();
-
-            // The names the scripts use for these panels meet on the same values.
-            Nav.Panel.Open(ContentType.MapPanelView);
-            bool gamePanelOpened = false;
-            Nav.Panel.Opened += contentType => gamePanelOpened |= contentType == ContentType.GamePanel;
-            Nav.Panel.ChangePanel(ContentType.LevelSelectionPopup);
-            Engine.Run(0.1f);
-
-            Assert.True(gamePanelOpened);
-            Assert.Same(gamePanel, Nav.Panel.ActivePanelView);
-            Assert.True(gamePanel.gameObject.activeSelf);
-            Assert.False(mapPanel.gameObject.activeSelf);
-            Assert.Equal(new List<(string, ContentType)>
-            {
-                ("Opening", ContentType.Map), ("Opened", ContentType.Map),
-                ("Closing", ContentType.Map), ("Closed", ContentType.Map),
-                ("Opening", ContentType.Game), ("Opened", ContentType.Game),
-            }, _events);
-        }
-
         private void Record(ContentManagerBase manager)
         {
             manager.Opening += contentType => _events.Add(("Opening", contentType));

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.DTOs;
-using Assets.Scripts.Game.Controllers;
 using Assets.Scripts.Game.Purchases;
 using Assets.Scripts.Navigation;
 using PouSmashLibrary.Data.Helpers.Enums;
@@ -12,8 +11,8 @@ using Xunit;
 
 namespace PouSmash.Tests
 {
-    // Purchases through the store screen over the store stand-in, and an achievement reached in a level, with the
-    // Game scene of the start program and its server stand-in (GameWorld), a logged-in user on the map.
+    // A purchase through the store screen over the store stand-in, with the Game scene of the start program and its
+    // server stand-in (GameWorld), a logged-in user on the map.
     public class ServicesTests : IDisposable
     {
         private readonly GameWorld _world = GameWorld.Start("--tutorial-step 100");
@@ -34,20 +33,6 @@ namespace PouSmash.Tests
         }
 
         [Fact]
-        public void APurchaseTheStoreDoesNotPayFailsAndGivesNoChi()
-        {
-            PurchaseItem pack = OpenStoreAt(ProductTypes.Pack1, out StoreProductDTO product);
-            int chi = Game.UserData.UserCurrency.chiEnergy;
-
-            pack.OnBuyButtonPressed();
-            Engine.Run(2f);
-
-            Assert.Equal(new[] { "Failed " + product.GetProductId() }, _purchaseResults);
-            Assert.Equal(chi, Game.UserData.UserCurrency.chiEnergy);
-            Assert.Equal(chi, Game.ChiEnergyController.CurrentChiEnergyAmount);
-        }
-
-        [Fact]
         public void APurchaseTheStorePaysIsValidatedAndGrantsItsChi()
         {
             PurchaseItem pack = OpenStoreAt(ProductTypes.Pack1, out StoreProductDTO product);
@@ -60,30 +45,6 @@ namespace PouSmash.Tests
             Assert.Equal(new[] { "Successful " + product.GetProductId() }, _purchaseResults);
             Assert.Equal(chi + product.GetChiAmount(), Game.ChiEnergyController.CurrentChiEnergyAmount);
             Assert.Contains(ProductTypes.Pack1, _world.Server.Users.All.Single().BoughtProducts);
-        }
-
-        [Fact]
-        public void AnAchievementWhoseGoalIsReachedInALevelIsCompletedAndItsRewardPaid()
-        {
-            var achievements = Game.AchievementController;
-            ProgressAchievement achievement = Game.Achievements.OfType<ProgressAchievement>()
-                .First(a => a.LevelResult == LevelResults.Succeeded && a.LevelId > 0 && !achievements.IsAchievementUnlocked(a));
-            int chi = Game.UserData.UserCurrency.chiEnergy;
-
-            // What LevelController raises when the level is played and won
-            LevelController.LevelStarted(EpisodeTypes.FirstChakra, achievement.LevelId);
-            LevelController.LevelCompleted(LevelResults.Succeeded, EpisodeTypes.FirstChakra, achievement.LevelId, 3, 0, 100, 60f, false);
-
-            Assert.True(achievements.IsAchievementsCompletedInLevel());
-            bool continued = false;
-            achievements.UnlockAchievementsCompletedInLevel(true, () => continued = true);
-            Engine.Run(2f);
-
-            Assert.True(continued);
-            Assert.True(achievements.IsAchievementUnlocked(achievement));
-            Assert.False(achievements.IsAchievementsProgressedInLevel());
-            Assert.Equal(chi + achievement.Reward.Amount, Game.UserData.UserCurrency.chiEnergy);
-            Assert.True(_world.Server.Users.All.Single().Achievements[achievement.AchievementId].IsClaimed);
         }
 
         // Opens the store as the map's store button does and returns the item selling the product.

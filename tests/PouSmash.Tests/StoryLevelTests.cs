@@ -19,7 +19,7 @@ namespace PouSmash.Tests
     {
         private readonly GameWorld _world = GameWorld.Start("--tutorial-step 100");
         private readonly List<LevelResults> _results = new List<LevelResults>();
-        private int _lastWave;
+        private readonly List<int> _wavesStarted = new List<int>();
 
         private static Assets.Scripts.PouSmash PouSmash => Assets.Scripts.PouSmash.Instance;
         private static GamePanelView Game => PouSmash.GamePanelView;
@@ -78,6 +78,7 @@ namespace PouSmash.Tests
             WaitFor(() => _world.Do("look").Contains("ChiRewardEnemiesText=x" + PouSmash.ChiEnergyController.GainedChiEnergyFromEnemies));
 
             Assert.Equal(new[] { LevelResults.Succeeded }, _results);
+            Assert.Equal(Enumerable.Range(1, PouSmash.LevelWaves[1].Count), _wavesStarted);
             Assert.True(PouSmash.ChiEnergyController.GainedChiEnergyFromEnemies > 0);
             Assert.Equal(3, User.Stars[1]);
             Assert.Equal(3, PouSmash.FinishLevelData.levelRewards.levelStarCount);
@@ -97,7 +98,7 @@ namespace PouSmash.Tests
         {
             PlayLevel1();
             WaitFor(() => IsOpen(ContentType.GameOver), 120);
-            int lostWave = _lastWave;
+            int lostWave = _wavesStarted.Last();
             int chi = User.Chi;
             // The enemies that reached the base were not smashed: no "smash" achievement counts them.
             Assert.All(PouSmash.Achievements.OfType<Assets.Scripts.DTOs.EnemyKillAchievement>(), a => Assert.Equal(0, a.CurrentProgress));
@@ -195,7 +196,7 @@ namespace PouSmash.Tests
 
         private void OnWaveStarted(int waveNo)
         {
-            _lastWave = waveNo;
+            _wavesStarted.Add(waveNo);
         }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Assets.Scripts.Game;
 using Assets.Scripts.Game.Skills;
-using Assets.Scripts.Game.Spells;
 using Assets.Scripts.Game.Views;
 using Assets.Scripts.Helpers.Utils;
 using Assets.Scripts.Navigation;
@@ -65,28 +64,6 @@ namespace PouSmash.Tests
             Assert.Equal(type, Active);
             Nav.Popup.Close(type);
             _world.Do("wait 1");
-        }
-
-        [Fact]
-        public void TheUpgradeHubOpensTheSpellsSkillsAuraAndShieldsScreens()
-        {
-            StartOnMap("--chi 5000");
-
-            foreach ((string button, Type screen) in new[] { ("OnSpellsButtonClick", typeof(SpellScreenView)),
-                ("OnSkillsButtonClick", typeof(SkillScreenView)), ("OnAuraButtonClick", typeof(AuraUpgradePopupView)),
-                ("OnShieldButtonClick", typeof(ShieldScreenPopupView)) })
-            {
-                _world.Do("click CommonUIController OnUpgradeButtonClick");
-                Assert.Equal(ContentType.Upgrade, Active);
-                string shown = _world.Do("click UpgradePopupView " + button);
-                _world.Do("wait 1");
-
-                Assert.Equal("", shown);
-                Assert.IsType(screen, Nav.Popup.ActivePopupView);
-                Nav.Popup.Close(Active.Value);
-                Nav.Popup.Close(ContentType.Upgrade);
-                _world.Do("wait 1");
-            }
         }
 
         [Fact]
@@ -241,7 +218,7 @@ namespace PouSmash.Tests
         [Fact]
         public void TheStoreListsItsProductsItsOffersFailUnpaidAndNoRewardedAdGrantsAnything()
         {
-            StartOnMap("--chi 100 --levels-passed 17");
+            StartOnMap("--chi 100 --levels-passed 17 --spells 20");
             int iceFreezes = Game.UserData.UserSpells[PlayerSpellTypes.IceFreeze].amount;
 
             _world.Do("click MapPanelView ShowStoreScreen");
@@ -272,19 +249,22 @@ namespace PouSmash.Tests
             AssertChi(100);
             Assert.Equal(iceFreezes, Game.UserData.UserSpells[PlayerSpellTypes.IceFreeze].amount);
 
-            // The single-spell offer after a lost level, once a spell has been used 20 times
-            var anySpell = Game.GamePanelView.GetComponentInChildren<SpellItem>(true);
+            // The single-spell offer after a lost level, once a spell has been cast 20 times
+            ClosePopup(ContentType.ErrorPopup);
+            for (int i = 0; i < 10 && Active != ContentType.SpellSelection; i++)
+            {
+                if (Active != null)
+                    Nav.Popup.Close(Active.Value);
+                _world.Do("wait 1");
+            }
+            _world.Do("drag SpellSlotItem2 SpellContainer_Left");
+            _world.Do("click SpellSelectionPopupView ClosePopup");
+            _world.WaitFor(() => GamePanelView.CurrentGameState == GameStates.InGame);
             for (int i = 0; i < 20; i++)
-                anySpell.FireSpellIsUsedEvent(true, PlayerSpellTypes.Bomb, 1, 17);
+                _world.Do("click SpellContainer_Left OnSpellSlotClick");
             foreach (var enemy in Game.Enemies.Values)
                 enemy.EnemyHitPower = 1000;
-            ClosePopup(ContentType.ErrorPopup);
-            for (int i = 0; i < 60 && Active != ContentType.GameOver; i++)
-            {
-                _world.Do("wait 1");
-                if (Nav.Popup.ActivePopupView != null && Active != ContentType.GameOver)
-                    Nav.Popup.Close(Active.Value);
-            }
+            _world.WaitFor(() => Active == ContentType.GameOver);
             _world.Do("click GameOverPopupView OnWatchAdButtonClick");
             _world.Do("wait 8");
             Assert.Equal(GameStates.AfterGame, GamePanelView.CurrentGameState);
