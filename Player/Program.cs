@@ -153,7 +153,7 @@ namespace PouSmashPlayer
                 if (m == null)
                     continue;
                 // A button the game has switched off presses nothing, as a tap on it.
-                if (c.GetComponent<Button>() is Button button && !(button.isActiveAndEnabled && button.IsInteractable()))
+                if (c.GetComponent<Button>() is Button button && !Pressable(button))
                 {
                     Out.WriteLine($"Player: {name} is disabled");
                     return;
@@ -172,6 +172,9 @@ namespace PouSmashPlayer
             }
             Out.WriteLine($"Player: no active {name} has {method}({(arg == null ? "" : "ARG")})");
         }
+
+        // Whether a press reaches the button's onClick, as its OnPointerClick decides.
+        private static bool Pressable(Button button) => button.isActiveAndEnabled && button.IsInteractable();
 
         private static object Convert(string arg, Type type) =>
             type.IsEnum ? Enum.Parse(type, arg, true) : System.Convert.ChangeType(arg, type, CultureInfo.InvariantCulture);
@@ -237,7 +240,7 @@ namespace PouSmashPlayer
             Out.WriteLine(title);
             Button[] buttons = view.GetComponentsInChildren<Button>();
             if (buttons.Length > 0)
-                Out.WriteLine("  buttons: " + string.Join(", ", buttons.Select(b => b.name + (b.isActiveAndEnabled && b.IsInteractable() ? "" : " (disabled)") +
+                Out.WriteLine("  buttons: " + string.Join(", ", buttons.Select(b => b.name + (Pressable(b) ? "" : " (disabled)") +
                     (b.GetComponentInChildren<Assets.Scripts.Helpers.Level.LockBehaviour>() != null ? " (lock shown)" : ""))));
             Text[] texts = view.GetComponentsInChildren<Text>().Where(t => !string.IsNullOrEmpty(t.text)).ToArray();
             if (texts.Length > 0)
