@@ -272,6 +272,21 @@ namespace PouSmash.Tests
             Assert.False(gameTypes.SurvivalModeUnlockedPopupView.gameObject.activeSelf);
         }
 
+        [Fact]
+        public void SurvivalInAnEarlierChakraFightsThatChakrasEnemies()
+        {
+            using var world = GameWorld.Start("--tutorial-step 100 --levels-passed 80");
+            world.StartOnMap();
+            world.ChooseChakra("Second");
+            world.Do("click CommonUIController OnSmashButtonClick");
+            world.Do("wait 2");
+            world.Do("click GameTypeSelectionPopupView OnSurvivalButtonClick");
+            world.CloseThePopupsBeforePlay();
+
+            StandardEnemyBehaviour enemy = world.WaitForEnemy(e => !e.IsActuallyFriend, 30f);
+            Assert.Contains((int)enemy.EnemyType, Assets.Scripts.PouSmash.Instance.Episodes[EpisodeTypes.SecondChakra].episodeEnemies);
+        }
+
         // Smashes the enemies until the score reaches a mark, then lets them hit the base until survival's ending shows.
         private static void PlayUntilTheBaseFalls(SurvivalManager survival, int mark)
         {

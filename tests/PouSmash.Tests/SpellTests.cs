@@ -67,6 +67,7 @@ namespace PouSmash.Tests
 
             Cast(1);
             Assert.True(missile.IsDestroyed);
+            Assert.Equal(1, Pou.Achievements.OfType<Assets.Scripts.DTOs.WeaponKillAchievement>().Single().CurrentProgress);
             Engine.Run(1f);
             Assert.Equal(health.MaxBaseHealthAmount, health.CurrentBaseHealth);
 

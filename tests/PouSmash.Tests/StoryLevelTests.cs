@@ -100,8 +100,8 @@ namespace PouSmash.Tests
             WaitFor(() => IsOpen(ContentType.GameOver), 120);
             int lostWave = _wavesStarted.Last();
             int chi = User.Chi;
-            // The enemies that reached the base were not smashed: no "smash" achievement counts them.
-            Assert.All(PouSmash.Achievements.OfType<Assets.Scripts.DTOs.EnemyKillAchievement>(), a => Assert.Equal(0, a.CurrentProgress));
+            // The enemies and stones that reached the base were not smashed: no kill achievement counts them.
+            Assert.All(PouSmash.Achievements.OfType<Assets.Scripts.DTOs.KillAchievement>(), a => Assert.Equal(0, a.CurrentProgress));
 
             _world.Do("wait 2");
             _world.Do("click GameOverPopupView OnResumeByUsingChi");

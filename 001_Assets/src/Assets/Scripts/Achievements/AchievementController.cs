@@ -489,7 +489,9 @@ namespace Assets.Scripts.Achievements
 
         private void BaseThrowableBehaviour_ProjectileDestroyed(BaseThrowableBehaviour throwable)
         {
-            if (throwable.StandardThrowerBehaviour == null)
+            // Only a missile that the player's spells and skills destroyed: not one that reached the base or the shield.
+            if (throwable.StandardThrowerBehaviour == null || throwable.DestroyedHitType == HitTypes.PlayerBaseHit ||
+                throwable.DestroyedHitType == HitTypes.AuraHit || throwable.DestroyedHitType == HitTypes.NormalHit)
                 return;
 
             EnemyWeaponTypes weaponType = throwable.StandardThrowerBehaviour is ThrowerArrowObsadexEnemyBehaviour

@@ -30,6 +30,7 @@ namespace Assets.Scripts.Game.Views
         public int WeaponDamage { get; set; }
         public bool IsStop { get; set; }
         public bool IsDestroyed { get; set; }
+        public HitTypes DestroyedHitType { get; set; }
         public bool IsTargetedRandomly { get; set; }
         public bool HasClosingAnimation;
 
@@ -127,6 +128,7 @@ namespace Assets.Scripts.Game.Views
                 }
 
             IsDestroyed = true;
+            DestroyedHitType = hitType;
 
             UnFreezeWeapon();
 

@@ -46,15 +46,19 @@ namespace Assets.Scripts.Views.Popups
             if (StoryModeLoadStarted != null)
                 StoryModeLoadStarted();
 
-            // The chosen chakra's assets, which the login loaded only for the highest reached one.
-            MELRETRACoroutineController.StartChildCoroutine(
-                _pouSmash.AssetBundleController.LoadEpisodeAssetsAllAtOnceAsync(
-                    _pouSmash.EpisodeController.CurrentEpisode, _pouSmash.MapPanelView.LoadEpisode));
+            LoadCurrentEpisodeAssets(_pouSmash.MapPanelView.LoadEpisode);
         }
 
         public void OnSurvivalButtonClick()
         {
-            LoadSurvival();
+            LoadCurrentEpisodeAssets(LoadSurvival);
+        }
+
+        // The chosen chakra's assets, which the login loaded only for the highest reached one.
+        private void LoadCurrentEpisodeAssets(System.Action onLoaded)
+        {
+            MELRETRACoroutineController.StartChildCoroutine(
+                _pouSmash.AssetBundleController.LoadEpisodeAssetsAllAtOnceAsync(_pouSmash.EpisodeController.CurrentEpisode, onLoaded));
         }
 
         public void LoadSurvival()
