@@ -48,9 +48,10 @@ namespace GooglePlayGames
         {
             if (_localUser.authenticated)
             {
-                Recorded.Add($"ReportProgress {achievementID} {progress}");
+                string line = $"ReportProgress {achievementID} {progress}";
+                Recorded.Add(line);
                 if (DebugLogEnabled)
-                    Debug.Log("Play Games: " + Recorded[Recorded.Count - 1]);
+                    Debug.Log("Play Games: " + line);
             }
             callback?.Invoke(_localUser.authenticated);
         }
