@@ -58,7 +58,7 @@ public class AldorEnemyBehaviour : StandardEnemyBehaviour
             SetAnimationParameters(new AnimParam(AnimationParameters.IsWalkingShield, typeof (bool), true.ToString()));
         }
 
-        _shieldCoroutine = MELRETRACoroutineController.StartChildCoroutine(ShieldProtectCoroutine(isBracing, ShieldWalkTime, BraceTime));
+        _shieldCoroutine = MELRETRACoroutineController.StartChildCoroutine(ShieldProtectCoroutine(isBracing, shieldWalkTime, BraceTime));
     }
 
     public void LowerShield()

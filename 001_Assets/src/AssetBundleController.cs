@@ -63,10 +63,7 @@ public class AssetBundleController : MonoBehaviour
             FireAssetBundleDownloadStarted(assetBundleName);
             while (!asyncOperation.isDone)
             {
-                if (asyncOperation.progress < 1.0f)
-                {
-                    yield return new WaitForEndOfFrame();
-                }
+                yield return new WaitForEndOfFrame();
             }
             if (request.error != null)
             {

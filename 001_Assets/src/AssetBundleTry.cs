@@ -42,10 +42,14 @@ public class AssetBundleTry : MonoBehaviour
         using (UnityWebRequest www = UnityWebRequestAssetBundle.GetAssetBundle(webUri, 0))
         {
             yield return www.Send();
-            bundle = DownloadHandlerAssetBundle.GetContent(www);
 
             if (www.error != null)
+            {
                 Debug.Log("ERROR:   " + www.error);
+                yield break;
+            }
+
+            bundle = DownloadHandlerAssetBundle.GetContent(www);
         }
 
         Debug.Log("OHARA");

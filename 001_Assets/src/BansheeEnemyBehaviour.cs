@@ -75,6 +75,7 @@ public class BansheeEnemyBehaviour : StandardEnemyBehaviour
         NullCoroutine(_teleportCoroutine);
         NullCoroutine(_drainCoroutine);
         NullCoroutine(_waitCoroutine);
+        NullCoroutine(_moveCoroutine);
 
         base.OnDisable();
     }

@@ -55,7 +55,7 @@ public class SlowTime : SpellItem
 
     private void OnUseSpellRequestFinished(BestHTTP.HTTPRequest originalrequest, BestHTTP.HTTPResponse response)
     {
-        if (response.StatusCode == 0)
+        if (response == null || response.StatusCode == 0)
         {
             return;
         }

@@ -128,11 +128,12 @@ namespace GameServer
             Start(args).Loop.Join();
         }
 
-        // Listens on a background thread until the listener is closed (the tests stop it so).
-        public static (Server Server, HttpListener Listener, Thread Loop) Start(string[] args)
+        // Listens on a background thread until the listener is closed (the tests stop it so, and may start it again
+        // with the server it had, so its users are kept).
+        public static (Server Server, HttpListener Listener, Thread Loop) Start(string[] args, Server server = null)
         {
             var settings = Settings.Parse(args);
-            var server = new Server(settings);
+            server = server ?? new Server(settings);
             var listener = new HttpListener();
             listener.Prefixes.Add("http://localhost:" + settings.Port + "/");
             listener.Start();

@@ -2,6 +2,7 @@
 // achievement progress of the signed-in player is recorded in PlayGamesPlatform.Recorded, logged, and succeeds.
 using System;
 using System.Collections.Generic;
+using GooglePlayGames.BasicApi;
 using PluginSupport;
 using UnityEngine;
 using UnityEngine.SocialPlatforms;
@@ -23,7 +24,12 @@ namespace GooglePlayGames
 
         public static PlayGamesPlatform Instance { get; } = new PlayGamesPlatform();
 
+        // The client's options the game gave the platform before activating it.
+        public static PlayGamesClientConfiguration Configuration { get; private set; }
+
         public ILocalUser localUser => _localUser;
+
+        public static void InitializeInstance(PlayGamesClientConfiguration configuration) => Configuration = configuration;
 
         public static PlayGamesPlatform Activate()
         {

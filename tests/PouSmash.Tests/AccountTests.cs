@@ -133,11 +133,30 @@ namespace PouSmash.Tests
             int reward = Game.Instance.Config.fbLoginChiEnergyReward;
             Nav.Popup.OpenPopup(new FacebookEncouragementPopupParams(reward));
             world.Do("wait 1");
+            // With no server the account is not converted, and no chi is given for it.
+            world.StopServer();
+            world.Do("click FacebookEncouragementPopupView OnConnectButtonClicked");
+            world.Do("wait 3");
+            Assert.Equal(ContentType.FacebookEncouragementPopup, Popup);
+            Assert.Equal(100, Game.Instance.ChiEnergyController.CurrentChiEnergyAmount);
+            world.StartServer();
             world.Do("click FacebookEncouragementPopupView OnConnectButtonClicked");
             world.Do("wait 3");
             Assert.Equal(ContentType.UpdateUserNamePopup, Popup);
             Assert.Equal(100 + reward, Assert.Single(world.Server.Users.All).Chi);
             Assert.Equal(100 + reward, Game.Instance.UserData.UserCurrency.chiEnergy);
+
+            // A name the server did not get is an error, and the button tries again.
+            world.StopServer();
+            world.Do("type InputFieldUserName Smasher");
+            world.Do("click UpdateUsernamePopupView OnUpdateUserNameButtonClicked");
+            world.Do("wait 1");
+            Assert.Contains("TextError=" + I2.Loc.ScriptLocalization.Common_Error, world.Do("look"));
+            world.StartServer();
+            world.Do("click UpdateUsernamePopupView OnUpdateUserNameButtonClicked");
+            world.Do("wait 2");
+            Assert.Null(Popup);
+            Assert.Equal("Smasher", Assert.Single(world.Server.Users.All).Name);
         }
 
         [Fact]

@@ -75,6 +75,39 @@ namespace PouSmash.Tests
         }
 
         [Fact]
+        public void AniComesFirstInLevelTensSecondWaveAndTheWavesEnemiesStillComeAtTheirOwnSpawnPoints()
+        {
+            using var world = GameWorld.Start("--tutorial-step 100 --levels-passed 9");
+            world.StartOnMap();
+            var spawned = new List<StandardEnemyBehaviour>();
+            Action<BaseEnemyBehaviour> onSpawned = e => spawned.Add((StandardEnemyBehaviour)e);
+            Assets.Scripts.Game.Manager.WaveManager.EnemyInstantiated += onSpawned;
+            try
+            {
+                world.PlayFromMap("LevelItem_10");
+                for (int i = 0; i < 600 && Game.SpawnedBoss == null; i++)
+                {
+                    SmashEnemies();
+                    Engine.Run(0.5f);
+                }
+                spawned.Clear();
+                world.WaitFor(() => spawned.Count >= 3, 30f);
+            }
+            finally
+            {
+                Assets.Scripts.Game.Manager.WaveManager.EnemyInstantiated -= onSpawned;
+            }
+
+            var wave = Assets.Scripts.PouSmash.Instance.LevelWaves[10][2].waveEnemies;
+            Assert.Equal(EnemyType.Ani, (EnemyType)wave[0].eid);
+            Assert.All(spawned, enemy =>
+            {
+                Assert.Equal(enemy.EnemyType, (EnemyType)wave[enemy.EnemyIndex].eid);
+                Assert.Equal(wave[enemy.EnemyIndex].sp, enemy._spawnPosition);
+            });
+        }
+
+        [Fact]
         public void TheStoneBossSendsItsFistsDownAtTheBaseAndOnceTheyAreBackItPreparesItsNextAttack()
         {
             using var world = GameWorld.Start("--tutorial-step 100 --levels-passed 119");

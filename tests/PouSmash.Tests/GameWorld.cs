@@ -27,14 +27,14 @@ namespace PouSmash.Tests
 
         public GameServer.Server Server => _host.Server;
 
-        // The server goes down (as if not running), and comes back anew with the same arguments.
+        // The server goes down (as if not running), and comes back with the users it kept.
         public void StopServer()
         {
             _host.Listener.Close();
             _host.Loop.Join();
         }
 
-        public void StartServer() => _host = GameServer.Program.Start(_serverArgs.Split(' ', StringSplitOptions.RemoveEmptyEntries));
+        public void StartServer() => _host = GameServer.Program.Start(_serverArgs.Split(' ', StringSplitOptions.RemoveEmptyEntries), _host.Server);
 
         public static GameWorld Start(string serverArgs = "")
         {

@@ -166,6 +166,12 @@ namespace PouSmash.Tests
             _world.Do("wait 1");
             Assert.Contains("TextError=Body is empty", _world.Do("look"));
             mail.InputFieldBody.text = "Nice game";
+            // With no server the mail is not sent: an error, and the buttons work again.
+            _world.StopServer();
+            _world.Do("click SendMailPopupView OnSendMailButtonClicked");
+            _world.Do("wait 1");
+            Assert.Contains("TextError=" + I2.Loc.ScriptLocalization.Common_Error, _world.Do("look"));
+            _world.StartServer();
             _world.Do("click SendMailPopupView OnSendMailButtonClicked");
             _world.Do("wait 2");
 

@@ -159,20 +159,27 @@ namespace PouSmash.Tests
         public void WhirlwindPushesBackTheEnemiesNearTheBaseAndSlowTimeSlowsThemForTheirTime()
         {
             Play(PlayerSpellTypes.WhirlWind, PlayerSpellTypes.SlowTime);
-            _world.WaitFor(() => Enemies().Any(e => e.transform.position.y < -1));
+            // It reaches effectModifier1 (3 at level 1) from the base: an enemy farther up walks on.
+            float FromBase(StandardEnemyBehaviour e) => Vector2.Distance(e.transform.position, Game.BaseTransform.position);
+            _world.WaitFor(() => Enemies().Any(e => FromBase(e) < 2.5f) && Enemies().Any(e => FromBase(e) > 4f));
             StandardEnemyBehaviour enemy = Enemies().OrderBy(e => e.transform.position.y).First();
+            StandardEnemyBehaviour far = Enemies().First(e => FromBase(e) > 4f);
 
-            float y = enemy.transform.position.y;
+            float y = enemy.transform.position.y, farY = far.transform.position.y;
             Cast(1);
             Engine.Run(2f);
             Assert.True(enemy.transform.position.y > y);
-            Engine.Run(3f);
-            Assert.Equal(1f, SpeedOf(enemy, 1f), 1);
+            Assert.True(far.transform.position.y < farY);
+            Engine.Run(2.2f);
+            Assert.Equal(1f, SpeedOf(enemy, 0.5f), 1);
 
+            // Slow Time on an Obsadex of the next wave, which has its way down ahead of it.
+            StandardEnemyBehaviour next = _world.WaitForEnemy(e => e.EnemyType == EnemyType.Obsadex && e.transform.position.y > 2f);
+            float speed = SpeedOf(next, 0.5f);
             Cast(2);
-            Assert.Equal(0.5f, SpeedOf(enemy, 2f), 1);
+            Assert.Equal(speed / 2, SpeedOf(next, 2f), 0.05f);
             Engine.Run(4f);
-            Assert.Equal(1f, SpeedOf(enemy, 1f), 1);
+            Assert.Equal(speed, SpeedOf(next, 1f), 0.05f);
             AssertUsedOnce(PlayerSpellTypes.WhirlWind);
             AssertUsedOnce(PlayerSpellTypes.SlowTime);
         }

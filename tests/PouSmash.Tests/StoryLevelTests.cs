@@ -140,6 +140,24 @@ namespace PouSmash.Tests
         }
 
         [Fact]
+        public void ThePauseMenusWorldButtonFailsTheLevelOnceAndOpensTheIslandMap()
+        {
+            int analytics = GameAnalyticsSDK.GameAnalytics.Recorded.Count;
+            PlayLevel1();
+            WaitForEnemy();
+            _world.Do("click CommonUIController OnPauseButtonClick");
+            WaitFor(() => Game.IsGamePaused);
+            _world.Do("click PausePopupView OnWorldButtonClick");
+            WaitFor(() => Nav.Panel.ActivePanelView?.ContentType == ContentType.Map && PouSmash.MapPanelView.IslandMapController.gameObject.activeInHierarchy);
+            _world.Do("wait 2");
+
+            Assert.Equal(new[] { LevelResults.Failed }, _results);
+            // The level's start and its end are one progression for the analytics.
+            Assert.Equal(new[] { $"NewProgressionEvent Start {EpisodeTypes.FirstChakra} 1", $"NewProgressionEvent Fail {EpisodeTypes.FirstChakra} 1" },
+                GameAnalyticsSDK.GameAnalytics.Recorded.Skip(analytics).Where(e => e.StartsWith("NewProgressionEvent")));
+        }
+
+        [Fact]
         public void TwoEnemiesSmashedAtOnceShowDoubleKillWithMoreChiAndTheirLootGivesChiOrASpell()
         {
             PlayLevel1();

@@ -74,6 +74,11 @@ namespace PouSmash.Tests
             var screen = OpenFromUpgradeHub<SpellScreenView>("OnSpellsButtonClick");
             SpellItemView whirlwind = screen.SpellItemViewList.Single(item => item.SpellType == PlayerSpellTypes.WhirlWind);
 
+            // With no server the purchase fails; the button buys once the server is back.
+            _world.StopServer();
+            Press(whirlwind.OnAddSpellButtonClick);
+            Assert.Equal("1", whirlwind.AmountLabel.text);
+            _world.StartServer();
             Press(whirlwind.OnAddSpellButtonClick);
             Assert.Contains("Your spells have been added.", _world.Do("look"));
             Assert.Equal("2", whirlwind.AmountLabel.text);
@@ -260,6 +265,20 @@ namespace PouSmash.Tests
             _world.Do("drag SpellSlotItem2 SpellContainer_Left");
             _world.Do("click SpellSelectionPopupView ClosePopup");
             _world.WaitFor(() => GamePanelView.CurrentGameState == GameStates.InGame);
+            // Five starts later the level-start offer opens again (the fifth a restart from the pause menu).
+            for (int i = 0; i < 4; i++)
+                Game.UserData.SetSameLevelStartAmount(17);
+            _world.Do("click CommonUIController OnPauseButtonClick");
+            _world.Do("wait 1");
+            _world.Do("click PausePopupView OnRestartButtonClick");
+            _world.WaitFor(() => Active == ContentType.LevelStartSinglePurchasePopup, 10f);
+            Assert.Contains("NameText=SPECIAL OFFER 1", _world.Do("look"));
+            for (int i = 0; i < 10 && GamePanelView.CurrentGameState != GameStates.InGame; i++)
+            {
+                if (Active != null)
+                    Nav.Popup.Close(Active.Value);
+                _world.Do("wait 1");
+            }
             for (int i = 0; i < 20; i++)
                 _world.Do("click SpellContainer_Left OnSpellSlotClick");
             foreach (var enemy in Game.Enemies.Values)

@@ -1049,7 +1049,7 @@ namespace Assets.Scripts
             bool success = false;
             bool userAlreadyConverted = false;
 
-            if (response.StatusCode != 200 && response.StatusCode != 0)
+            if (response != null && response.StatusCode != 200 && response.StatusCode != 0)
             {
                 DTOs.BaseDTO baseDto = JsonMapper.ToObject<DTOs.BaseDTO>(new JsonReader(response.DataAsText));
 
@@ -1063,7 +1063,7 @@ namespace Assets.Scripts
                 }
 
             }
-            else
+            else if (response != null && response.StatusCode == 200)
             {
                 success = true;
                 ChiEnergyController.IncreaseChiEnergy(Config.fbLoginChiEnergyReward, true);

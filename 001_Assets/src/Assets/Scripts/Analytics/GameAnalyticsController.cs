@@ -79,7 +79,7 @@ namespace Assets.Scripts.Analytics
 
 		protected override void LevelStarted(EpisodeTypes episodeType, int levelId)
 		{
-            GameAnalytics.NewProgressionEvent(GAProgressionStatus.Start, AnalyticsEvents.LevelStart.ToString(), levelId.ToString());
+            GameAnalytics.NewProgressionEvent(GAProgressionStatus.Start, episodeType.ToString(), levelId.ToString());
         }
 
 		protected override void LevelCompleted(LevelResults levelResult, EpisodeTypes episodeType, int levelId, int starCount, 
@@ -88,10 +88,10 @@ namespace Assets.Scripts.Analytics
 			switch (levelResult)
 			{
 				case LevelResults.Success:
-					GameAnalytics.NewProgressionEvent(GAProgressionStatus.Complete, AnalyticsEvents.LevelComplete.ToString(), levelId.ToString(), starCount);
+					GameAnalytics.NewProgressionEvent(GAProgressionStatus.Complete, episodeType.ToString(), levelId.ToString(), starCount);
 					break;
 				case LevelResults.Fail:
-					GameAnalytics.NewProgressionEvent(GAProgressionStatus.Fail, AnalyticsEvents.LevelFail.ToString(), levelId.ToString());
+					GameAnalytics.NewProgressionEvent(GAProgressionStatus.Fail, episodeType.ToString(), levelId.ToString());
 					break;
 			}
 		}

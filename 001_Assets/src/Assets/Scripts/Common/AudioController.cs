@@ -881,8 +881,10 @@ namespace Assets.Scripts.Common
             if (!isSuccessful)
                 return;
 
-            TurnOnMusic(false);
-            TurnOnEffects(false);
+            if (MusicStatus == MusicStatus.On)
+                TurnOnMusic(false);
+            if (EffectsStatus == EffectStatus.On)
+                TurnOnEffects(false);
             FadeOutorInMapAtmosphereAudios(true);
         }
 

@@ -53,6 +53,7 @@ namespace Assets.Scripts.Achievements.SocialPlatformFactory
                     .RequestServerAuthCode(false)
                     .Build();
 
+                PlayGamesPlatform.InitializeInstance(config);
                 PlayGamesPlatform.DebugLogEnabled = true;
                 PlayGamesPlatform.Activate();
                 MELRETRACoroutineController.DoAfterGivenTime(4f, () =>

@@ -182,7 +182,7 @@ namespace Assets.Scripts.Game.Controllers
 
         private void OnAddChiEnergyRequestFinished(HTTPRequest originalrequest, HTTPResponse response)
         {
-            if (response.StatusCode == 200)
+            if (response != null && response.StatusCode == 200)
             {
 
                 LitJson.JsonReader reader = new LitJson.JsonReader(response.DataAsText);

@@ -465,7 +465,7 @@ namespace Assets.Scripts.Game.Manager
                     enemy.IsThrower = _isEnemyThrower;
                     enemy.EnemyId = ++_spawnedEnemyCounter;
                     enemy.IsDead = false;
-                    enemy.EnemyIndex = EnemyIndex;
+                    enemy.EnemyIndex = EnemyIndex = waveEnemiesList.IndexOf(currentWaveWaveEnemy);
                     enemy.EnemyDirection = (enemy.IsThrower) ? DirectionTypes.Right : (DirectionTypes) waveEnemiesList[EnemyIndex].dir;
                     enemy.SetEnemyFeatures();
                     var spawnPos = waveEnemiesList[EnemyIndex++].sp;

@@ -70,7 +70,7 @@ namespace Assets.Scripts.Game.Skills
 
         private void UpgradeSkillResponse(HTTPRequest originalRequest, HTTPResponse response)
         {
-            if (response.StatusCode == 200)
+            if (response != null && response.StatusCode == 200)
             {
                 string jsonString = response.DataAsText;
                 JsonReader reader = new JsonReader(jsonString);
@@ -87,7 +87,7 @@ namespace Assets.Scripts.Game.Skills
             }
             else
             {
-                Debug.LogError("UpgradeSkillResponse ==> " + response.DataAsText);
+                Debug.LogError("UpgradeSkillResponse ==> " + (response == null ? "no response" : response.DataAsText));
             }
         }
 

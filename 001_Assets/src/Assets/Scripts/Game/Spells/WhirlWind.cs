@@ -172,7 +172,7 @@ namespace Assets.Scripts.Game.Spells
 
                 SetSpellAmountLabel();
 
-                _currentCoroutine = MELRETRACoroutineController.StartChildCoroutine(WhirlWindCoroutine(spellPushTime));
+                _currentCoroutine = MELRETRACoroutineController.StartChildCoroutine(WhirlWindCoroutine(levelDistance));
 
                 MELRETRACoroutineController.StartChildCoroutine( WhirlWindTimerCoroutine(4));
 

@@ -193,7 +193,7 @@ namespace Assets.Scripts.Game.Views
 
         public virtual void SetProjectileMotion(bool isMoving)
         {
-            IsStop = isMoving;
+            IsStop = !isMoving;
         }
 
         public virtual void HitToShield()

@@ -159,9 +159,9 @@ namespace Assets.Scripts.Game.Views
 
         private void OnBuyShieldRequestFinished(HTTPRequest originalrequest, HTTPResponse response)
         {
-            Debug.Log("OnBuyShieldRequestFinished response Code:" + response.StatusCode);
+            Debug.Log("OnBuyShieldRequestFinished response Code:" + (response == null ? "no response" : response.StatusCode.ToString()));
 
-            if (response.StatusCode == 200)
+            if (response != null && response.StatusCode == 200)
             {
                 var jsonReader = new LitJson.JsonReader(response.DataAsText);
                 var responseData = LitJson.JsonMapper.ToObject<ShieldResponseData>(jsonReader);

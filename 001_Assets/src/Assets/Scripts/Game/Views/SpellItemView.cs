@@ -201,9 +201,9 @@ namespace Assets.Scripts.Game.Views
         {
             AddButton.interactable = true;
             
-            JsonReader jsonReader = new JsonReader(response.DataAsText);
+            JsonReader jsonReader = new JsonReader(response == null ? string.Empty : response.DataAsText);
 
-            if (response.StatusCode == 200)
+            if (response != null && response.StatusCode == 200)
             {
                 SpellPurchaseResponseDTO spellPurchaseResponseDTO = JsonMapper.ToObject<SpellPurchaseResponseDTO>(jsonReader);
 
@@ -220,7 +220,7 @@ namespace Assets.Scripts.Game.Views
             else
             {
                 BaseDTO failedResponse = JsonMapper.ToObject<BaseDTO>(jsonReader);
-                if (failedResponse.ServerReturnCode == 17)
+                if (failedResponse != null && failedResponse.ServerReturnCode == 17)
                 {
                     Nav.Popup.Open(ContentType.Shop);
                 }

@@ -61,6 +61,8 @@ namespace Assets.Scripts.Navigation.Models
                 case PopupAnimationType.None:
                     gameObject.transform.localScale = Vector3.one;
                     gameObject.SetActive(true);
+                    IsContentOpening = false;
+                    OnOpened();
 
                     break;
                 case PopupAnimationType.Scale:
@@ -73,6 +75,8 @@ namespace Assets.Scripts.Navigation.Models
 
                     break;
                 case PopupAnimationType.Color:
+                    IsContentOpening = false;
+                    OnOpened();
                     break;
                 case PopupAnimationType.Transition:
                     transform.localScale = Vector3.zero;

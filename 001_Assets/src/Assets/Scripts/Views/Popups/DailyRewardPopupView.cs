@@ -133,7 +133,7 @@ namespace Assets.Scripts.Views.Popups
 
         private void OnClaimDailyRewardRequestFinished(HTTPRequest originalrequest, HTTPResponse response)
         {
-            if (response.StatusCode == 0)
+            if (response == null || response.StatusCode == 0)
             {
                 return;
             }

@@ -341,11 +341,14 @@ namespace Assets.Scripts.Views.Popups
                             {
                                 _worldButtonClicked = false;
                                 _menuButtonClicked = true;
-                                if (GamePanelView.CurrentGameType == PouSmashLibrary.Data.Helpers.Enums.GameTypes.Story)
+                                if (GamePanelView.CurrentGameType == PouSmashLibrary.Data.Helpers.Enums.GameTypes.Story && _pouSmash.LevelController.IsBonusLevel())
                                 {
                                     LogicRequestHelper.FinisBonusLevel(
                                         JsonConvert.SerializeObject(_pouSmash.CommonUiController.GetAssignedSlotSpells()),
                                         OnFinishLevelRequestFinished);
+                                }
+                                else if (GamePanelView.CurrentGameType == PouSmashLibrary.Data.Helpers.Enums.GameTypes.Story)
+                                {
                                     LogicRequestHelper.FinishLevel(PouSmashLibrary.Data.Helpers.Enums.LevelResults.Fail,
                                         _pouSmash.LevelController.CurrentLevel.id, (int)_pouSmash.LevelController.Episode,
                                         _pouSmash.ChiEnergyController.GetExtraChiEnergyReward(),

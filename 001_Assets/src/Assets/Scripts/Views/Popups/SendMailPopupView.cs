@@ -92,9 +92,10 @@ namespace Assets.Scripts.Views.Popups
 
         private void OnSendMailRequestFinished(HTTPRequest originalrequest, HTTPResponse response)
         {
-            if (response.StatusCode != 200 && response.StatusCode != 0)
+            if (response == null || response.StatusCode != 200)
             {
-                if (JsonMapper.ToObject<BaseDTO>(new JsonReader(response.DataAsText)).ServerReturnCode ==
+                if (response != null && response.StatusCode != 0 &&
+                    JsonMapper.ToObject<BaseDTO>(new JsonReader(response.DataAsText)).ServerReturnCode ==
                     (int) ErrorCodes.CouldntSendMail)
                 {
                     //Couldn't sent mail

@@ -91,7 +91,7 @@ namespace Assets.Scripts.Views.Popups
 
         void OnUpdateUserNameRequestFinished(HTTPRequest originalrequest, HTTPResponse response)
         {
-            if (response.StatusCode == 200 || response.StatusCode == 0)
+            if (response != null && response.StatusCode == 200)
             {
                 _pouSmash.UserData.UserName = _newUserName;
                 _pouSmash.UserData.SetUserNameChanged(true);
@@ -101,10 +101,10 @@ namespace Assets.Scripts.Views.Popups
                 return;
             }
 
-            var responseJsonParserReader = new JsonReader(response.DataAsText);
+            var responseJsonParserReader = new JsonReader(response == null ? string.Empty : response.DataAsText);
             var dto = JsonMapper.ToObject<Assets.Scripts.DTOs.BaseDTO>(responseJsonParserReader);
 
-            switch (dto.ServerReturnCode)
+            switch (dto == null ? 0 : dto.ServerReturnCode)
             {
                 case 205:
                     ActivateErrorField(ScriptLocalization.Common_UserName_AlreadyOwned, Color.red);

@@ -274,6 +274,7 @@ namespace Assets.Scripts.Game.CharacterBehaviours.Obsadex
                     _baseThrowableBehaviour.SetArrowTargetAndRotation();
                     _baseThrowableBehaviour.gameObject.SetActive(true);
                     _baseThrowableBehaviour.IsMoving = true;
+                    _baseThrowableBehaviour.GetComponent<BoxCollider2D>().isTrigger = false;
 
                     yield return EnemyTimeline.WaitForSeconds(0.1f);
                 }

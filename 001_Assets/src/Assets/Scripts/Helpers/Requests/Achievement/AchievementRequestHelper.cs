@@ -49,14 +49,15 @@ namespace Assets.Scripts.Helpers.Requests.Achievement
             yield return www.SendWebRequest();
 
             int earnedChiEnergy = 0;
+            bool success = !www.isNetworkError && www.responseCode == 200;
 
-            if (!www.isNetworkError)
+            if (success)
             {
                 var userCurrency = JsonConvert.DeserializeObject<DTOs.UserCurrency>(www.downloadHandler.text);
                 earnedChiEnergy = userCurrency.chiEnergy;
             }
 
-            actionToInvoke?.Invoke(!www.isNetworkError, earnedChiEnergy);
+            actionToInvoke?.Invoke(success, earnedChiEnergy);
         }
     }
 }

@@ -160,6 +160,7 @@ namespace Assets.Scripts.Views.Popups.Purchase
         {
             if (_isInTransaction) return;
             _isInTransaction = true;
+            _isVideoWatched = false;
 
             ButtonWatchAndWin.interactable = false;
 
