@@ -63,6 +63,8 @@ public class AldorEnemyBehaviour : StandardEnemyBehaviour
 
     public void LowerShield()
     {
+        SetAnimationParameters(new AnimParam(AnimationParameters.IsShielded, typeof (bool), false.ToString()));
+
         SetAnimationParameters(new AnimParam(AnimationParameters.IsWalkingShield, typeof (bool), false.ToString()));
 
         SetAnimationParameters(new AnimParam(AnimationParameters.IsBracing, typeof (bool), false.ToString()));

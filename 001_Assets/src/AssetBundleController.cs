@@ -390,8 +390,8 @@ public class AssetBundleController : MonoBehaviour
                 yield return request;
                 for (int i = 0; i < request.allAssets.Length; i++)
                 {
-
-                    PouSmash.Instance.GamePanelView.LevelBgManager.BonusLevelBackgroundTextures[i] = (Sprite)request.allAssets[i];
+                    var texture = (Texture2D)request.allAssets[i];
+                    PouSmash.Instance.GamePanelView.LevelBgManager.BonusLevelBackgroundTextures[i] = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
                 }
             }
             else
@@ -429,7 +429,8 @@ public class AssetBundleController : MonoBehaviour
                 yield return request;
                 for (int i = 0; i < request.allAssets.Length; i++)
                 {
-                    PouSmash.Instance.GamePanelView.LevelBgManager.LevelBackgroundTextures[((int)episodeType - 1) * (PouSmash.Instance.GamePanelView.LevelBgManager.LevelBackgroundTextures.Length / 3) + i] = (Sprite)request.allAssets[i];
+                    var texture = (Texture2D)request.allAssets[i];
+                    PouSmash.Instance.GamePanelView.LevelBgManager.LevelBackgroundTextures[((int)episodeType - 1) * (PouSmash.Instance.GamePanelView.LevelBgManager.LevelBackgroundTextures.Length / 3) + i] = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
                 }
             }
             else
@@ -479,19 +480,31 @@ public class AssetBundleController : MonoBehaviour
             case Enums.EpisodeTypes.episode1:
                 foreach (var item in AssetManager.Episode1EnemyPrefabs)
                 {
-                    item.EnemyPrefab = GetAssetBundle(bundleName).LoadAsset<GameObject>(item.Name);
+                    var prefab = GetAssetBundle(bundleName).LoadAsset<GameObject>(item.Name);
+                    if (prefab != null)
+                    {
+                        item.EnemyPrefab = prefab;
+                    }
                 }
                 break;
             case Enums.EpisodeTypes.episode2:
                 foreach (var item in AssetManager.Episode2EnemyPrefabs)
                 {
-                    item.EnemyPrefab = GetAssetBundle(bundleName).LoadAsset<GameObject>(item.Name);
+                    var prefab = GetAssetBundle(bundleName).LoadAsset<GameObject>(item.Name);
+                    if (prefab != null)
+                    {
+                        item.EnemyPrefab = prefab;
+                    }
                 }
                 break;
             case Enums.EpisodeTypes.episode3:
                 foreach (var item in AssetManager.Episode3EnemyPrefabs)
                 {
-                    item.EnemyPrefab = GetAssetBundle(bundleName).LoadAsset<GameObject>(item.Name);
+                    var prefab = GetAssetBundle(bundleName).LoadAsset<GameObject>(item.Name);
+                    if (prefab != null)
+                    {
+                        item.EnemyPrefab = prefab;
+                    }
                 }
                 break;
             default:

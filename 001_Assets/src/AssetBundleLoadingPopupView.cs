@@ -12,6 +12,11 @@ public class AssetBundleLoadingPopupView : PopupView
         Assets.Scripts.PouSmash.Instance.AssetBundleController.AssetBundleDownloaded += AssetBundleController_AssetBundleDownloaded;
     }
 
+    public void OnDisable()
+    {
+        Assets.Scripts.PouSmash.Instance.AssetBundleController.AssetBundleDownloaded -= AssetBundleController_AssetBundleDownloaded;
+    }
+
     private void AssetBundleController_AssetBundleDownloaded(string assetBundleName)
     {
         var currentEpisode = (EpisodeTypes)Mathf.Min((byte)3, (byte)Assets.Scripts.PouSmash.Instance.UserData.UserProgress.MaxAchievedLevelId.GetMaxReachedEpisode());

@@ -35,6 +35,7 @@ public class SlowTime : SpellItem
         if (_currentCoroutine != null)
         {
             MELRETRACoroutineController.StopChildCoroutine(_currentCoroutine);
+            _isSpellActive = false;
         }
     }
 

@@ -78,10 +78,12 @@ public class SurvivalEndingPopupView : PopupView
 
         ExtraChiAmount = 0;
         TotalChiAmount = 0;
+        _isVideoWatched = false;
         _currentChiRewardFromEnemies = _pouSmash.FinishSurvivalData.survivalRewards.userRewards.chiEnergyReward.starChiEnergyReward;
         var score = PouSmash.Instance.GamePanelView.SurvivalManager.Score;
         _currentChiRewardFromBonus = _pouSmash.FinishSurvivalData.survivalRewards.userRewards.chiEnergyReward.extraChiEnergyReward;
 
+        _openedPanel = _pouSmash.GamePanelView.SurvivalManager.IsHighScore ? NewRecordPanel : ScorePanel;
         MELRETRACoroutineController.DoAfterFixedUpdate(PlayCloudAnimation);
         MELRETRACoroutineController.DoAfterGivenTime(1.35f, () =>
         {
@@ -313,7 +315,7 @@ public class SurvivalEndingPopupView : PopupView
 
     void OnClaimWaitingUserRewardsRequestFinished(HTTPRequest originalrequest, HTTPResponse response)
     {
-        if (response.StatusCode == 200)
+        if (response != null && response.StatusCode == 200)
         {
             var responseJsonParserReader = new JsonReader(response.DataAsText);
             var dto = JsonMapper.ToObject<UseEnergyDTO>(responseJsonParserReader);

@@ -409,6 +409,11 @@ public class SurvivalManager : MonoBehaviour {
 			cList = ReturnEmptyLocations(checkForCivvieProximity);
 		}
 
+		if (cList.Count == 0) {
+			largeCreaturesAreFourBlocks = false;
+			cList = ReturnEmptyLocations(checkForCivvieProximity);
+		}
+
 		var c = cList[UnityEngine.Random.Range(0, cList.Count)];
 		_table[c.RowCoord, c.ColCoord] = id;
 

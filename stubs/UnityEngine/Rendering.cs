@@ -3,6 +3,9 @@ namespace UnityEngine
 {
     public class Texture : Object
     {
+        public int width { get; set; }
+
+        public int height { get; set; }
     }
 
     public class Texture2D : Texture
@@ -11,6 +14,8 @@ namespace UnityEngine
 
     public class Sprite : Object
     {
+        // A sprite showing the texture (its rect and pivot are not kept).
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { name = texture.name };
     }
 
     public class TextAsset : Object

@@ -183,8 +183,13 @@ namespace PouSmash.Tests
                 world.Do("wait 2");
                 Assert.Equal(ContentType.UnderConstructionPopup, Popup);
             }
+            // On a device whose numbers have a decimal comma, too.
+            System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
             using (var world = GameWorld.Start("--tutorial-step 100 --required-version 2"))
             {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+                Assert.Equal(ContentType.GameUpdatePopup, Popup);
                 Assert.DoesNotContain("ContinueButton,", world.Do("look"));
                 TextWriter console = Console.Out;
                 var log = new StringWriter();

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Assets.Scripts;
 using Assets.Scripts.Game;
 using Assets.Scripts.Game.CharacterBehaviours;
@@ -80,6 +81,33 @@ namespace PouSmash.Tests
             Assert.Equal(new[] { LevelResults.Failed }, _results);
             Assert.Equal(new[] { true }, _civilianSmashed);
             Assert.True(Game.IsCivilianClicked);
+        }
+
+        [Fact]
+        public void AContinueAfterTheWavesLastEnemyBroughtTheBaseDownResumesWithThatEnemy()
+        {
+            // Level 2's second wave ends with a stone thrower walking straight down: the others smashed, its stones
+            // bring the base down.
+            OpenLevel(2);
+            for (int i = 0; i < 600 && _results.Count == 0; i++)
+            {
+                foreach (StandardEnemyBehaviour enemy in Game.SpawnedEnemiesDict.Values.Where(e => !e.IsDead).ToList())
+                {
+                    if (Game.WaveManager.CurrentWaveNumber == 1 || enemy.EnemyIndex < 3)
+                        Tap(enemy);
+                    else if (enemy is Assets.Scripts.Game.CharacterBehaviours.Obsadex.StandardThrowerBehaviour thrower)
+                        thrower.MissilePower = 1000;
+                }
+                Engine.Run(0.5f);
+            }
+            Assert.Equal(new[] { LevelResults.Failed }, _results);
+
+            _world.Do("wait 2");
+            _world.Do("click GameOverPopupView OnResumeByUsingChi");
+            _world.WaitFor(() => GamePanelView.CurrentGameState == GameStates.InGame, 10f);
+            StandardEnemyBehaviour resumed = _world.WaitForEnemy(e => !e.IsActuallyFriend, 10f);
+            Assert.Equal(2, Game.WaveManager.CurrentWaveNumber);
+            Assert.Equal(EnemyType.StoneThrowerObsadex, resumed.EnemyType);
         }
 
         // Opens the level as a map pin does and lets the level-start popups close.

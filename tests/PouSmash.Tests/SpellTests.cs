@@ -40,9 +40,18 @@ namespace PouSmash.Tests
             _world.Do("drag SpellSlotItem5 SpellContainer_Right");
             Assert.Equal(new[] { PlayerSpellTypes.Bomb, PlayerSpellTypes.BouncingDeath }, Pou.CommonUiController.SpellSlots.Select(s => s.PlayerSpellType));
 
+            // The purchase popup closed once without buying: the purchase after it is one addition.
+            var additions = new List<PlayerSpellTypes>();
+            Assets.Scripts.Game.Spells.SpellSlotItem.SpellAdditionCompleted += additions.Add;
+            _world.Do("click SpellSlotItem2 OnAddSpellButtonClick");
+            _world.Do("wait 1");
+            _world.Do("click BuySpellInfoPopupView ClosePopup");
+            _world.Do("wait 1");
             _world.Do("click SpellSlotItem2 OnAddSpellButtonClick");
             _world.Do("click SpellItemView OnAddSpellButtonClick");
             _world.Do("wait 1");
+            Assets.Scripts.Game.Spells.SpellSlotItem.SpellAdditionCompleted -= additions.Add;
+            Assert.Equal(new[] { PlayerSpellTypes.Bomb }, additions);
             Assert.Equal(4, Game.SpellAmountDict[PlayerSpellTypes.Bomb]);
             Assert.Equal("4", Pou.CommonUiController.SpellSlots[0].SpellAmountText.text);
             Assert.Equal(5, Pou.ChiEnergyController.CurrentChiEnergyAmount);
@@ -182,6 +191,27 @@ namespace PouSmash.Tests
             Assert.Equal(speed, SpeedOf(next, 1f), 0.05f);
             AssertUsedOnce(PlayerSpellTypes.WhirlWind);
             AssertUsedOnce(PlayerSpellTypes.SlowTime);
+        }
+
+        [Fact]
+        public void SlowTimeStillRunningWhenTheLevelIsLeftCanBeCastInTheNextLevel()
+        {
+            Play(PlayerSpellTypes.SlowTime, PlayerSpellTypes.Bomb);
+            Cast(1);
+            _world.Do("click CommonUIController OnPauseButtonClick");
+            _world.Do("wait 1");
+            _world.Do("click PausePopupView OnWorldButtonClick");
+            _world.WaitFor(() => Nav.Panel.ActivePanelView?.ContentType == ContentType.Map, 10f);
+            _world.Do("wait 3");
+            if (Nav.Popup.ActivePopupView != null)
+                Nav.Popup.Close(Nav.Popup.ActivePopupView.ContentType);
+
+            _world.PlayFromMap("LevelItem_1");
+            Cast(1);
+            Engine.Run(0.5f);
+
+            Assert.Equal(1, Game.SpellAmountDict[PlayerSpellTypes.SlowTime]);
+            Assert.Equal(1, User.Spells[(int)PlayerSpellTypes.SlowTime].Amount);
         }
 
         [Fact]

@@ -104,6 +104,12 @@ namespace PouSmash.Tests
             Assert.All(PouSmash.Achievements.OfType<Assets.Scripts.DTOs.KillAchievement>(), a => Assert.Equal(0, a.CurrentProgress));
 
             _world.Do("wait 2");
+            // With no server nothing is paid, and the world button shows again.
+            _world.StopServer();
+            _world.Do("click GameOverPopupView OnResumeByUsingChi");
+            _world.Do("wait 1");
+            Assert.Contains("buttons: WorldButton,", _world.Do("look"));
+            _world.StartServer();
             _world.Do("click GameOverPopupView OnResumeByUsingChi");
             WaitFor(() => GamePanelView.CurrentGameState == GameStates.InGame);
 

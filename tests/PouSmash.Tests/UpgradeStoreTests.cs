@@ -69,8 +69,8 @@ namespace PouSmash.Tests
         [Fact]
         public void ASpellIsBoughtAndUpgradedToItsTopLevelForItsPricesAndWithTooLittleChiTheStoreOpens()
         {
-            // One spell at level 1 (10), then the upgrades to levels 2, 3 and 4 (50 + 75 + 100): nothing left
-            StartOnMap("--chi 235");
+            // Two spells at level 1 (2 x 10), then the upgrades to levels 2, 3 and 4 (50 + 75 + 100): nothing left
+            StartOnMap("--chi 245");
             var screen = OpenFromUpgradeHub<SpellScreenView>("OnSpellsButtonClick");
             SpellItemView whirlwind = screen.SpellItemViewList.Single(item => item.SpellType == PlayerSpellTypes.WhirlWind);
 
@@ -79,11 +79,14 @@ namespace PouSmash.Tests
             Press(whirlwind.OnAddSpellButtonClick);
             Assert.Equal("1", whirlwind.AmountLabel.text);
             _world.StartServer();
+            whirlwind.IncreaseSelectedSpellAmount();
             Press(whirlwind.OnAddSpellButtonClick);
             Assert.Contains("Your spells have been added.", _world.Do("look"));
-            Assert.Equal("2", whirlwind.AmountLabel.text);
-            Assert.Equal(2, ServerUser.Spells[(int)PlayerSpellTypes.WhirlWind].Amount);
+            Assert.Equal("3", whirlwind.AmountLabel.text);
+            Assert.Equal(3, ServerUser.Spells[(int)PlayerSpellTypes.WhirlWind].Amount);
             AssertChi(225);
+            // The chi spent counts for the spending achievement.
+            Assert.Equal(20, Game.Achievements.OfType<Assets.Scripts.DTOs.SpendResourceAchievement>().Single(a => a.ResourceType == ResourceTypes.ChiEnergy).CurrentProgress);
             ClosePopup(ContentType.Confirm);
 
             whirlwind.OnInfoButtonClick();
@@ -105,7 +108,7 @@ namespace PouSmash.Tests
 
             Press(whirlwind.OnAddSpellButtonClick);
             Assert.Equal(ContentType.Shop, Active);
-            Assert.Equal(2, ServerUser.Spells[(int)PlayerSpellTypes.WhirlWind].Amount);
+            Assert.Equal(3, ServerUser.Spells[(int)PlayerSpellTypes.WhirlWind].Amount);
         }
 
         [Fact]
@@ -210,6 +213,13 @@ namespace PouSmash.Tests
 
             _world.ReturnToIslandMap();
             Assert.Equal(ContentType.DailyReward, Active);
+            // With no server the claim fails, and the button claims again once it is back.
+            _world.StopServer();
+            _world.Do("click DailyRewardPopupView OnDailyRewardButtonClick");
+            _world.Do("wait 3");
+            Assert.Equal(ContentType.DailyReward, Active);
+            Assert.Contains("buttons: ClaimButton,", _world.Do("look"));
+            _world.StartServer();
             _world.Do("click DailyRewardPopupView OnDailyRewardButtonClick");
             _world.Do("wait 3");
             Assert.Null(Active);

@@ -653,11 +653,11 @@ namespace Assets.Scripts
 
         private void ValidateClientVersion(float optionalVersion, float requiredVersion, Action continueAction)
         {
-            if (float.Parse(ClientEnvironmentController.Instance.ClientVersion) < requiredVersion)
+            if (float.Parse(ClientEnvironmentController.Instance.ClientVersion, System.Globalization.CultureInfo.InvariantCulture) < requiredVersion)
             {
                 Nav.Popup.OpenPopup(new GameUpdatePopupParams(GameUpdateType.Required, GameUpdatePopup_OnUpdateSelected, continueAction));
             }
-            else if (float.Parse(ClientEnvironmentController.Instance.ClientVersion) < optionalVersion)
+            else if (float.Parse(ClientEnvironmentController.Instance.ClientVersion, System.Globalization.CultureInfo.InvariantCulture) < optionalVersion)
             {
                 Nav.Popup.OpenPopup(new GameUpdatePopupParams(GameUpdateType.Optional, GameUpdatePopup_OnUpdateSelected, continueAction));
             }

@@ -1001,6 +1001,7 @@ namespace Assets.Scripts.Common
 
         private AudioSource FindAvailableSpellAudioSource()
         {
+            _spellAudioSource = null;
             foreach (var item in SpellAudioSources)
             {
                 if (!item.isPlaying)
@@ -1011,7 +1012,8 @@ namespace Assets.Scripts.Common
 
             if (_spellAudioSource == null)
             {
-                SpellAudioSources.Add(gameObject.AddComponent<AudioSource>());
+                _spellAudioSource = gameObject.AddComponent<AudioSource>();
+                SpellAudioSources.Add(_spellAudioSource);
             }
 
             return _spellAudioSource;

@@ -434,6 +434,7 @@ namespace Assets.Scripts.Game.CharacterBehaviours
                 }
                 IceBlockAnimator.ResetTrigger("IsMelting");
                 ObjectPoolManager.Recycle(IceBlock);
+                IceBlock = null;
             }
         }
 

@@ -240,7 +240,7 @@ namespace Assets.Scripts.Game.Controllers
 
         private void OnUseChiEnergyRequestFinished(HTTPRequest originalrequest, HTTPResponse response)
         {
-            if (response.StatusCode == 200)
+            if (response != null && response.StatusCode == 200)
             {
                 Debug.LogError("OnUseChiEnergyRequestFinished SUCCESSFUL!!!");
                 LitJson.JsonReader reader = new LitJson.JsonReader(response.DataAsText);

@@ -328,7 +328,7 @@ namespace Assets.Scripts.Game.Manager
             var waveEnemiesList = new List<EnemyDetails>();
             if (_pouSmash.GamePanelView.IsGameResumedWithChiOrAd)
             {
-                var firstEnemyCa = CurrentWave.waveEnemies[_oldestEnemyOnScreenIndex].ca;
+                var firstEnemyCa = CurrentWave.waveEnemies[_oldestEnemyOnScreenIndex - 1].ca;
                 for (int j = 0; j < CurrentWave.waveEnemies.Count; j++)
                 {
                     if (j >= _oldestEnemyOnScreenIndex - 1)

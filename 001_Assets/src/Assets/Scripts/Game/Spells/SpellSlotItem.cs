@@ -80,6 +80,8 @@ namespace Assets.Scripts.Game.Spells
             if (contentType != ContentType.BuySpellInfoPopup)
                 return;
             Nav.Popup.Closed -= PopupOnClosed;
+            SpellScreenView.PurchaseSpellCompleted -= SpellScreenViewOnPurchaseSpellCompleted;
+            SpellScreenView.UpgradeSpellCompleted -= SpellScreenViewOnUpgradeSpellCompleted;
             _buttonTransaction = false;
         }
 

@@ -208,7 +208,7 @@ namespace Assets.Scripts.Game.Views
                 SpellPurchaseResponseDTO spellPurchaseResponseDTO = JsonMapper.ToObject<SpellPurchaseResponseDTO>(jsonReader);
 
                 _pouSmash.UserData.UserCurrency = spellPurchaseResponseDTO.userCurrency;
-                _pouSmash.ChiEnergyController.DecreaseChiEnergy(_pouSmash.Spells[SpellType].SpellStats[CurrentSpellLevel].purchaseCost, false);
+                _pouSmash.ChiEnergyController.DecreaseChiEnergy(_pouSmash.Spells[SpellType].SpellStats[CurrentSpellLevel].purchaseCost * _selectedSpellAmount, false);
                 _pouSmash.ChiEnergyController.UpdateChiEnergyText();
                 _pouSmash.GamePanelView.SpellAmountDict[(PlayerSpellTypes)(int)spellPurchaseResponseDTO.userSpell.spellId] = spellPurchaseResponseDTO.userSpell.amount;
                 _pouSmash.UserData.UserSpells[(PlayerSpellTypes)(int)spellPurchaseResponseDTO.userSpell.spellId].amount = spellPurchaseResponseDTO.userSpell.amount;
@@ -235,7 +235,7 @@ namespace Assets.Scripts.Game.Views
         {
             UpgradeButton.interactable = true;
             
-            if (response.StatusCode == 200)
+            if (response != null && response.StatusCode == 200)
             {
                 JsonReader jsonReader = new JsonReader(response.DataAsText);
                 UpgradeDTO upgradeResponseDTO = JsonMapper.ToObject<UpgradeDTO>(jsonReader);
@@ -249,10 +249,10 @@ namespace Assets.Scripts.Game.Views
             }
             else
             {
-                Debug.LogError("OnUpgradeSpellRequestFinished FAILED !!!!! : " + response.DataAsText);
+                Debug.LogError("OnUpgradeSpellRequestFinished FAILED !!!!! : " + (response == null ? "no response" : response.DataAsText));
             }
             
-            SpellScreenView.FireUpgradeSpellCompleted(response.StatusCode == 200, SpellType, CurrentSpellLevel);
+            SpellScreenView.FireUpgradeSpellCompleted(response != null && response.StatusCode == 200, SpellType, CurrentSpellLevel);
             
             _isUpgradingSpellProcessContinue = false;
         }

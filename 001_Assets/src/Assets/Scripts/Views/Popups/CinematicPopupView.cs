@@ -61,6 +61,7 @@ namespace Assets.Scripts.Views.Popups
         private Coroutine _playVideoCoroutine = null;
         private Coroutine _playSubtitleCoroutine = null;
         private Coroutine _moveButtonPanelCoroutine = null;
+        private Coroutine _prepareVideoCoroutine = null;
         private bool _isMovePanelStarted = false;
 
         private void OnEnable()
@@ -237,7 +238,7 @@ namespace Assets.Scripts.Views.Popups
                 currentCinemaConfigUrl = string.Format("{0}/1200x1600/{1}", _pouSmash.Config.cinematicsRootUrl, Cinematics[cinematicType]);
             }
 
-            MELRETRACoroutineController.StartChildCoroutine(PrepareVideoCoroutine(currentCinemaConfigUrl, continueCallback));
+            _prepareVideoCoroutine = MELRETRACoroutineController.StartChildCoroutine(PrepareVideoCoroutine(currentCinemaConfigUrl, continueCallback));
 
             LeanTween.color(BackgroundImage.GetComponent<RectTransform>(), new Color(0f, 0f, 0f, 0f), 0.35f);
         }
@@ -410,6 +411,12 @@ namespace Assets.Scripts.Views.Popups
 
         private void VideoPlayer_OnErrorReceived(VideoPlayer source, string message)
         {
+            if (_prepareVideoCoroutine != null)
+            {
+                MELRETRACoroutineController.StopChildCoroutine(_prepareVideoCoroutine);
+                _prepareVideoCoroutine = null;
+            }
+
             LoadingController.Instance.CloseLoadingPopup(() =>
             {
                 _pouSmash.TransitionAnimationController.CloseAnimation();

@@ -135,6 +135,7 @@ namespace Assets.Scripts.Views.Popups
         {
             if (response == null || response.StatusCode == 0)
             {
+                ClaimButton.enabled = true;
                 return;
             }
 
@@ -157,6 +158,7 @@ namespace Assets.Scripts.Views.Popups
             else
             {
                 _isRewardClaimed = false;
+                ClaimButton.enabled = true;
             }
         }
 

@@ -468,9 +468,10 @@ namespace Assets.Scripts.Views.Popups
         #region Events
         private void OnUseChiEnergyRequestFinished(HTTPRequest originalRequest, HTTPResponse response)
         {
-            if (response.StatusCode != 200)
+            if (response == null || response.StatusCode != 200)
             {
                 _stopTimeCounterCoroutine = false;
+                WorldButton.gameObject.SetActive(true);
                 return;
             }
 

@@ -337,10 +337,10 @@ namespace Assets.Scripts.Views.Popups
 
         public void OnReturnMainMenuButtonClick()
         {
+           _worldButtonClicked = false;
+           _menuButtonClicked = true;
            ShowAdOperations(delegate
                             {
-                                _worldButtonClicked = false;
-                                _menuButtonClicked = true;
                                 if (GamePanelView.CurrentGameType == PouSmashLibrary.Data.Helpers.Enums.GameTypes.Story && _pouSmash.LevelController.IsBonusLevel())
                                 {
                                     LogicRequestHelper.FinisBonusLevel(
