@@ -124,6 +124,7 @@ public class AssetBundleController : MonoBehaviour
         {
             UnityEngine.Debug.LogError("No assetbundle found in queue to download!");
             AssetBundleDownloaded -= AssetBundleController_AssetBundleDownloaded;
+            FireAssetBundleDownloadProgressEnded();
             return;
         }
         var info = AssetBundlesToDownload.Dequeue();

@@ -38,7 +38,7 @@ public class VelleLor
 
     private void OnRequestFinished(HTTPRequest request, HTTPResponse response)
     {
-        CreaConnectionHelper.ReportAnswer(response.StatusCode != 0);
+        CreaConnectionHelper.ReportAnswer(response != null && response.StatusCode != 0);
 
         if (_callback != null)
             _callback(request, response);

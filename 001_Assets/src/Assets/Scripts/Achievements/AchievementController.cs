@@ -279,7 +279,7 @@ namespace Assets.Scripts.Achievements
             int progress = achievement.CurrentProgress;
             AchievementRequestHelper.SetAchievementProgress(achievement.AchievementId, progress, (request, response) =>
             {
-                if (response.StatusCode != 200 || achievement.StableProgress >= progress)
+                if (response == null || response.StatusCode != 200 || achievement.StableProgress >= progress)
                     return;
 
                 bool isCompleted = progress >= achievement.GetRequiredProgressValue() && !IsAchievementUnlocked(achievement);
@@ -301,7 +301,7 @@ namespace Assets.Scripts.Achievements
         {
             return (request, response) =>
             {
-                if (response.StatusCode == 200 && achievement.Reward.RewardType == RewardTypes.ChiEnergy)
+                if (response != null && response.StatusCode == 200 && achievement.Reward.RewardType == RewardTypes.ChiEnergy)
                     _pouSmash.ChiEnergyController.IncreaseChiEnergyLocaly(achievement.Reward.Amount, true);
             };
         }
@@ -338,6 +338,8 @@ namespace Assets.Scripts.Achievements
                 {
                     if (isSuccessful && earnedChiEnergy > 0)
                         _pouSmash.ChiEnergyController.IncreaseChiEnergyLocaly(earnedChiEnergy, true);
+                    else if (!isSuccessful) // what the server did not keep goes again with the next level's progress
+                        _progressedInLevel.AddRange(progressed.Except(_progressedInLevel).ToList());
                 }));
             }
 

@@ -59,7 +59,9 @@ namespace Assets.Scripts.Analytics
                             PouSmash.UserData.UserCurrency.chiEnergy < 25000 ?
                                 "XX RICH" : // 10000 - 25000
                                 "XXX RICH"; // >= 25000
-            return _lastChiBudget.Equals(chiBudget);
+            bool isSameBudget = _lastChiBudget.Equals(chiBudget);
+            _lastChiBudget = chiBudget;
+            return isSameBudget;
         }
         #endregion
 

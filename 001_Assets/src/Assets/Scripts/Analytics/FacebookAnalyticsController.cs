@@ -36,11 +36,11 @@ namespace Assets.Scripts.Analytics
 
             if (!string.IsNullOrEmpty(PouSmash.SocialController.FacebookGender))
             {
-                if (PouSmash.SocialController.FacebookGender.Equals("male"))
+                if (PouSmash.SocialController.FacebookGender.Equals("male", System.StringComparison.OrdinalIgnoreCase))
                 {
                     gender = Gender.Male;
                 }
-                else
+                else if (PouSmash.SocialController.FacebookGender.Equals("female", System.StringComparison.OrdinalIgnoreCase))
                 {
                     gender = Gender.Female;
                 }
@@ -136,6 +136,9 @@ namespace Assets.Scripts.Analytics
         protected override void LevelCompleted(LevelResults levelResult, EpisodeTypes episodeType, int levelId, int starCount,
                                               int earnedReward, int remainingHealth, float duration, bool isCivilianSmashed)
         {
+            if (levelResult != LevelResults.Succeeded)
+                return;
+
             LogAppEvent(AppEventName.AchievedLevel, null, new Dictionary<string, object>()
             {
                 { AppEventParameterName.Level, levelId }

@@ -66,6 +66,11 @@ namespace Assets.Scripts.Common
             ShieldView.ShieldIsDied += ShieldViewOnShieldIsDied;
         }
 
+        private void OnDisable()
+        {
+            ShieldView.ShieldIsDied -= ShieldViewOnShieldIsDied;
+        }
+
         private void ShieldViewOnShieldIsDied()
         {
             _pouSmash.GamePanelView.ShieldView.HideShieldHealthBar();

@@ -81,9 +81,13 @@ namespace Assets.Scripts.Common
         }
     }
 
-    // The Facebook SDK's start-up: initialises it and logs the app's activation.
+    // The Facebook SDK's start-up: initialises it and logs the app's activation. The SDK starts up once and calls back
+    // only its first Init, so a caller who asks while it is starting waits for that one.
     public class LorlaNia
     {
+        private bool _isInitStarted;
+        private Action _onInitialized;
+
         public bool IsInitialized()
         {
             return FB.IsInitialized;
@@ -91,11 +95,17 @@ namespace Assets.Scripts.Common
 
         public void Init(Action onInitialized)
         {
+            _onInitialized += onInitialized;
+            if (_isInitStarted)
+                return;
+
+            _isInitStarted = true;
             FB.Init(() =>
             {
                 FB.ActivateApp();
-                if (onInitialized != null)
-                    onInitialized();
+                if (_onInitialized != null)
+                    _onInitialized();
+                _onInitialized = null;
             });
         }
     }

@@ -56,10 +56,10 @@ namespace Assets.Scripts.OneSignalPush
         {
             _isSendingId = false;
 
-            if (response.StatusCode == 200)
+            if (response != null && response.StatusCode == 200)
                 ObscuredPrefs.SetBool(NotificationRegisteredKey, true);
             else
-                Debug.LogWarning("setUserNotificationId failed: " + response.StatusCode);
+                Debug.LogWarning("setUserNotificationId failed: " + (response == null ? "no response" : response.StatusCode.ToString()));
         }
     }
 }

@@ -449,8 +449,11 @@ namespace Assets.Scripts.Tutorial
             WaveManager.WaveStarted -= Common_WaveStarted;
 
             WaveManager.EnemyInstantiated -= FirstFight_EnemyInstantiated;
+            BaseEnemyBehaviour.EnemyDeathStarted -= FirstFight_EnemyDeathStarted;
 
             WaveManager.EnemyInstantiated -= BewareTheHumans_EnemyInstantiated;
+
+            GameTypeSelectionPopupView.SurvivalModeUnlockedPopupClosed -= UnlockSurvival_SurvivalModeUnlockedPopupClosed;
 
             WaveManager.BossInstantiated -= UnlockSkill_BossInstantiated;
 

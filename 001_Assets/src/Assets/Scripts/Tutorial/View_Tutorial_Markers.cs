@@ -78,7 +78,7 @@ namespace Assets.Scripts.Tutorial
                     break;
                 case MarkerPosition.TopToBottom:
                     rotation = Quaternion.Euler(0f, 0f, 0f);
-                    moveToDisplacement = Vector2.up * markerDisplacementOffsetMultiplier;
+                    moveToDisplacement = Vector2.down * markerDisplacementOffsetMultiplier;
                     break;
                 case MarkerPosition.RightToLeft:
                     rotation = Quaternion.Euler(0f, 0f, -90f);
@@ -86,7 +86,7 @@ namespace Assets.Scripts.Tutorial
                     break;
                 case MarkerPosition.BottomToTop:
                     rotation = Quaternion.Euler(0f, 0f, 180f);
-                    moveToDisplacement = Vector2.down * markerDisplacementOffsetMultiplier;
+                    moveToDisplacement = Vector2.up * markerDisplacementOffsetMultiplier;
                     break;
                 default:
                     rotation = Quaternion.Euler(0f, 0f, 0f);

@@ -7,7 +7,7 @@ namespace Assets.Scripts.Achievements.SocialPlatformFactory
     {
         public static PouSocialPlatform Create()
         {
-            return new PouGooglePlayGamesPlatform();
+            return new GameObject("PouSocialPlatform").AddComponent<PouGooglePlayGamesPlatform>();
         }
 
         private static Enums.PlatformTypes GetPlatform()

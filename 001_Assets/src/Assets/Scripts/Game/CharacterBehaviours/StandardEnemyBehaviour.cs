@@ -65,8 +65,6 @@ namespace Assets.Scripts.Game.CharacterBehaviours
         {
             ComboHappened = false;
 
-            AudioController.EffectStatusIsChangedEvent += AudioControllerOnEffectStatusIsChangedEvent;
-
             IsKillableBySmash = true;
 
             EnemyTimeline = gameObject.AddComponent<Timeline>();
@@ -126,6 +124,7 @@ namespace Assets.Scripts.Game.CharacterBehaviours
                 IceBlock.GetComponent<Animator>().ResetTrigger("IsMelting");
             }
             GamePanelView.GamePausedEvent += GamePanelViewOnGamePausedEvent;
+            AudioController.EffectStatusIsChangedEvent += AudioControllerOnEffectStatusIsChangedEvent;
             AudioController.EffectsVolumeAreChanged += AudioControllerOnEffectsVolumeAreChangedEvent;
 
             IsKillableBySmash = true;

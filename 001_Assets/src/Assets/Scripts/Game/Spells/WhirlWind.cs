@@ -85,7 +85,7 @@ namespace Assets.Scripts.Game.Spells
             _isSpellActive = false;
 
 
-            LevelPushDistances = new List<float>();
+            LevelPushDistances = LevelPushDistances ?? new List<float>();
 
 
             if (SpellTime == 0)

@@ -226,8 +226,9 @@ namespace Assets.Scripts.Game.Views
             if (ButtonBuyShieldWithAd != null)
             {
                 ButtonBuyShieldWithAd.interactable = false;
-                _isProcessContinue = false;
             }
+
+            _isProcessContinue = false;
 
             _pouSmash.GalriTroController.AdStarted -= GalriTroController_RewardedVideoAdStarted;
 

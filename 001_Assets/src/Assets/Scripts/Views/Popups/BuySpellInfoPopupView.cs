@@ -34,5 +34,11 @@ namespace Assets.Scripts.Views.Popups
             Close();
         }
 
+        protected override void OnClosed()
+        {
+            base.OnClosed();
+            Nav.Popup.Closed -= PopupOnClosed;
+        }
+
     }
 }

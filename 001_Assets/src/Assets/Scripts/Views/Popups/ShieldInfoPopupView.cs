@@ -63,6 +63,8 @@ namespace Assets.Scripts.Views.Popups
         protected override void OnClosed()
         {
             base.OnClosed();
+            // The shield items listen to the purchase button for one opening only.
+            PurchaseButtonClickedEvent = null;
         }
     }
 }

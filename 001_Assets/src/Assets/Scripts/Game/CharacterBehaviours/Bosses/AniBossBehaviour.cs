@@ -198,7 +198,7 @@ namespace Assets.Scripts.Game.CharacterBehaviours.Bosses
                 SetAnimationParameters(AnimationParameters.IsShortInterrupted, typeof(bool), false.ToString());
                 SetAnimationParameters(AnimationParameters.IsInterrupted, typeof(bool), true.ToString());
                 InterruptBoss();
-                yield return null;
+                yield break;
             }
 
             if (Effects.ContainsKey(AniEffectTypes.Hit1))

@@ -232,7 +232,7 @@ namespace Assets.Scripts.Game.CharacterBehaviours.Bosses
                 SetAnimationParameters(AnimationParameters.ShortInterrupt, typeof(bool), false.ToString()); //Set animation variable to false before calling InterruptBoss!
                 SetAnimationParameters(AnimationParameters.Interrupt, typeof(bool), true.ToString());
                 InterruptBoss();
-                yield return null;
+                yield break;
             }
             if (Effects.ContainsKey(StoneBossEffectTypes.Threat))
                 PlayBossEffectAudio(BossEffectAudioSource, StoneBossEffectTypes.Threat);

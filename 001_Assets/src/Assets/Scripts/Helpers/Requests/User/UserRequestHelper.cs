@@ -113,7 +113,7 @@ namespace Assets.Scripts.Helpers.Requests.User
         {
             var request = new VelleLor(new Uri(ConnectionController.SetLastRewardedVideoWatchTime), HTTPMethods.Post, actionToInvoke);
 
-            request.AddField("lastRewardedVideoWatchTime", lastRewardedVideoWatchTime.ToString());
+            request.AddField("lastRewardedVideoWatchTime", lastRewardedVideoWatchTime.ToString(System.Globalization.CultureInfo.InvariantCulture));
 
             request.SendRequest(GalmeRa.Critical);
         }
