@@ -58,7 +58,7 @@ namespace PouSmashPlayer
             string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
             try
             {
-                Run(words);
+                Engine.OnLoop(() => Run(words));
             }
             catch (Exception e)
             {

@@ -54,9 +54,9 @@ public class BansheeEnemyBehaviour : StandardEnemyBehaviour
 
     public override void OnEnable()
     {
-        NullCoroutine(_teleportCoroutine);
-        NullCoroutine(_drainCoroutine);
-        NullCoroutine(_waitCoroutine);
+        NullCoroutine(ref _teleportCoroutine);
+        NullCoroutine(ref _drainCoroutine);
+        NullCoroutine(ref _waitCoroutine);
 
         _collider.isTrigger = false;
 
@@ -72,10 +72,10 @@ public class BansheeEnemyBehaviour : StandardEnemyBehaviour
 
     public override void OnDisable()
     {
-        NullCoroutine(_teleportCoroutine);
-        NullCoroutine(_drainCoroutine);
-        NullCoroutine(_waitCoroutine);
-        NullCoroutine(_moveCoroutine);
+        NullCoroutine(ref _teleportCoroutine);
+        NullCoroutine(ref _drainCoroutine);
+        NullCoroutine(ref _waitCoroutine);
+        NullCoroutine(ref _moveCoroutine);
 
         base.OnDisable();
     }

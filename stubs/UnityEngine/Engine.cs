@@ -1,10 +1,12 @@
-// Stand-in for Unity's engine (UnityEngine): Engine, the player loop and its hooks (Run, Step, Await, Reset, Prefab, Quit).
+// Stand-in for Unity's engine (UnityEngine): Engine, the player loop and its hooks (Run, Step, Await, OnLoop, Reset, Prefab, Quit).
 using System;
 using System.Collections;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace UnityEngine
@@ -20,6 +22,7 @@ namespace UnityEngine
         private static readonly List<(double at, Object obj)> _delayedDestroy = new List<(double, Object)>();
         private static readonly Dictionary<(Type, string), MethodInfo> _messages = new Dictionary<(Type, string), MethodInfo>();
         private static bool _inFrame;
+        private static PlayerLoopContext _context = new PlayerLoopContext();
 
         internal sealed class PendingInvoke
         {
@@ -83,6 +86,21 @@ namespace UnityEngine
             }
         }
 
+        // Game code run outside a frame (a press, a drop) as the loop runs it: an await in it resumes on the loop.
+        public static void OnLoop(Action action)
+        {
+            SynchronizationContext previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(_context);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(previous);
+            }
+        }
+
         public static void Reset()
         {
             foreach (GameObject go in Objects.ToArray())
@@ -94,6 +112,7 @@ namespace UnityEngine
             _delayedDestroy.Clear();
             lock (_awaited)
                 _awaited.Clear();
+            _context = new PlayerLoopContext();
             Coroutines.All.Clear();
             Physics2D.Reset();
             Input.Reset();
@@ -103,9 +122,12 @@ namespace UnityEngine
         }
 
         // One frame: awaited work, scene loads, Start, fixed steps with physics, Update, coroutines, destroys, end of frame.
-        public static void Step()
+        public static void Step() => OnLoop(Frame);
+
+        private static void Frame()
         {
             WaitForAwaited();
+            _context.RunPosted();
             _inFrame = true;
             try
             {
@@ -171,6 +193,44 @@ namespace UnityEngine
                 catch (Exception e)
                 {
                     LogException(e);
+                }
+            }
+        }
+
+        // Unity's UnitySynchronizationContext: what an await in a script resumes with runs on the player loop. As with
+        // the outside work of Await, a frame first waits (real time, up to 30 s) for the scripts' async methods still running.
+        private sealed class PlayerLoopContext : SynchronizationContext
+        {
+            private readonly BlockingCollection<(SendOrPostCallback callback, object state)> _posted =
+                new BlockingCollection<(SendOrPostCallback, object)>();
+            private int _running;
+
+            public override void Post(SendOrPostCallback d, object state) => _posted.Add((d, state));
+
+            public override void OperationStarted() => Interlocked.Increment(ref _running);
+
+            public override void OperationCompleted() => Interlocked.Decrement(ref _running);
+
+            public override SynchronizationContext CreateCopy() => this;
+
+            public void RunPosted()
+            {
+                var clock = Stopwatch.StartNew();
+                while (true)
+                {
+                    TimeSpan wait = Volatile.Read(ref _running) > 0
+                        ? TimeSpan.FromSeconds(Math.Max(0, 30 - clock.Elapsed.TotalSeconds))
+                        : TimeSpan.Zero;
+                    if (!_posted.TryTake(out (SendOrPostCallback callback, object state) work, wait))
+                        return;
+                    try
+                    {
+                        work.callback(work.state);
+                    }
+                    catch (Exception e)
+                    {
+                        LogException(e);
+                    }
                 }
             }
         }

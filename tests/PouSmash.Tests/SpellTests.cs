@@ -67,11 +67,16 @@ namespace PouSmash.Tests
         public void BombKillsTheEnemiesAndDestroysTheMissilesInItsRadiusOnly()
         {
             // Level 2 opens with a stone thrower walking straight down: it stops to throw a missile at the base.
-            Play(PlayerSpellTypes.Bomb, PlayerSpellTypes.HealPlayer, "--spells 3 --levels-passed 1", "2");
-            // The blast: radius 5 around a point effectModifier1 (3 at level 1) below the bottom border.
-            Vector2 center = (Vector2)Game.BottomBorder.position + Vector2.down * 3;
+            // The Bomb (the spells screen's sixth) is upgraded to level 2 on the map first.
+            Play(PlayerSpellTypes.Bomb, PlayerSpellTypes.HealPlayer, "--spells 3 --levels-passed 1", "2",
+                "click CommonUIController OnUpgradeButtonClick", "click UpgradePopupView OnSpellsButtonClick", "wait 1",
+                "click SpellItemView#6 OnUpgradeSpellButtonClick", "wait 1", "click ConfirmPopupView ClosePopup",
+                "click SpellScreenView ClosePopup", "click UpgradePopupView ClosePopup", "wait 1");
+            // The blast: the level's radius, effectModifier1 (4 at level 2), around the bottom border.
+            Vector2 center = Game.BottomBorder.position;
+            const float radius = 4;
             var health = Pou.CommonUiController.BaseHealthController;
-            _world.WaitFor(() => Game.SpawnedThrowables.Any(m => Vector2.Distance(m.transform.position, center) <= 5));
+            _world.WaitFor(() => Game.SpawnedThrowables.Any(m => Vector2.Distance(m.transform.position, center) <= radius));
             BaseThrowableBehaviour missile = Game.SpawnedThrowables.Single();
 
             Cast(1);
@@ -80,8 +85,8 @@ namespace PouSmash.Tests
             Engine.Run(1f);
             Assert.Equal(health.MaxBaseHealthAmount, health.CurrentBaseHealth);
 
-            _world.WaitFor(() => Enemies().Any(e => Vector2.Distance(e.transform.position, center) < 4.5f));
-            var inRadius = Enemies().Where(e => Vector2.Distance(e.transform.position, center) <= 5).ToList();
+            _world.WaitFor(() => Enemies().Any(e => Vector2.Distance(e.transform.position, center) < radius - 0.5f));
+            var inRadius = Enemies().Where(e => Vector2.Distance(e.transform.position, center) <= radius).ToList();
             var outside = Enemies().Except(inRadius).ToList();
 
             Cast(1);

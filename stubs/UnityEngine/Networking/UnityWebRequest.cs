@@ -84,7 +84,7 @@ namespace UnityEngine.Networking
             try
             {
                 using var message = new HttpRequestMessage(new HttpMethod(_method), url) { Content = _body };
-                using HttpResponseMessage response = await Client.SendAsync(message);
+                using HttpResponseMessage response = await Client.SendAsync(message).ConfigureAwait(false);
                 answer.code = (long)response.StatusCode;
                 foreach (var header in response.Headers)
                     answer.headers[header.Key] = string.Join(", ", header.Value);
@@ -92,7 +92,7 @@ namespace UnityEngine.Networking
                     answer.headers[header.Key] = string.Join(", ", header.Value);
                 if (!response.IsSuccessStatusCode)
                     answer.error = $"HTTP/1.1 {answer.code} {response.ReasonPhrase}";
-                answer.body = await response.Content.ReadAsByteArrayAsync();
+                answer.body = await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
             }
             catch (Exception e) when (e is HttpRequestException || e is TaskCanceledException || e is InvalidOperationException || e is UriFormatException)
             {

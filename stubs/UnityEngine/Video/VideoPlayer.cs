@@ -78,7 +78,7 @@ namespace UnityEngine.Video
             try
             {
                 using var request = new HttpRequestMessage(HttpMethod.Head, address);
-                using HttpResponseMessage response = await UnityWebRequest.Client.SendAsync(request);
+                using HttpResponseMessage response = await UnityWebRequest.Client.SendAsync(request).ConfigureAwait(false);
                 return response.IsSuccessStatusCode ? null : $"HTTP/1.1 {(int)response.StatusCode} {response.ReasonPhrase}";
             }
             catch (Exception e) when (e is HttpRequestException || e is TaskCanceledException || e is UriFormatException || e is InvalidOperationException)

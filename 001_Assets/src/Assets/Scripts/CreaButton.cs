@@ -16,7 +16,7 @@ namespace Assets.Scripts
         private static bool _canPressAnyButton = true;
         private static bool _canPressMultipleButton = true;
         
-        private static float _pressActivationDelay;
+        private static float _pressActivationDelay = 1f;
 
         private PouSmash _pouSmash
         {
@@ -126,7 +126,7 @@ namespace Assets.Scripts
             {
                 _canPressAnyButton = false;
                 
-                MELRETRACoroutineController.DoAfterGivenTime(1f, () =>
+                MELRETRACoroutineController.DoAfterGivenTime(_pressActivationDelay, () =>
                 {
                     _canPressAnyButton = true;
                 });

@@ -575,7 +575,7 @@ namespace Assets.Scripts
             }
         }
 
-        void GetServerStatusInfo()
+        async void GetServerStatusInfo()
         {
             try
             {
@@ -583,7 +583,7 @@ namespace Assets.Scripts
 
                 using (var client = new System.Net.WebClient())
                 {
-                    string responseString = client.DownloadString(ClientEnvironmentController.Instance.ServerStatusUrl);
+                    string responseString = await client.DownloadStringTaskAsync(ClientEnvironmentController.Instance.ServerStatusUrl);
                     var serverStatus = JObject.Parse(responseString);
 
                     var serverStatusIsOk = serverStatus["ServerStatus"].Value<int>();

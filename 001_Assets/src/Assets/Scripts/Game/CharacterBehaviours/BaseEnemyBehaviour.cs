@@ -135,12 +135,12 @@ namespace Assets.Scripts.Game.CharacterBehaviours
                 }
                 else
                 {
-                    Debug.LogError("Unsupported Parameter for Animation!!");
+                    SetAnimationParameters(param.bossParam, param.type, param.value);
                 }
             }
         }
 
-        public void NullCoroutine(Coroutine coroutine)
+        public void NullCoroutine(ref Coroutine coroutine)
         {
             if (coroutine != null)
             {

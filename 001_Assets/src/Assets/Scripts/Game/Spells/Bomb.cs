@@ -72,9 +72,9 @@ namespace Assets.Scripts.Game.Spells
 					DecreaseSpellAmount();
 
 					SetSpellAmountLabel();
-				    Vector3 center = new Vector3(PouSmash.Instance.GamePanelView.BottomBorder.transform.position.x, PouSmash.Instance.GamePanelView.BottomBorder.transform.position.y - radius, PouSmash.Instance.GamePanelView.BottomBorder.transform.position.z);
+				    Vector3 center = new Vector3(PouSmash.Instance.GamePanelView.BottomBorder.transform.position.x, PouSmash.Instance.GamePanelView.BottomBorder.transform.position.y - BottomBorderOffset, PouSmash.Instance.GamePanelView.BottomBorder.transform.position.z);
 
-	                Collider2D[] hitColliders = Physics2D.OverlapCircleAll(center, 5f, 0b100000000000);
+	                Collider2D[] hitColliders = Physics2D.OverlapCircleAll(center, radius, 0b100000000000);
 
 				    foreach (var item in hitColliders)
 				    {
@@ -116,9 +116,9 @@ namespace Assets.Scripts.Game.Spells
 
                 _numberOfSpellUsedOnLevel++;
 
-                Vector3 center = new Vector3(PouSmash.Instance.GamePanelView.BottomBorder.transform.position.x, PouSmash.Instance.GamePanelView.BottomBorder.transform.position.y - radius, PouSmash.Instance.GamePanelView.BottomBorder.transform.position.z);
+                Vector3 center = new Vector3(PouSmash.Instance.GamePanelView.BottomBorder.transform.position.x, PouSmash.Instance.GamePanelView.BottomBorder.transform.position.y - BottomBorderOffset, PouSmash.Instance.GamePanelView.BottomBorder.transform.position.z);
 
-                Collider2D[] hitColliders = Physics2D.OverlapCircleAll(center, 5f, 0b100000000000);
+                Collider2D[] hitColliders = Physics2D.OverlapCircleAll(center, radius, 0b100000000000);
 			    foreach (var item in hitColliders)
 			    {
 			        var enemy = item.gameObject.GetComponent<StandardEnemyBehaviour>();

@@ -80,7 +80,7 @@ namespace Assets.Scripts.Game.CharacterBehaviours.Bosses
             }
             else
             {
-                _bossCoroutine = MELRETRACoroutineController.StartChildCoroutine(BossCoroutine(Random.Range((float)Enemy.WaveAttackData[waveNo].MinPowerUpTime, (float)Enemy.WaveAttackData[waveNo].MaxPowerUpTime + 1.0f)));
+                _bossCoroutine = MELRETRACoroutineController.StartChildCoroutine(BossCoroutine(Random.Range((float)Enemy.WaveAttackData[waveNo].MinPowerUpTime, (float)Enemy.WaveAttackData[waveNo].MaxPowerUpTime)));
             }
         }
 
@@ -331,7 +331,7 @@ namespace Assets.Scripts.Game.CharacterBehaviours.Bosses
             EnrageAndAttack(ModifiedDamage);
         }
 
-        public void NullCoroutine(Coroutine coroutine)
+        public void NullCoroutine(ref Coroutine coroutine)
         {
             if (coroutine != null)
             {

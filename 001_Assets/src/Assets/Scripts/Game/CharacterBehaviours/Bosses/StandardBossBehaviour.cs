@@ -102,24 +102,27 @@ namespace Assets.Scripts.Game.CharacterBehaviours.Bosses
 
         public override void OnEnable()
         {
-            NullCoroutine(_bossCoroutine);
-            NullCoroutine(_enrageCoroutine);
-            NullCoroutine(_interruptCoroutine);
-            NullCoroutine(_shortInterruptBossCoroutine);
+            NullCoroutine(ref _bossCoroutine);
+            NullCoroutine(ref _enrageCoroutine);
+            NullCoroutine(ref _interruptCoroutine);
+            NullCoroutine(ref _shortInterruptBossCoroutine);
 
-            BossCountDownAudioSource = gameObject.AddComponent<AudioSource>();
-            BossCountDownAudioSource.playOnAwake = false;
+            if (BossCountDownAudioSource == null)
+            {
+                BossCountDownAudioSource = gameObject.AddComponent<AudioSource>();
+                BossCountDownAudioSource.playOnAwake = false;
 
-            BossStandAudioSource = gameObject.AddComponent<AudioSource>();
-            BossStandAudioSource.playOnAwake = false;
-            BossStandAudioSource.loop = true;
+                BossStandAudioSource = gameObject.AddComponent<AudioSource>();
+                BossStandAudioSource.playOnAwake = false;
+                BossStandAudioSource.loop = true;
 
 
-            BossAttackAudioSource = gameObject.AddComponent<AudioSource>();
-            BossAttackAudioSource.playOnAwake = false;
+                BossAttackAudioSource = gameObject.AddComponent<AudioSource>();
+                BossAttackAudioSource.playOnAwake = false;
 
-            BossEffectAudioSource = gameObject.AddComponent<AudioSource>();
-            BossEffectAudioSource.playOnAwake = false;
+                BossEffectAudioSource = gameObject.AddComponent<AudioSource>();
+                BossEffectAudioSource.playOnAwake = false;
+            }
 
             GamePanelView.GamePausedEvent += GamePanelViewOnGamePausedEvent;
             PouSmash.Instance.GamePanelView.SetAngerBarFillAmount(1);
@@ -147,10 +150,10 @@ namespace Assets.Scripts.Game.CharacterBehaviours.Bosses
 
         public override void OnDisable()
         {
-            NullCoroutine(_bossCoroutine);
-            NullCoroutine(_enrageCoroutine);
-            NullCoroutine(_interruptCoroutine);
-            NullCoroutine(_shortInterruptBossCoroutine);
+            NullCoroutine(ref _bossCoroutine);
+            NullCoroutine(ref _enrageCoroutine);
+            NullCoroutine(ref _interruptCoroutine);
+            NullCoroutine(ref _shortInterruptBossCoroutine);
 
             PouSmash.Instance.GamePanelView.DisableBossBars();
             GamePanelView.GamePausedEvent -= GamePanelViewOnGamePausedEvent;

@@ -118,7 +118,7 @@ namespace Assets.Scripts.Game.CharacterBehaviours.Bosses
             }
             else
             {
-                _bossCoroutine = MELRETRACoroutineController.StartChildCoroutine(BossCoroutine(UnityEngine.Random.Range((float)Enemy.WaveAttackData[waveNo].MinPowerUpTime, (float)Enemy.WaveAttackData[waveNo].MaxPowerUpTime + 1f)));
+                _bossCoroutine = MELRETRACoroutineController.StartChildCoroutine(BossCoroutine(UnityEngine.Random.Range((float)Enemy.WaveAttackData[waveNo].MinPowerUpTime, (float)Enemy.WaveAttackData[waveNo].MaxPowerUpTime)));
             }
         }
 
@@ -296,15 +296,15 @@ namespace Assets.Scripts.Game.CharacterBehaviours.Bosses
             yield return EnemyTimeline.WaitForSeconds(BossAnimations.GetActualAnimationWaitTime("Attack" + _angerLevel + "Launch"));
             if (_angerLevel == 1)
             {
-                BossThrowEffectAudioSource.clip = Effects[StoneBossEffectTypes.Hit1];
-                BossThrowEffectAudioSource.Play(0u);
+                if (Effects.ContainsKey(StoneBossEffectTypes.Hit1))
+                    PlayBossEffectAudio(BossThrowEffectAudioSource, StoneBossEffectTypes.Hit1);
 
                 BossEffectAudioSource.clip = BossAttack1_AudioClip;
                 BossEffectAudioSource.Play(0u);
 
                 if (Effects.ContainsKey(StoneBossEffectTypes.Attack1))
                 {
-                    PlayBossEffectAudio(BossThrowEffectAudioSource, StoneBossEffectTypes.Attack1);
+                    PlayBossEffectAudio(BossEffectAudioSource, StoneBossEffectTypes.Attack1);
                 }
                 SingleFist.SetActive(true);
                 SingleFistReturned += StoneBossBossBehaviour_SingleFistReturned;
