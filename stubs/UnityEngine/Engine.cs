@@ -15,6 +15,9 @@ namespace UnityEngine
     {
         public const float FrameTime = 1f / 60f;
 
+        // How long (real time) a frame waits at most for outside work: Await's tasks and the scripts' async methods.
+        private const double OutsideWorkSeconds = 30;
+
         internal static readonly List<GameObject> Objects = new List<GameObject>();
         internal static readonly List<PendingInvoke> Invokes = new List<PendingInvoke>();
         private static readonly List<(Task task, Action then)> _awaited = new List<(Task, Action)>();
@@ -86,7 +89,7 @@ namespace UnityEngine
             }
         }
 
-        // Game code run outside a frame (a press, a drop) as the loop runs it: an await in it resumes on the loop.
+        // Runs game code as the loop runs it (a frame, or a press or drop between frames): an await in it resumes on the loop.
         public static void OnLoop(Action action)
         {
             SynchronizationContext previous = SynchronizationContext.Current;
@@ -174,7 +177,7 @@ namespace UnityEngine
             {
                 try
                 {
-                    task.Wait(TimeSpan.FromSeconds(Math.Max(0, 30 - clock.Elapsed.TotalSeconds)));
+                    task.Wait(TimeSpan.FromSeconds(Math.Max(0, OutsideWorkSeconds - clock.Elapsed.TotalSeconds)));
                 }
                 catch (Exception)
                 {
@@ -219,7 +222,7 @@ namespace UnityEngine
                 while (true)
                 {
                     TimeSpan wait = Volatile.Read(ref _running) > 0
-                        ? TimeSpan.FromSeconds(Math.Max(0, 30 - clock.Elapsed.TotalSeconds))
+                        ? TimeSpan.FromSeconds(Math.Max(0, OutsideWorkSeconds - clock.Elapsed.TotalSeconds))
                         : TimeSpan.Zero;
                     if (!_posted.TryTake(out (SendOrPostCallback callback, object state) work, wait))
                         return;
